@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace TTUpdate
+{
+    public partial class App : Application
+    {
+        public App()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace ChatClient
+{
+    /// <summary>
+    /// IsSignout defaults to false if the raiser leaves it unset.
+    /// </summary>
+    public class AdaPaketSIGNOOUTArgs : EventArgs
+    {
+        public bool IsSignout { get; set; }
+    }
+}

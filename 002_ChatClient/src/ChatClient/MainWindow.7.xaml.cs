@@ -1,0 +1,544 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Data;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Media.Animation;
+using System.Windows;
+using ChatClient.Model;
+using Database_Total;
+using JaltaLix.Support;
+using Hardcodet.Wpf.TaskbarNotification;
+using MahApps.Metro;
+using MahApps.Metro.Controls;
+using MahApps.Metro.Controls.Dialogs;
+using SQLite;
+using WelveTo;
+using System.Windows.Interop;
+using MahApps.Metro.SimpleChildWindow;
+using System.Windows.Threading;
+
+
+namespace ChatClient
+{
+    public partial class MainWindow : MetroWindow
+    {
+        private sealed partial class fw
+        {
+            #region "ISI DAFTAR PUBLIC ACCOUNT"
+            /// <summary>
+            /// Adds one list entry per public account in xxx whose KodeCompany is not yet a UserID
+            /// in ano.list_daftar_teman; the first such account also gets a header row placed ahead
+            /// of it.
+            /// </summary>
+            internal void isiDaftarPublicAccount()
+            {
+                // Read and set inside the dispatched actions, so the header is added only once: by
+                // the first action that runs, before that action's own entry.
+                int tmp = 0;
+
+                // The duplicate check runs here, before any queued add has run, so a KodeCompany
+                // that appears twice in xxx passes the check both times and gets two entries.
+                foreach (var sss in xxx)
+                {
+                    var aa = ano.list_daftar_teman.Where(z => z.UserID == sss.KodeCompany);
+
+                    if (aa != null)
+                    {
+                        // Where never returns null, so the null test above always passes; only
+                        // this count decides whether an entry is added.
+                        if (aa.ToList().Count == 0)
+                        {
+                            // list_daftar_teman is changed only through the dispatcher, because a
+                            // collection shown in the UI has to be changed on the UI thread.
+                            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                            {
+                                if (tmp == 0)
+                                {
+                                    // The header copies the first account's fields but sorts by
+                                    // "A_A" and has IsHeader true, so sorting by FlagSorting keeps
+                                    // it ahead of public entries named "A_" plus their name.
+                                    Model_Teman header = new Model_Teman()
+                                    {
+                                        UserID = sss.KodeCompany,
+                                        NamaTeman = sss.NamaAccount,
+                                        StatusProfil = "Hello, Can I Help You? Let's Chat With Us",
+                                        Foto = sss.Foto,
+                                        Email = "",
+                                        Gender = "Verified",
+                                        IsOnline = false,
+                                        Latitude = 0,
+                                        Longitude = 0,
+                                        Alamat = "Indonesia",
+                                        TipeAkun = "PUBLIC",
+                                        KodeCompany = sss.KodeCompany,
+                                        KodeGrup = "",
+                                        FlagSorting = "A_A",
+                                        IsHeader = true
+                                    };
+                                    ano.list_daftar_teman.Add(header);
+                                    tmp = 1;
+                                }
+
+                                Model_Teman z = new Model_Teman()
+                                {
+                                    UserID = sss.KodeCompany,
+                                    NamaTeman = sss.NamaAccount,
+                                    StatusProfil = "Hello, Can I Help You? Let's Chat With Us",
+                                    Foto = sss.Foto,
+                                    Email = "",
+                                    Gender = "Verified",
+                                    IsOnline = false,
+                                    Latitude = 0,
+                                    Longitude = 0,
+                                    Alamat = "Indonesia",
+                                    TipeAkun = "PUBLIC",
+                                    KodeCompany = sss.KodeCompany,
+                                    KodeGrup = ""
+                                };
+                                // The "A_" prefix groups public accounts together when the list is
+                                // sorted by FlagSorting.
+                                z.FlagSorting = "A_" + z.NamaTeman;
+                                z.IsHeader = false;
+                                ano.list_daftar_teman.Add(z);
+                            }));
+                        }
+                    }
+                }
+            }
+            #endregion
+
+            #region "ISI DAFTAR CHAT HOME"
+            /// <summary>
+            /// Builds one chat-home entry for each row in xxxx, fills in the display name from the
+            /// local database where the row calls for it, and updates the active-chat label after
+            /// each add.
+            /// </summary>
+            internal void isiDaftarChatHome()
+            {
+                foreach (var ssss in xxxx)
+                {
+                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                    {
+                        Model_Chat_Home z = new Model_Chat_Home();
+                        // An empty KodeGrup means a one-to-one chat; any other value means a group
+                        // chat, and the group code then replaces UserID and DestinationID.
+                        if (ssss.KodeGrup.Equals(""))
+                        {
+                            // When UserID equals KodeCompany the chat is with a public account, so
+                            // the name comes from the PublicAccount table instead of the row.
+                            if (!ssss.UserID.Equals(ssss.KodeCompany))
+                            {
+                                z.Nama = ssss.Nama;
+                            }
+                            else
+                            {
+                                #region "Ambil Nama"
+                                using (var ds = new SQLiteConnection(Setting_variabel.dbPath, false))
+                                {
+                                    List<PublicAccount> total = ds.Query<PublicAccount>("select NamaAccount from PublicAccount where KodeCompany=?", ssss.KodeCompany);
+                                    // If several rows match, the last one wins; if none match,
+                                    // Nama stays at its default.
+                                    foreach (var data in total)
+                                    {
+                                        try
+                                        {
+                                            z.Nama = data.NamaAccount;
+                                        }
+                                        catch (Exception e)
+                                        {
+                                            Console.WriteLine(e.Message + " " + e.StackTrace);
+                                        }
+                                    }
+                                    ds.Close();
+                                }
+                                #endregion
+                            }
+                            z.UserID = ssss.UserID;
+                            z.DestinationID = ssss.DestinationID;
+                        }
+                        else
+                        {
+                            #region "Ambil Nama"
+                            using (var ds = new SQLiteConnection(Setting_variabel.dbPath, false))
+                            {
+                                List<MasterGrup> total = ds.Query<MasterGrup>("select NamaGrup from MasterGrup where KodeGrup=?", ssss.KodeGrup);
+                                foreach (var data in total)
+                                {
+                                    try
+                                    {
+                                        z.Nama = data.NamaGrup;
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        Console.WriteLine(e.Message + " " + e.StackTrace);
+                                    }
+                                }
+                                ds.Close();
+                            }
+                            #endregion
+
+                            z.UserID = ssss.KodeGrup;
+                            z.DestinationID = ssss.KodeGrup;
+                        }
+
+                        z.KodeChat = ssss.KodeChat;
+                        z.Pesan = ssss.Pesan;
+                        z.SourceID = ssss.SourceID;
+                        z.DeliveredTime = ssss.DeliveredTime;
+                        z.ReadTime = ssss.ReadTime;
+                        z.CreateDate = ssss.CreateDate;
+                        z.Status = ssss.Status;
+                        z.KodeCompany = ssss.KodeCompany;
+                        z.KodeGrup = ssss.KodeGrup;
+                        z.JmlPesanBaru = ssss.JmlPesanBaru;
+                        z.Foto = ssss.Foto;
+
+                        ano.list_daftar_chat_home.Add(z);
+                        // The count is read after this add, so the label counts the entries added
+                        // so far.
+                        ano.label_jmlchataktif.Content = ano.list_daftar_chat_home.Count + " active chat";
+                    }));
+                }
+            }
+            #endregion
+        }
+
+        #region "UPDATE LIST TEMANS"
+        /// <summary>
+        /// Adds a PUBLIC entry, on the UI thread, for each public account whose KodeCompany is not
+        /// yet a UserID in the list. Unlike isiDaftarPublicAccount it adds no header and leaves
+        /// FlagSorting unset.
+        /// </summary>
+        public void updateListTeman(List<Model_Public_Account> x)
+        {
+            Task.Run(() =>
+            {
+                foreach (var s in x)
+                {
+                    // The collection is read from a worker thread here while adds are still queued
+                    // on the dispatcher, so a code that appears twice in x can be added twice.
+                    var aa = list_daftar_teman.Where(z => z.UserID == s.KodeCompany);
+
+                    if (aa != null)
+                    {
+                        if (aa.ToList().Count == 0)
+                        {
+
+
+                            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                               {
+                                   Model_Teman z = new Model_Teman()
+                                   {
+                                       UserID = s.KodeCompany,
+                                       NamaTeman = s.NamaAccount,
+                                       StatusProfil = "Hello, Can I Help You? Let's Chat With Us",
+                                       Foto = s.Foto,
+                                       Email = "",
+                                       Gender = "Verified",
+                                       IsOnline = false,
+                                       Latitude = 0,
+                                       Longitude = 0,
+                                       Alamat = "Indonesia",
+                                       TipeAkun = "PUBLIC",
+                                       KodeCompany = s.KodeCompany,
+                                       KodeGrup = ""
+                                   };
+                                    list_daftar_teman.Add(z);
+                               }));
+                        }
+                    }
+                }
+            });
+        }
+        #endregion
+
+        #region "UPDATE LIST TEMANS - TEMAN"
+        /// <summary>
+        /// Adds a FRIEND entry for each friend whose UserID is not already in the list, copying
+        /// that friend's profile fields.
+        /// </summary>
+        public void updateListTemanTeman(List<Model_Teman> x)
+        {
+            Task.Run(() =>
+            {
+                foreach (var s in x)
+                {
+                    var aa = list_daftar_teman.Where(z => z.UserID == s.UserID);
+
+                    if (aa != null)
+                    {
+                        if (aa.ToList().Count == 0)
+                        {
+                            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                            {
+                                Model_Teman z = new Model_Teman()
+                                {
+                                    UserID = s.UserID,
+                                    NamaTeman = s.NamaTeman,
+                                    StatusProfil = s.StatusProfil,
+                                    Foto = s.Foto,
+                                    Email = s.Email,
+                                    Gender = s.Gender,
+                                    IsOnline = s.IsOnline,
+                                    Latitude = s.Latitude,
+                                    Longitude = s.Longitude,
+                                    Alamat = s.Alamat,
+                                    TipeAkun = "FRIEND",
+                                    KodeCompany = "",
+                                    KodeGrup = ""
+                                };
+
+                                list_daftar_teman.Add(z);
+                            }));
+                        }
+                    }
+                }
+            });
+        }
+        #endregion
+
+        #region "UPDATE LIST TEMANS - GRUP"
+        /// <summary>
+        /// Adds groups to the same list as GRUP entries, keyed by KodeGrup, so a group code and a
+        /// user ID must never be the same value.
+        /// </summary>
+        public void updateListTemanGrup(List<Model_Grup> x)
+        {
+            Task.Run(() =>
+            {
+                foreach (var s in x)
+                {
+                    var aa = list_daftar_teman.Where(z => z.UserID == s.KodeGrup);
+
+                    if (aa != null)
+                    {
+                        if (aa.ToList().Count == 0)
+                        {
+                            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                            {
+                                Model_Teman z = new Model_Teman()
+                                {
+                                    UserID = s.KodeGrup,
+                                    NamaTeman = s.NamaGrup,
+                                    StatusProfil = s.Deskripsi,
+                                    Foto = s.Foto,
+                                    Email = "",
+                                    Gender = "Active",
+                                    IsOnline = false,
+                                    Latitude = 0,
+                                    Longitude = 0,
+                                    Alamat = "Indonesia",
+                                    TipeAkun = "GRUP",
+                                    KodeCompany = "",
+                                    KodeGrup = s.KodeGrup
+                                };
+
+                                list_daftar_teman.Add(z);
+                            }));
+                        }
+                    }
+                }
+            });
+        }
+        #endregion
+
+        #region "UPDATE LIST CHAT BODY - TEMAN"
+        /// <summary>
+        /// The check tests the userid argument, not each s.UserID, so either every friend in x is
+        /// added or none is, depending on whether userid is already in the list.
+        /// </summary>
+        public void updateListTemanUserTeman(List<Model_Teman> x, string userid)
+        {
+            Task.Run(() =>
+            {
+                foreach (var s in x)
+                {
+                    var aa = list_daftar_teman.Where(z => z.UserID == userid);
+
+                    if (aa != null)
+                    {
+                        if (aa.ToList().Count == 0)
+                        {
+                            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                            {
+                                Model_Teman z = new Model_Teman()
+                                {
+                                    UserID = s.UserID,
+                                    NamaTeman = s.NamaTeman,
+                                    StatusProfil = s.StatusProfil,
+                                    Foto = s.Foto,
+                                    Email = s.Email,
+                                    Gender = s.Gender,
+                                    IsOnline = s.IsOnline,
+                                    Latitude = s.Latitude,
+                                    Longitude = s.Longitude,
+                                    Alamat = s.Alamat,
+                                    TipeAkun = "FRIEND",
+                                    KodeCompany = "",
+                                    KodeGrup = ""
+                                };
+                                // The "F_" prefix sorts friends after the "A_" public accounts.
+                                z.FlagSorting = "F_" + z.NamaTeman;
+
+                                list_daftar_teman.Add(z);
+                            }));
+                        }
+                    }
+                }
+            });
+        }
+        #endregion
+
+        #region "UPDATE LIST CHAT HOME-TEMAN"
+        /// <summary>
+        /// Renames every chat-home entry that matches userid, kodecom and kodegrup to namasebelum
+        /// followed by a friend's name.
+        /// </summary>
+        public void updateChatHomeTeman(List<Model_Teman> x, string userid, string kodecom, string kodegrup, string namasebelum)
+        {
+            Task.Run(() =>
+            {
+                foreach (var s in x)
+                {
+                    var query_search_userid = list_daftar_chat_home.Where(z => z.UserID == userid && z.KodeCompany == kodecom && z.KodeGrup == kodegrup);
+                    if (query_search_userid != null)
+                    {
+                        if (query_search_userid.ToList().Count > 0)
+                        {
+                            // The query is turned into a list before the loop, so each queued
+                            // rename has its own fixed entry.
+                            foreach (var data in query_search_userid.ToList())
+                            {
+                                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                                {
+                                    // Each s in x queues its own rename, so the entry ends up
+                                    // named after the last friend in x.
+                                    data.Nama = namasebelum + s.NamaTeman;
+                                    System.Console.WriteLine("@@@ set "+data.Nama);
+                                }));
+                            }
+                        }
+                    }
+                }
+            });
+        }
+        #endregion
+
+        #region "UPDATE LIST CHAT HOME"
+        /// <summary>
+        /// Adds one chat-home entry per row, resolving the name the same way isiDaftarChatHome
+        /// does, but it does not update the active-chat label.
+        /// </summary>
+        public void updateListChatHome(List<Model_Chat_Home> x)
+        {
+            Task.Run(() =>
+            {
+                foreach (var s in x)
+                {
+                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                        {
+                            Model_Chat_Home z = new Model_Chat_Home();
+                            if (s.KodeGrup.Equals(""))
+                            {
+                                if (!s.UserID.Equals(s.KodeCompany))
+                                {
+                                    z.Nama = s.Nama;
+                                }
+                                else
+                                {
+                                    #region "Ambil Nama"
+                                    using (var ds = new SQLiteConnection(Setting_variabel.dbPath, false))
+                                    {
+                                        List<PublicAccount> total = ds.Query<PublicAccount>("select NamaAccount from PublicAccount where KodeCompany=?", s.KodeCompany);
+                                        foreach (var data in total)
+                                        {
+                                            try
+                                            {
+                                                z.Nama = data.NamaAccount;
+                                            }
+                                            catch (Exception e)
+                                            {
+                                                Console.WriteLine(e.Message + " " + e.StackTrace);
+                                            }
+                                        }
+                                        ds.Close();
+                                    }
+                                    #endregion
+                                }
+                                z.UserID = s.UserID;
+                                z.DestinationID = s.DestinationID;
+
+                            }
+                            else
+                            {
+                                #region "Ambil Nama"
+                                using (var ds = new SQLiteConnection(Setting_variabel.dbPath, false))
+                                {
+                                    List<MasterGrup> total = ds.Query<MasterGrup>("select NamaGrup from MasterGrup where KodeGrup=?", s.KodeGrup);
+                                    foreach (var data in total)
+                                    {
+                                        try
+                                        {
+                                            z.Nama = data.NamaGrup;
+                                        }
+                                        catch (Exception e)
+                                        {
+                                            Console.WriteLine(e.Message + " " + e.StackTrace);
+                                        }
+                                    }
+                                    ds.Close();
+                                }
+                                #endregion
+
+                                z.UserID = s.KodeGrup;
+                                z.DestinationID = s.KodeGrup;
+                            }
+
+                            z.KodeChat = s.KodeChat;
+                            z.Pesan = s.Pesan;
+                            z.SourceID = s.SourceID;
+                            z.DeliveredTime = s.DeliveredTime;
+                            z.ReadTime = s.ReadTime;
+                            z.CreateDate = s.CreateDate;
+                            z.Status = s.Status;
+                            z.KodeCompany = s.KodeCompany;
+                            z.KodeGrup = s.KodeGrup;
+                            z.JmlPesanBaru = s.JmlPesanBaru;
+                            z.Foto = s.Foto;
+
+                            list_daftar_chat_home.Add(z);
+                        }));
+                }
+            });
+        }
+        #endregion
+    }
+
+    public static class ObservableCollection
+    {
+        /// <summary>
+        /// Sorts the collection in place by clearing it and adding the items back in order.
+        /// Listeners see a Reset followed by one Add per item. The sort is stable, and isAZ false
+        /// gives descending order.
+        /// </summary>
+        public static void Sort<TSource, TKey>(this ObservableCollection<TSource> source, Func<TSource, TKey> keySelector, Boolean isAZ)
+        {
+            if (isAZ)
+            {
+                var sortedList = source.OrderBy(keySelector).ToList();
+                source.Clear();
+                foreach (var sortedItem in sortedList)
+                    source.Add(sortedItem);
+            }
+            else
+            {
+                var sortedList = source.OrderByDescending(keySelector).ToList();
+                source.Clear();
+                foreach (var sortedItem in sortedList)
+                    source.Add(sortedItem);
+            }
+        }
+    }
+}
