@@ -17,7 +17,7 @@ using WelveTo.Pelengkap;
 using ChatClient.Model;
 using System.Windows;
 using SQLite;
-using Database_Total;
+using static ChatClient.Database_Total;
 namespace ChatClient
 {
     public class Koneksi_client_utama
@@ -30,7 +30,7 @@ namespace ChatClient
         Business_Layer.IFTPServer Server = null;
         public Koneksi_client_utama(string alamatip)
         {
-            koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath);
+            koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false);
             clientSub = new uPLibrary.Networking.M2Mqtt.MqttClient(alamatip);
             clientSub.MqttMsgPublishReceived += EventPublished;
             clientSub.MqttMsgPublished += EventTerPublish;
@@ -174,7 +174,7 @@ namespace ChatClient
             TambahSubscription(Setting_variabel.UserID + "_RZ");
 
 
-            using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath))
+            using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 //kodecompany di publicaccount
                 List<PublicAccountCustService> list = l_dbConnect.Query<PublicAccountCustService>("select KodeCompany from PublicAccountCustService");
@@ -192,7 +192,7 @@ namespace ChatClient
                 l_dbConnect.Close();
             }
 
-            using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath))
+            using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 List<MasterGrup> list = l_dbConnect.Query<MasterGrup>("select KodeGrup from MasterGrup");
                 foreach (MasterGrup item in list)
@@ -212,7 +212,7 @@ namespace ChatClient
         }
         public void RequestPaketDariGrup()
         {
-            using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath))
+            using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 List<IsiRequestPaketGrup> list = l_dbConnect.Query<IsiRequestPaketGrup>("select m.kodegrup as KodeGrup,case when (select max(createdatetext) from historychat where kodegrup=m.kodegrup) is null then '' else (select max(createdatetext) from historychat where kodegrup=m.kodegrup) end as Tgl from mastergrup m ");
 
@@ -248,7 +248,7 @@ namespace ChatClient
         //request paket tc
         public void RequestPaketDariTC()
         {
-            using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath))
+            using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 List<IsiRequestPaketTC> list = l_dbConnect.Query<IsiRequestPaketTC>(
                     "select *,case when (select max(createdatetext) from historychat where kodecompany=a.KodeCompanyX) is null then '' else (select max(createdatetext) from historychat where kodecompany=a.KodeCompanyX) end as Tgl from "+
@@ -302,7 +302,7 @@ namespace ChatClient
 
         public void AmbilChatBelumTerkirim()
         {
-            using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath))
+            using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 List<IsiChatBerlumTerkirim> list = l_dbConnect.Query<IsiChatBerlumTerkirim>("select KodeChat,SourceID,DestinationID,Pesan,CreateDateText,KodeCompany,KodeGrup,Nama from HistoryChat where (Status='P' or Status='' or Status is null)");
                 foreach (IsiChatBerlumTerkirim item in list)
@@ -353,7 +353,7 @@ namespace ChatClient
         }
         public void AmbilChatBelumTerkirimIMG(String kodeimg)
         {
-            using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath))
+            using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 List<IsiChatBerlumTerkirim> list = l_dbConnect.Query<IsiChatBerlumTerkirim>("select KodeChat,SourceID,DestinationID,Pesan,CreateDateText,KodeCompany,KodeGrup,Nama from HistoryChat where KodeIMG=?", kodeimg);
                 foreach (IsiChatBerlumTerkirim item in list)
@@ -992,52 +992,6 @@ namespace ChatClient
             }
 
 
-        }
-
-        private static string Compress0(string text)
-        {
-            if (String.IsNullOrEmpty(text)) return "";
-
-            byte[] buffer = Encoding.UTF8.GetBytes(text);
-            MemoryStream ms = new MemoryStream();
-
-            using (GZipStream zip = new GZipStream(ms, CompressionMode.Compress, true))
-            {
-                zip.Write(buffer, 0, buffer.Length);
-            }
-
-            ms.Position = 0;
-            MemoryStream outStream = new MemoryStream();
-
-            byte[] compressed = new byte[ms.Length];
-            ms.Read(compressed, 0, compressed.Length);
-
-            byte[] gzBuffer = new byte[compressed.Length + 4];
-            System.Buffer.BlockCopy(compressed, 0, gzBuffer, 4, compressed.Length);
-            System.Buffer.BlockCopy(BitConverter.GetBytes(buffer.Length), 0, gzBuffer, 0, 4);
-            return Convert.ToBase64String(gzBuffer);
-        }
-
-        private static string Decompress0(string compressedText)
-        {
-            if (String.IsNullOrEmpty(compressedText)) return "";
-
-            byte[] gzBuffer = Convert.FromBase64String(compressedText);
-            using (MemoryStream ms = new MemoryStream())
-            {
-                int msgLength = BitConverter.ToInt32(gzBuffer, 0);
-                ms.Write(gzBuffer, 4, gzBuffer.Length - 4);
-
-                byte[] buffer = new byte[msgLength];
-
-                ms.Position = 0;
-                using (GZipStream zip = new GZipStream(ms, CompressionMode.Decompress))
-                {
-                    zip.Read(buffer, 0, buffer.Length);
-                }
-
-                return Encoding.UTF8.GetString(buffer);
-            }
         }
 
         #region File Sharing p2p

@@ -15,7 +15,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using SQLite;
 
-using MahApps.Metro.SimpleChildWindow;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using Shared;
@@ -611,7 +610,7 @@ namespace ChatClient
             #region mobile
 
             Database_Total tmp_database_total = new Database_Total();
-            koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath);
+            koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false);
 
 
 
@@ -735,7 +734,7 @@ namespace ChatClient
             string tmp_password = "";
             string tmp_userid = "";
 
-            using (SQLite.SQLiteConnection conn = new SQLite.SQLiteConnection(Setting_variabel.dbPath))
+            using (SQLite.SQLiteConnection conn = new SQLite.SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 List<Database_Total.MasterPengguna> isi_ = conn.Query<Database_Total.MasterPengguna>(
                 "select UserID,Email,Password from MasterPengguna");

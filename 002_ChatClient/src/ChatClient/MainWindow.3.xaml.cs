@@ -9,15 +9,13 @@ using WelveTo;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using ChatClient.Model;
-using Database_Total;
+using static ChatClient.Database_Total;
 using System.IO;
-using ChatClient.Function;
 using System.Text;
 using System.Net.NetworkInformation;
 using SQLite;
 using System.Windows.Controls;
 using System.Net.Sockets;
-using Gehtsoft.PCRE;
 using System.Windows.Threading;
 using System.Timers;
 using Newtonsoft.Json;
@@ -26,7 +24,6 @@ using WelveTo.p2p;
 using WelveTo.Kolom;
 using System.Drawing.Imaging;
 using System.Windows.Controls.Primitives;
-using WelveTo.Udp;
 
 namespace ChatClient {
     /// <summary>

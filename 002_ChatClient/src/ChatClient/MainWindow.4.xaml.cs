@@ -19,7 +19,6 @@ namespace ChatClient
     public partial class MainWindow : MetroWindow
     {
         #region skip
-        private ObservableCollection<Model.Model_Teman> list_daftar_teman;
         public List<Model.Model_Public_Account> Ambil_TampilDaftarPublicAccount()
         {
             List<Model.Model_Public_Account> list_isi = new List<Model.Model_Public_Account>();
@@ -65,7 +64,7 @@ namespace ChatClient
 
                     var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_PublicAccount>>(hasil.ToString());
 
-                    foreach (Kolom.Kolom_PublicAccount item in deserialized)
+                    foreach (Kolom_PublicAccount item in deserialized)
                     {
                         Model.Model_Public_Account isi = new Model.Model_Public_Account();
                         isi.KodeAccount = item.KodeAccount;
@@ -154,7 +153,7 @@ namespace ChatClient
 
                     var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Grup>>(hasil.ToString());
 
-                    foreach (Kolom.Kolom_Grup item in deserialized)
+                    foreach (Kolom_Grup item in deserialized)
                     {
                         Model.Model_Grup isi = new Model.Model_Grup();
                         isi.KodeGrup = item.KodeGrup;
@@ -243,7 +242,7 @@ namespace ChatClient
                     
                     var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Teman>>(hasil.ToString());
 
-                    foreach (Kolom.Kolom_Teman item in deserialized)
+                    foreach (Kolom_Teman item in deserialized)
                     {
                         Model.Model_Teman isi = new Model.Model_Teman();
                         isi.UserID = item.UserID;
@@ -342,7 +341,7 @@ namespace ChatClient
                     Console.WriteLine("Pesan:" + hasil.ToString());
 
                     var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Teman>>(hasil.ToString());
-                    foreach (Kolom.Kolom_Teman item in deserialized)
+                    foreach (Kolom_Teman item in deserialized)
                     {
                         Model.Model_Teman isi = new Model.Model_Teman();
                         isi.UserID = item.UserID;
@@ -427,7 +426,7 @@ namespace ChatClient
                     Console.WriteLine("Pesan:" + hasil.ToString());
 
                     var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Teman>>(hasil.ToString());
-                    foreach (Kolom.Kolom_Teman item in deserialized)
+                    foreach (Kolom_Teman item in deserialized)
                     {
                         var x = (from z in list_daftar_teman where z.UserID == userid select z);
                         if (x != null)

@@ -14,22 +14,15 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using ChatClient.Model;
 using Shared;
-using ChatClient.GUI;
-using ChatClient.Converter;
 using System.Collections.ObjectModel;
 using WelveTo;
 using WelveTo.Kolom;
-using Database_Total;
+using static ChatClient.Database_Total;
 
 namespace ChatClient
 {
     public partial class MainWindow : MetroWindow
     {
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         public List<Model_Teman> Download_PenggunaByID(string userid)
         {
             List<Model_Teman> list_output = new List<Model_Teman>();
@@ -229,7 +222,7 @@ namespace ChatClient
 
             List<Model_Chat_Home> list_output = new List<Model_Chat_Home>();
             
-            using (SQLiteConnection conn = new SQLiteConnection(Setting_variabel.dbPath))
+            using (SQLiteConnection conn = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 String harus = "select * from (select case when h.KodeGrup is NULL or h.KodeGrup='' then (case when h.SourceID='" + Setting_variabel.UserID + "' or h.SourceID like '%" + Setting_variabel.UserID + "' then h.DestinationID  else (case when h.DestinationID like '%" + Setting_variabel.UserID + "' then h.SourceID else (case when h.SourceID=h.KodeCompany then h.DestinationID when h.DestinationID=h.KodeCompany then h.SourceID else 'jancok' end) end) end) else h.KodeGrup end as UserID, " +
                         " case when ((h.KodeCompany is NULL or h.KodeCompany='') and (h.KodeGrup is NULL or h.KodeGrup=''))" +
@@ -287,7 +280,7 @@ namespace ChatClient
                             {
                                 String nnn = uim.Groups[1].Value;
                                 String nama = "Someone";
-                                using (SQLiteConnection conn2 = new SQLiteConnection(Setting_variabel.dbPath))
+                                using (SQLiteConnection conn2 = new SQLiteConnection(Setting_variabel.dbPath, false))
                                 {
                                     List<MasterDaftarPengguna> list_model_company = conn2.Query<MasterDaftarPengguna>("select "
 
@@ -373,7 +366,7 @@ namespace ChatClient
     
     public void Ambil_Daftar_Chat_Home()
         {
-            using (SQLiteConnection conn = new SQLiteConnection(Setting_variabel.dbPath))
+            using (SQLiteConnection conn = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 String harus = "select (case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else h.SourceID end) as UserID, case when (select Nama from MasterTeman where UserID=(case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else  h.SourceID end)) is NULL" +
                    " then (case when (select Nama from MasterDaftarPengguna where UserID=(case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else  h.SourceID end)) is NULL " +

@@ -2,7 +2,6 @@ using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using SQLite;
 using Shared;
-using StreamLibrary;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -13,17 +12,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using WelveTo;
-using Database_Total;
+using static ChatClient.Database_Total;
 using ChatClient.Model;
 using System.Net.Sockets;
 using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Win32;
-using Handler_ChatClient;
 using System.Windows.Markup;
 using System.Net.NetworkInformation;
-using M2Mqtt;
-using MQTTConnection;
-using Shared.Helper;
 
 namespace ChatClient {
 	/// <summary>
@@ -118,7 +113,7 @@ namespace ChatClient {
 										// When the contact is not in the loaded list, the details
 										// are read from the local database instead. If no row
 										// matches, no window opens.
-										using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath)) {
+										using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath, false)) {
 											List<MasterDaftarPengguna> result2 = tht_database.Query<MasterDaftarPengguna>("select userid,nama,statusprofil,foto,gender from masterdaftarpengguna where userid=? ", model.UserID);
 											foreach (var bb in result2) {
 												try {
@@ -156,7 +151,7 @@ namespace ChatClient {
 
 									#region 0
 
-									using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath)) {
+									using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath, false)) {
 										List<MasterDaftarPengguna> result2 = tht_database.Query<MasterDaftarPengguna>("select userid,nama,statusprofil,foto,gender from masterdaftarpengguna where userid=? ", model.UserID);
 										foreach (var bb in result2) {
 											try {
@@ -210,7 +205,7 @@ namespace ChatClient {
 							// foto stays empty when the company has no PublicAccount row. When
 							// there are several rows, the last one wins.
 							string foto = "";
-							using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath)) {
+							using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath, false)) {
 								List<PublicAccount> result33 = tht_database.Query<PublicAccount>("select Foto from PublicAccount where KodeCompany=?", model.KodeCompany);								
 								foreach (var z in result33) {
 									try {
@@ -285,7 +280,7 @@ namespace ChatClient {
 					}
 					
 					string foto = "";
-					using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath)) {
+					using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath, false)) {
 						List<PublicAccount> hasil = tht_database.Query<PublicAccount>("select Foto from PublicAccount where KodeCompany=?", model.KodeCompany);
 						foreach (var z in hasil) {
 							try {
@@ -407,7 +402,7 @@ namespace ChatClient {
 
 							} else {
 
-								using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath)) {
+								using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath, false)) {
 									List<MasterGrup> result2 = tht_database.Query<MasterGrup>("select KodeGrup,NamaGrup,Deskripsi,Foto from MasterGrup where KodeGrup=? ", model.UserID);
 									foreach (var bb in result2) {
 										try {
@@ -445,7 +440,7 @@ namespace ChatClient {
 
 							#region 0
 
-							using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath)) {
+							using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath, false)) {
 								List<MasterGrup> result2 = tht_database.Query<MasterGrup>("select KodeGrup,NamaGrup,Deskripsi,Foto from MasterGrup where KodeGrup=? ", model.UserID);
 								foreach (var bb in result2) {
 									try {

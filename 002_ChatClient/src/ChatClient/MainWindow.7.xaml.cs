@@ -7,8 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Media.Animation;
 using System.Windows;
 using ChatClient.Model;
-using Database_Total;
-using JaltaLix.Support;
+using static ChatClient.Database_Total;
 using Hardcodet.Wpf.TaskbarNotification;
 using MahApps.Metro;
 using MahApps.Metro.Controls;
@@ -16,7 +15,6 @@ using MahApps.Metro.Controls.Dialogs;
 using SQLite;
 using WelveTo;
 using System.Windows.Interop;
-using MahApps.Metro.SimpleChildWindow;
 using System.Windows.Threading;
 
 

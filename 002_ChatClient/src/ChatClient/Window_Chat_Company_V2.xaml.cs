@@ -18,28 +18,22 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using SQLite;
 using ChatClient.Model;
-using ChatClient.URLChecker;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
-using Database_Total;
+using static ChatClient.Database_Total;
 using System.Net.NetworkInformation;
 using System.IO;
 using System.Diagnostics;
 using System.ComponentModel;
 using System.Text.RegularExpressions;
-using ChatClient.Control;
 using WelveTo;
-using WelveTo.Control;
 using System.Windows.Automation;
-using System.Windows.Automation.Provider;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 using System.Windows.Automation.Peers;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting.Lifetime;
-using WindowsInput.Native;
-using WindowsInput;
 using System.IO.Compression;
 using System.Windows.Documents;
 using Newtonsoft.Json;
@@ -220,7 +214,7 @@ namespace ChatClient
             
             string namarecv = "Someone";
 
-            using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath))
+            using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 List<MasterDaftarPengguna> nama = koneksi_sqlite.Query<MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=?", useridsource);
                 // The last matching row wins. With no rows the name stays "Someone".
@@ -239,7 +233,7 @@ namespace ChatClient
             }
 
             string namacomp = "Company";
-            using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath))
+            using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 List<PublicAccount> nama = koneksi_sqlite.Query<PublicAccount>("select NamaAccount,Foto from PublicAccount where KodeCompany=?", _KodeCompany ?? "");
                 // The last matching row wins. With no rows the name stays "Company".
@@ -471,7 +465,7 @@ namespace ChatClient
         /// </summary>
         private void Update_Pesan_IsRead()
         {
-            using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath))
+            using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 string query = "update HistoryChat set IsRead=1  where KodeChat like ? and KodeCompany=? and KodeGrup=? and SourceID not like ? and IsRead=0";
                 koneksi_sqlite.Execute(query, "%" + _UserIDTujuan + "/%", _KodeCompany ?? "", _KodeGrup ?? "", "%" + Setting_variabel.UserID);
@@ -545,7 +539,7 @@ namespace ChatClient
                             {
                                 idasal = match.Groups[1].Value;
                                 string namaacm = "Someone";
-                                using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath))
+                                using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false))
                                 {
                                     List<MasterDaftarPengguna> nama = koneksi_sqlite.Query<MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=?", idasal);
                                     foreach (var pp in nama)
@@ -575,7 +569,7 @@ namespace ChatClient
                                     idasal = match1.Groups[1].Value;
                                     //Ambil Nama User
                                     string namaacm = "Someone";
-                                    using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath))
+                                    using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false))
                                     {
                                         List<MasterDaftarPengguna> nama = koneksi_sqlite.Query<MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=?", idasal);
                                         foreach (var pp in nama)
@@ -655,7 +649,7 @@ namespace ChatClient
         #region Ambil Daftar Chat
         public async Task<List<IsiDaftarChat>> Ambil_Daftar_Chat()
         {
-            using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath))
+            using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
                 /**
                   * P=PENDING
@@ -748,7 +742,7 @@ namespace ChatClient
                 // If no user row matches, the name passed in by the caller is kept.
                 string namal = strnama;
 
-                using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath))
+                using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false))
                 {
                     List<MasterDaftarPengguna> nama = koneksi_sqlite.Query<MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=? ", usertmp);
                     foreach (var pp in nama)
@@ -846,7 +840,7 @@ namespace ChatClient
             {
                 usertmp = idasal;
                 string nama = "Someone";
-                using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath))
+                using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false))
                 {
                     List<MasterDaftarPengguna> namal = koneksi_sqlite.Query<MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=? ", usertmp);
                     foreach (var pp in namal)

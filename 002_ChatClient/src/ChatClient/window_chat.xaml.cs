@@ -1,9 +1,7 @@
 using ChatClient.Model;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
-using ModernColorPicker;
 using Shared;
-using Shared.Kelas;
 using SQLite;
 using System;
 using System.Collections.Generic;
@@ -35,7 +33,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using WelveTo;
-using WindowsPresentationFramework1;
 
 namespace ChatClient
 {

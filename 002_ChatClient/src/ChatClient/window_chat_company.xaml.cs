@@ -30,10 +30,10 @@ namespace ChatClient
         private string _Foto;
 
         public static readonly DependencyProperty MyTitleProperty =
-           DependencyProperty.Register("MyTitle2", typeof(string), typeof(MainWindow));
+           DependencyProperty.Register("MyTitle2", typeof(string), typeof(Window_Chat_Company));
 
         public static readonly DependencyProperty MyFotoProperty =
-          DependencyProperty.Register("MyFoto2", typeof(string), typeof(MainWindow));
+          DependencyProperty.Register("MyFoto2", typeof(string), typeof(Window_Chat_Company));
 
         /// <summary>
         /// Both a dependency property and a PropertyChanged source. The window is its own

@@ -1,5 +1,3 @@
-using ChatClient.Handler;
-using ChatClient.Support;
 
 namespace ChatClient.Model
 {

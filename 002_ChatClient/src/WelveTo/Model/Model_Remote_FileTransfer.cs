@@ -1,4 +1,3 @@
-using Organisasi.Property.Model.Utama;
 
 namespace WelveTo.Model
 {

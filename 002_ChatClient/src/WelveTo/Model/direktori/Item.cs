@@ -1,4 +1,3 @@
-using Organisasi.Property.Model.Utama;
 using Shared;
 using System.Collections.Generic;
 using WelveTo.p2p;

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace WelveTo
+{
+    public partial class App : Application
+    {
+    }
+}
