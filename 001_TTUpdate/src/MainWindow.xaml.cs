@@ -130,15 +130,15 @@ namespace TTUpdate
                 FileInfo fi1 = new FileInfo(from);
                 FileInfo fi2 = new FileInfo(to);
 
-                if (fi2.Exists)
-                {
-                    fi2.Delete();
-                }
-
                 if (fi1.Exists)
                 {
                     if (!IsFileLocked(from))
                     {
+                        if (fi2.Exists)
+                        {
+                            fi2.Delete();
+                        }
+
                         File.Move(from, to);
                     }
                 }
@@ -222,6 +222,12 @@ namespace TTUpdate
             Worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
             delegate(object o, RunWorkerCompletedEventArgs args)
             {
+                if (args.Error != null)
+                {
+                    MessageBox.Show("Could not extract the update: " + args.Error.Message);
+                    closeApp();
+                    return;
+                }
                 tabcontrol_utama.SelectedIndex = 2;
                 Console.WriteLine("Extract finished!");
                 KillWelveTo();
@@ -292,6 +298,13 @@ namespace TTUpdate
 
         void client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                MessageBox.Show("Could not download the update: " + e.Error.Message);
+                closeApp();
+                return;
+            }
+
             // download success
             tabcontrol_utama.SelectedIndex = 1;
 
