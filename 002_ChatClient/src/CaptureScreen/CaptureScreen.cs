@@ -77,6 +77,21 @@ namespace CaptureScreen
         public static extern IntPtr SelectObject(IntPtr hdc, IntPtr bmp);
     }
 
+    public class PlatformInvokeUSER32
+    {
+        [DllImport("user32.dll", EntryPoint = "GetDesktopWindow")]
+        public static extern IntPtr GetDesktopWindow();
+
+        [DllImport("user32.dll", EntryPoint = "GetDC")]
+        public static extern IntPtr GetDC(IntPtr hWnd);
+
+        [DllImport("user32.dll", EntryPoint = "GetSystemMetrics")]
+        public static extern int GetSystemMetrics(int nIndex);
+
+        [DllImport("user32.dll", EntryPoint = "ReleaseDC")]
+        public static extern IntPtr ReleaseDC(IntPtr hWnd, IntPtr hDc);
+    }
+
     /// <summary>
     /// Sequential layout keeps cx before cy, matching the Win32 SIZE structure.
     /// </summary>

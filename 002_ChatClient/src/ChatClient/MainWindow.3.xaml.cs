@@ -29,9 +29,22 @@ namespace ChatClient {
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : MetroWindow, IComponentConnector, IStyleConnector {
+    public partial class MainWindow : MetroWindow, IComponentConnector {
 
         public async void CekUserBRLOGIN(String usr, String pass, StreamWriter stream) {
+            String hasil = await CekUser(usr, pass);
+
+            AdaLoginLemparan_Listener_Feedback_Args args = new AdaLoginLemparan_Listener_Feedback_Args();
+            args.Feedback = hasil;
+            args.streamWriter = stream;
+            OnAdaLoginLemparan_Listener_Feedback(args);
+
+        }
+        /// <summary>
+        /// The sign-in check shared by the form and by CekUserBRLOGIN: "OK" signs in and loads the
+        /// lists, "NCOR" tells the user why it failed.
+        /// </summary>
+        public async Task<String> CekUser(String usr, String pass) {
             String hasil = "NCOR";
             ProgressDialogController controller = await DialogManager.ShowProgressAsync(this, "Please wait...", "Checking information", false, null);
             controller.SetIndeterminate();
@@ -65,12 +78,7 @@ namespace ChatClient {
                     this.ShowMessageAsync("Login failed", "Please check your internet connection");
                 }
             }
-
-            AdaLoginLemparan_Listener_Feedback_Args args = new AdaLoginLemparan_Listener_Feedback_Args();
-            args.Feedback = hasil;
-            args.streamWriter = stream;
-            OnAdaLoginLemparan_Listener_Feedback(args);
-
+            return hasil;
         }
         private void DeklarListenerLokal() {
             Setting_variabel.KoneksiListenerUtama = new Koneksi_client_listener_utama(10000, this);
@@ -457,13 +465,13 @@ namespace ChatClient {
             controller.SetIndeterminate();
 
             List<Model_Teman> list_teman = await AmbilTask_TampilDaftarTeman();
-            await Task.Factory.StartNew(() => CekYangBelumterdownloadProfil(list_teman));
+            await Task.Factory.StartNew(() => updateListTemanTeman(list_teman));
 
             List<Model_Grup> daftar_grup = await AmbilTask_TampilDaftarGrup();
-            await Task.Factory.StartNew(() => CekYangBelumterdownloadProfil_Grup(daftar_grup));
+            await Task.Factory.StartNew(() => updateListTemanGrup(daftar_grup));
 
             List<Model_Public_Account> daftar_public_account = await AmbilTask_TampilDaftarPublicAccount();
-            await Task.Factory.StartNew(() => CekYangBelumterdownloadProfil_Public_Account(daftar_public_account));
+            await Task.Factory.StartNew(() => new fw { ano = this, xxx = daftar_public_account }.isiDaftarPublicAccount());
 
             Application.Current.Dispatcher.Invoke(() => {
                 try {
@@ -474,7 +482,7 @@ namespace ChatClient {
                 catch (Exception) { }
             });
             List<Model_Chat_Home> daftar_chat_home = await AmbilTask_Ambil_Daftar_Chat_Home();
-            await Task.Factory.StartNew(() => CekYangBelumterdownloadProfil_ChatHome(daftar_chat_home));
+            await Task.Factory.StartNew(() => new fw { ano = this, xxxx = daftar_chat_home }.isiDaftarChatHome());
 
 
             await controller.CloseAsync();

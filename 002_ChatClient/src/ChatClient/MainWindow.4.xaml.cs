@@ -480,7 +480,7 @@ namespace ChatClient
             List<Model.Model_Teman> x = await AmbilTask_TampilDaftarTemanByID(userid);
             await Task.Factory.StartNew(() =>
             {
-
+                updateListTemanUserTeman(x, userid);
             });
 
             System.Windows.Application.Current.Dispatcher.Invoke(() =>

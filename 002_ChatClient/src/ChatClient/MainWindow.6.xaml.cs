@@ -24,7 +24,7 @@ namespace ChatClient {
 	/// <summary>
 	/// Interaction logic for MainWindow.xaml
 	/// </summary>
-	public partial class MainWindow : MetroWindow, IComponentConnector, IStyleConnector {
+	public partial class MainWindow : MetroWindow, IComponentConnector {
 		
 		private void list_daftar_chat_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
 			try {
