@@ -494,7 +494,9 @@ namespace ChatClient
                 }
                 catch (Exception x)
                 {
+                    // The image stays queued for the next send; the loop ends here.
                     System.Console.WriteLine(x.Message + " " + x.StackTrace);
+                    break;
                 }
 
 
@@ -1214,6 +1216,9 @@ namespace ChatClient
             if (sfd.ShowDialog() != true)
             {
                 ns.WriteByte(0); // Send permission denied
+                client.Close();
+                listener.Stop();
+                HapusUpNP(port);
                 return;
             }
 
@@ -1327,6 +1332,8 @@ namespace ChatClient
             if (permission[0] != 1)
             {
                 Console.WriteLine("Permission denied");
+                fileStream.Dispose();
+                client.Close();
                 return;
             }
 
@@ -1521,7 +1528,7 @@ namespace ChatClient
                                                         System.Text.RegularExpressions.Match pesanpaket3 = xx2.Match(idtujuan);
                                                         if (pesanpaket3.Success)
                                                         {
-                                                            if (!pesanpaket3.Groups[1].Equals(Setting_variabel.UserID))
+                                                            if (!pesanpaket3.Groups[1].Value.Equals(Setting_variabel.UserID))
                                                             {
                                                                 iduser = idtujuan;
                                                                 System.Console.WriteLine("iduser diganti:" + iduser);
@@ -1601,7 +1608,7 @@ namespace ChatClient
                                                 if (!kodeimg.Trim().Equals(""))
                                                 {
                                                     String cek = "http://" + Setting_variabel.SERVER_TT_IP + ":18083/" + kodeimg + ".jpg/800";
-                                                    EksekusiCommandSQLiteParam("update HistoryChat set KodeFile=? where KodeIMG=? ", kodeimg, kodeimg);
+                                                    EksekusiCommandSQLiteParam("update HistoryChat set KodeFile=?,PathFinal=? where KodeIMG=? ", kodeimg, cek, kodeimg);
                                                 }
 
                                                 AdaUpdateChatBaruArgs isi = new AdaUpdateChatBaruArgs();
@@ -1826,7 +1833,7 @@ namespace ChatClient
                                             {
                                                 kommand = null;
                                                 isipesan = "Someone want to share files to you. Do you want to accept this request?";
-                                                compos.Window.AddPaketFILE(kodepesan, idasal, idtujuan, isipesan, logtime, logtime, logtime, kode, "", "", "", "", null);
+                                                compos.Window.AddPaketFILE(kodepesan, idasal, idtujuan, isipesan, logtime, logtime, logtime, kode, "", "", "", "", "");
                                             }
                                             else
                                             {
@@ -1859,8 +1866,8 @@ namespace ChatClient
                                         System.Console.WriteLine("id user sama");
 
                                     }
-                                    //JIKA tipe DIRECT
-                                    if (jenis.Equals(Setting_variabel._DIRECT))
+                                    //JIKA tipe DIRECT, dan bukan paket sendiri
+                                    if (jenis.Equals(Setting_variabel._DIRECT) && !idasal.Equals(Setting_variabel.UserID))
                                     {
                                         int port = ambil_random_port(2000, 60000);
                                         //coba NAT dulu
@@ -2180,7 +2187,7 @@ namespace ChatClient
                             {
                                 try
                                 {
-                                    Regex y4 = new Regex(@"[\w\W\s]*<APROVRES>[\w\W\s]*<transid>([\w\W\s]*)</transid>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_dest>([\w\W\s]*)</id_dest>[\w\W\s]*<status>([\w\W\s]*)</status>[\w\W\s]*<email>([\w\W\s]*)</email>[\w\W\s]*<nama>([\w\W\s]*)</nama>[\w\W\s]*</APROVRES>[\w\W\s]*?");
+                                    Regex y4 = new Regex(@"[\w\W\s]*<APROVRES>[\w\W\s]*<transid>([\w\W\s]*)</transid>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_dest>([\w\W\s]*)</id_dest>[\w\W\s]*<status>([\w\W\s]*)</status>(?:[\w\W\s]*<email>([\w\W\s]*)</email>[\w\W\s]*<nama>([\w\W\s]*)</nama>)?[\w\W\s]*</APROVRES>[\w\W\s]*?");
                                     transid = y4.Match(pesan).Groups[1].Value;
                                     id_asal = y4.Match(pesan).Groups[2].Value;
                                     id_dest = y4.Match(pesan).Groups[3].Value;

@@ -835,6 +835,7 @@ namespace ChatClient
                     if (tmp_.Equals(""))
                     {
                         DialogManager.ShowMessageAsync(this, "Warning", "Could not retrieve default settings");
+                        Setting_variabel._IS_PROSES_LOGIN = false;
                     }
                     else
                     {
@@ -847,7 +848,7 @@ namespace ChatClient
 
         /// <summary>
         /// Serves sign-ins from other apps. _IS_PROSES_LOGIN lets only one sign-in run at a time,
-        /// and a second request while it is set gets only a warning. Dialogs and the async flow are
+        /// and a second request while it is set gets a warning and a FAILED reply. Dialogs and the async flow are
         /// marshalled to the UI thread because this runs on a listener thread.
         /// </summary>
         private void Login(string userlogin, string passlogin, StreamWriter stream)
@@ -866,6 +867,7 @@ namespace ChatClient
                         // The flag is reset inside the dispatched action, so it stays set until
                         // the UI thread has run this.
                         Setting_variabel._IS_PROSES_LOGIN = false;
+                        OnAdaLoginLemparan_Listener_Feedback(new AdaLoginLemparan_Listener_Feedback_Args { Feedback = "NCOR", streamWriter = stream });
                     }));
                 }
                 else
@@ -881,6 +883,7 @@ namespace ChatClient
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     DialogManager.ShowMessageAsync(this, "Warning", "Login process from another apps still in progress. Press \"OK\" and please wait");
+                    OnAdaLoginLemparan_Listener_Feedback(new AdaLoginLemparan_Listener_Feedback_Args { Feedback = "FAILED - Another sign in is still in proggress", streamWriter = stream });
                 }));
             }
         }
@@ -917,6 +920,8 @@ namespace ChatClient
                     if (tmp_.Equals(""))
                     {
                         DialogManager.ShowMessageAsync(this, "Warning", "Could not retrieve default settings");
+                        Setting_variabel._IS_PROSES_LOGIN = false;
+                        OnAdaLoginLemparan_Listener_Feedback(new AdaLoginLemparan_Listener_Feedback_Args { Feedback = "NCOR", streamWriter = stream });
                     }
                     else
                     {

@@ -442,13 +442,15 @@ namespace ChatClient {
             if (daftar_mywork.Count > 0) {
                 panel_mywork.Visibility = System.Windows.Visibility.Visible;
 
-                await Task.Factory.StartNew(() => {
+                Application.Current.Dispatcher.Invoke(() => {
                     panel_mywork.Children.Clear();
+                    list_daftar_mywork.Clear();
                     foreach (var item in daftar_mywork) {
                         mywork kartu = new mywork();
                         kartu.NamaCust = item.NamaCompany;
                         kartu.KodeCompany = item.KodeCompany;
                         panel_mywork.Children.Add(kartu);
+                        list_daftar_mywork.Add(item);
 
                     }
                 });

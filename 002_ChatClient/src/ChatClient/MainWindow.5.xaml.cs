@@ -121,7 +121,7 @@ namespace ChatClient
         public async void EKSEK_Download_PenggunaByID(string userid,string kodecom,string kodegrup,string namasebelum)
         {
             List<Model_Teman> list_daftar_teman = await AmbilTask_Download_PenggunaByID(userid);
-            await Task.Factory.StartNew(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 new_chat(tabcontrol_dalam, userid, userid + "_split_" + kodecom+"_split_"+kodegrup, userid,namasebelum,"", list_daftar_teman,true,kodecom,kodegrup, null);
 
@@ -372,8 +372,8 @@ namespace ChatClient
                    " then (case when (select Nama from MasterDaftarPengguna where UserID=(case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else  h.SourceID end)) is NULL " +
                    "  then 'Someone' else (select Nama from MasterDaftarPengguna where UserID=(case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else  h.SourceID end)) end) " +
                    "  else (select Nama from MasterTeman where UserID=(case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else  h.SourceID end))  end as Nama ," +
-                    " h.KodeChat,h.Pesan,h.SourceID,h.DestinationID, h.DeliveredTime, h.ReadTime ,h.CreateDate,h.Status,(case when h.KodeCompany is NULL then '' else h.KodeCompany end) as KodeCompany, (case when h.KodeGrup is NULL then '' else h.KodeGrup end) as KodeGrup from HistoryChat h"
-                    +" group by UserID,KodeCompany,KodeGrup order by  h.CreateDateText  desc";
+                    " h.KodeChat,h.Pesan,h.SourceID,h.DestinationID, h.DeliveredTime, h.ReadTime ,h.CreateDate,h.Status,(case when h.KodeCompany is NULL then '' else h.KodeCompany end) as KodeCompanyX, (case when h.KodeGrup is NULL then '' else h.KodeGrup end) as KodeGrupX from HistoryChat h"
+                    +" group by UserID,KodeCompanyX,KodeGrupX order by  h.CreateDateText  desc";
 
                 List<IsiDaftarChatHome> query_list = conn.Query<IsiDaftarChatHome>(harus);
                 foreach (var row_db in query_list)
@@ -426,6 +426,7 @@ namespace ChatClient
 
         private void menu_singout_Click(object sender, RoutedEventArgs e)
         {
+            Setting_variabel._IS_SIGNOUT = true;
             if (Setting_variabel.KoneksiUtama != null)
             {
                 Setting_variabel.KoneksiUtama.StopKoneksi();

@@ -30,7 +30,7 @@ namespace ChatClient {
 			try {
 				// When nothing is selected the cast yields null and reading Nama throws. The outer
 				// catch swallows that, so the double-click does nothing.
-				Model_Chat_Home model = (Model_Chat_Home)listview_tmp.SelectedItem;
+				Model_Chat_Home model = (Model_Chat_Home)list_daftar_chat.SelectedItem;
 				System.Console.WriteLine("klik " + model.Nama);
 				list_daftar_chat.SelectedItem = null;
 
@@ -577,7 +577,7 @@ namespace ChatClient {
 				try {
 					// Remote windows are closed before the chat windows. An exception ends only
 					// this loop.
-					for (int i = 0; i < list_window_remote.Count; i++) {
+					for (int i = list_window_remote.Count - 1; i >= 0; i--) {
 						list_window_remote[i].Close();
 					}
 				} catch (Exception) {
@@ -591,28 +591,28 @@ namespace ChatClient {
 					// Each chat list is closed inside its own try block, so a failure in one list
 					// does not stop the others. Closing a window runs its Closed handler, which
 					// removes that window from its list.
-					for (int i = 0; i < Setting_variabel.list_window_chat.Count; i++) {
+					for (int i = Setting_variabel.list_window_chat.Count - 1; i >= 0; i--) {
 						Setting_variabel.list_window_chat[i].Window.Close();
 					}
 				} catch (Exception) {
 
 				}
 				try {
-					for (int i = 0; i < Setting_variabel.list_window_chat_publicaccount.Count; i++) {
+					for (int i = Setting_variabel.list_window_chat_publicaccount.Count - 1; i >= 0; i--) {
 						Setting_variabel.list_window_chat_publicaccount[i].Window.Close();
 					}
 				} catch (Exception) {
 
 				}
 				try {
-					for (int i = 0; i < Setting_variabel.list_window_chat_publicaccount_V2.Count; i++) {
+					for (int i = Setting_variabel.list_window_chat_publicaccount_V2.Count - 1; i >= 0; i--) {
 						Setting_variabel.list_window_chat_publicaccount_V2[i].Window.Close();
 					}
 				} catch (Exception) {
 
 				}
 				try {
-					for (int i = 0; i < Setting_variabel.list_window_chat_grup.Count; i++) {
+					for (int i = Setting_variabel.list_window_chat_grup.Count - 1; i >= 0; i--) {
 						Setting_variabel.list_window_chat_grup[i].Window.Close();
 					}
 				} catch (Exception) {

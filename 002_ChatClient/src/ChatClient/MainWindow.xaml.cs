@@ -231,6 +231,14 @@ namespace ChatClient
             }
         }
 
+        /// <summary>
+        /// Users are searched, invited and friend requests sent, accepted or declined there.
+        /// </summary>
+        private void btn_addfriend_Click(object sender, RoutedEventArgs e)
+        {
+            new Window_AddFriend().Show();
+        }
+
         private Model_Chat_Home CariChatHome(string userid, string kodecompany, string kodegrup)
         {
             return list_daftar_chat_home.FirstOrDefault(z => z.UserID == userid && z.KodeCompany == (kodecompany ?? "") && z.KodeGrup == (kodegrup ?? ""));

@@ -52,11 +52,11 @@ namespace ChatClient
         String _KodeGrup;
         String _Foto;
         /// <summary>
-        /// Static, so one value is shared by every open instance of this window, and each
-        /// constructor overwrites it for all of them.
+        /// This window's own identity in the conversation, set in the constructor before the
+        /// history is read.
         /// </summary>
-        private static string _USERID = "";
-        private static string _USERIDSTAFF = "";
+        private string _USERID = "";
+        private string _USERIDSTAFF = "";
         long SIZE_ATTACH_FILE = 0;
         /// <summary>
         /// One row of the history query. Property names match the selected columns so sqlite-net
@@ -190,9 +190,6 @@ namespace ChatClient
             grid_flip.Opacity = 0;
             grid_flip.Visibility = System.Windows.Visibility.Hidden;
 
-            PanggilAmbilDaftarChat();
-            Update_Pesan_IsRead();
-
             string useridsource = _UserIDTujuan;
             try
             {
@@ -304,7 +301,9 @@ namespace ChatClient
 
                 }
             }
-          
+
+            PanggilAmbilDaftarChat();
+            Update_Pesan_IsRead();
         }
 
         #region Event Atur Settingan Pesan,ScreenShootan
@@ -1025,7 +1024,9 @@ namespace ChatClient
             {
                 if (!PATH_ATTACH_FILE.Equals(""))
                 {
-                    String kodeP2P = Setting_variabel.generate_kodeP2P(_USERID, _UserIDTujuan);
+                    // One code names the offer everywhere: the P2P queue entry, the image queue,
+                    // the chat row and the HistoryChat insert.
+                    String kodeP2P = Setting_variabel.generate_kodeImage(Setting_variabel.UserID);
                     String kodepesan = Setting_variabel.generate_kodepesan(_USERIDSTAFF + _USERID, _UserIDTujuan);
                     DateTime dt = DateTime.Now;
                     // This text form sorts in time order, and history loading orders by it.
@@ -1042,11 +1043,6 @@ namespace ChatClient
                     // A 3 MB file becomes 4 MB of text, and the queue entry keeps both.
                     byte[] attachbuffer = File.ReadAllBytes(PATH_ATTACH_FILE);
                     String strbyte64 = Convert.ToBase64String(attachbuffer, 0, attachbuffer.Length);
-                    // From here kodeP2P holds the image code from generate_kodeImage. The entry
-                    // already queued in list_antrian_P2P keeps the earlier code, while the image
-                    // queue, the chat row and the HistoryChat insert all use this one.
-                    kodeP2P = Setting_variabel.generate_kodeImage(Setting_variabel.UserID);
-
                     Model_Antrian_Gambar ant = new Model_Antrian_Gambar();
                     ant.BufferAsli = strbyte64;
                     ant.BufferByte = attachbuffer;
@@ -1055,7 +1051,11 @@ namespace ChatClient
                     ant.KodeIMG = kodeP2P;
                     ant.KodeGrup = _KodeGrup;
                     ant.KodeCompany = _KodeCompany;
-                    Setting_variabel.list_antrian_gambar.Add(ant);
+                    // Only images (modes 1 and 2) are uploaded; a plain file goes to the peer.
+                    if (ModeClickedBtn != 0)
+                    {
+                        Setting_variabel.list_antrian_gambar.Add(ant);
+                    }
 
                     String strsize = Setting_variabel.KoneksiUtama.SizeSuffix(SIZE_ATTACH_FILE);
                     // The mode comes from the button that last picked an attachment: 0 file, 1
@@ -1077,6 +1077,7 @@ namespace ChatClient
                         AddPaketFILE(kodepesan, _USERID, _UserIDTujuan, CAPTION_ATTACH_FILE + "\r\n" + strsize, dt, dt, dt, kodeP2P, CAPTION_ATTACH_FILE, EKSTENSI_ATTACH_FILE, PATH_ATTACH_FILE, "Waiting for response...", kodeP2P);
 
                         Setting_variabel.KoneksiUtama.EksekusiCommandSQLite("insert into HistoryChat(KodeChat,SourceID,DestinationID,Pesan,Status,DeliveredTime,ReadTime,CreateDate,KodeIMG,CreateDateText,KodeFILE,Caption,Ekstensi,Path,KodeCompany,KodeGrup,IsRead,Nama) select * from (select '" + EscapeSql(kodepesan) + "','" + EscapeSql(_USERID) + "','" + EscapeSql(_UserIDTujuan) + "','" + EscapeSql(CAPTION_ATTACH_FILE + "\r\n" + strsize) + "','P','" + dt + "','" + dt + "','" + dt + "','" + EscapeSql(kodeP2P) + "','" + senttime + "','" + EscapeSql(kodeP2P) + "','" + EscapeSql(CAPTION_ATTACH_FILE) + "','" + EscapeSql(EKSTENSI_ATTACH_FILE) + "','" + EscapeSql(PATH_ATTACH_FILE) + "','" + EscapeSql(_KodeCompany) + "','" + EscapeSql(_KodeGrup) + "',1,'" + EscapeSql(Setting_variabel.NamaPengguna) + "') as tmp  where not exists (select * from HistoryChat where KodeChat='" + EscapeSql(kodepesan) + "' )  ");
+                        Task.Run(() => Setting_variabel.KoneksiUtama.KirimPaketIMGP2P());
                     }
                     else if (ModeClickedBtn == 2)
                     {
@@ -1710,7 +1711,7 @@ namespace ChatClient
                 {
                     Console.WriteLine("nama file:" + saveFileDialog1.FileName);
 
-                    BitmapEncoder encoder = new PngBitmapEncoder();
+                    BitmapEncoder encoder = format.Equals(System.Drawing.Imaging.ImageFormat.Jpeg) ? new JpegBitmapEncoder() : format.Equals(System.Drawing.Imaging.ImageFormat.Bmp) ? (BitmapEncoder)new BmpBitmapEncoder() : new PngBitmapEncoder();
                     encoder.Frames.Add(BitmapFrame.Create((BitmapImage)((System.Windows.Controls.Image)cached_viewimg).Source));
 
                     using (var fileStream = new FileStream(saveFileDialog1.FileName, FileMode.Create))

@@ -732,7 +732,9 @@ namespace ChatClient
                 // KIRIM ATTACHFILE
                 if (PATH_ATTACH_FILE.Equals("") == false)
                 {
-                    string kodep2p = Setting_variabel.generate_kodeP2P(Setting_variabel.UserID, _UserIDTujuan);
+                    // One code names the offer everywhere: the P2P queue entry, the image queue,
+                    // the chat row, the request packet and the stored row.
+                    string kodep2p = Setting_variabel.generate_kodeImage(Setting_variabel.UserID);
                     string kodepesan = Setting_variabel.generate_kodepesan(Setting_variabel.UserID, _UserIDTujuan);
 
                    
@@ -753,11 +755,6 @@ namespace ChatClient
                     byte[] buffer = File.ReadAllBytes(PATH_ATTACH_FILE);
                     var qsoSerializedFolder = Convert.ToBase64String(buffer, 0, buffer.Length);
 
-                    // kodep2p is reassigned here. The P2P queue entry above keeps the first code,
-                    // while the image queue, the chat row, the request packet and the stored row
-                    // below all use this image code.
-                    kodep2p = Setting_variabel.generate_kodeImage(Setting_variabel.UserID);
-
                     Model_Antrian_Gambar itemFinal = new Model_Antrian_Gambar();
                     itemFinal.BufferAsli = qsoSerializedFolder;
                     itemFinal.BufferByte = buffer;
@@ -768,7 +765,11 @@ namespace ChatClient
                     itemFinal.KodeGrup = _KodeGrup;
                     itemFinal.KodeCompany = _KodeCompany;
 
-                    Setting_variabel.list_antrian_gambar.Add(itemFinal);
+                    // Only images (modes 1 and 2) are uploaded; a plain file goes to the peer.
+                    if (ModeClickedBtn != 0)
+                    {
+                        Setting_variabel.list_antrian_gambar.Add(itemFinal);
+                    }
 
                     string size_attach_file = Setting_variabel.KoneksiUtama.SizeSuffix(SIZE_ATTACH_FILE);
 
@@ -1561,9 +1562,9 @@ namespace ChatClient
                     Console.WriteLine("nama file:" + savefile.FileName);
 
                     //write the image
-                    BitmapEncoder encoder = new PngBitmapEncoder();
-                    // The cached image source must be a BitmapImage, or the cast throws. The file
-                    // is always written with the PNG encoder.
+                    // The encoder follows the chosen extension: JPEG, BMP, else PNG.
+                    BitmapEncoder encoder = format.Equals(System.Drawing.Imaging.ImageFormat.Jpeg) ? new JpegBitmapEncoder() : format.Equals(System.Drawing.Imaging.ImageFormat.Bmp) ? (BitmapEncoder)new BmpBitmapEncoder() : new PngBitmapEncoder();
+                    // The cached image source must be a BitmapImage, or the cast throws.
                     encoder.Frames.Add(BitmapFrame.Create((BitmapImage)cached_viewimg.Source));
                     using (var fileStream = new System.IO.FileStream(savefile.FileName, System.IO.FileMode.Create))
                     {
