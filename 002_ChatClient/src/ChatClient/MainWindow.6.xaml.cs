@@ -27,12 +27,25 @@ namespace ChatClient {
 	public partial class MainWindow : MetroWindow, IComponentConnector {
 		
 		private void list_daftar_chat_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
+			BukaChat((Model_Chat_Home)list_daftar_chat.SelectedItem);
+			list_daftar_chat.SelectedItem = null;
+		}
+
+		/// <summary>
+		/// A contact, public account or group opens its conversation whether or not the chat list
+		/// has an entry for it yet; the public accounts heading opens nothing.
+		/// </summary>
+		private void list_kontak_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
+			Model_Teman teman = list_kontak.SelectedItem as Model_Teman;
+			if (teman == null || teman.IsHeader) { return; }
+			BukaChat(new Model_Chat_Home { UserID = teman.UserID, Nama = teman.NamaTeman, KodeCompany = teman.KodeCompany, KodeGrup = teman.KodeGrup });
+		}
+
+		private void BukaChat(Model_Chat_Home model) {
 			try {
-				// When nothing is selected the cast yields null and reading Nama throws. The outer
+				// When nothing is selected the model is null and reading Nama throws. The outer
 				// catch swallows that, so the double-click does nothing.
-				Model_Chat_Home model = (Model_Chat_Home)list_daftar_chat.SelectedItem;
 				System.Console.WriteLine("klik " + model.Nama);
-				list_daftar_chat.SelectedItem = null;
 
 				// The conversation kind comes from comparing UserID with the two codes. If it
 				// differs from both, this is a private chat or an id containing "_split_". If it
