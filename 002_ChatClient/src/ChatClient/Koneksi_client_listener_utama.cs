@@ -420,7 +420,7 @@ namespace ChatClient
                                         }
                                         else
                                         {
-                                            KirimPaket(streamWriter, "<ACKBRLOGIN>FAILED - Another sign in is still in proggress</ACKBRLOGIN>");
+                                            KirimPaket(streamWriter, "<ACKBRLOGIN>FAILED - Another sign in is still in progress</ACKBRLOGIN>");
                                         }
 
 

@@ -883,7 +883,7 @@ namespace ChatClient
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     DialogManager.ShowMessageAsync(this, "Warning", "Login process from another apps still in progress. Press \"OK\" and please wait");
-                    OnAdaLoginLemparan_Listener_Feedback(new AdaLoginLemparan_Listener_Feedback_Args { Feedback = "FAILED - Another sign in is still in proggress", streamWriter = stream });
+                    OnAdaLoginLemparan_Listener_Feedback(new AdaLoginLemparan_Listener_Feedback_Args { Feedback = "FAILED - Another sign in is still in progress", streamWriter = stream });
                 }));
             }
         }

@@ -426,14 +426,7 @@ namespace ChatClient
 
         private void menu_singout_Click(object sender, RoutedEventArgs e)
         {
-            Setting_variabel._IS_SIGNOUT = true;
-            if (Setting_variabel.KoneksiUtama != null)
-            {
-                Setting_variabel.KoneksiUtama.StopKoneksi();
-            }
-
-            tabcontrol_utama.SelectedIndex = 0;
-            tabcontrol_dalam.SelectedIndex = 0;
+            EksekSignoutUdaDiputus();
         }
     }
 }

@@ -176,8 +176,8 @@ namespace ChatClient
         #region sign out and close
 
         /// <summary>
-        /// Signs out after the server or a local app ended the session. It may run on the MQTT or
-        /// the listener thread, so the window is changed through the dispatcher.
+        /// Signs out from the menu, or after the server or a local app ended the session. It may
+        /// run on the MQTT or the listener thread, so the window is changed through the dispatcher.
         /// </summary>
         public void EksekSignoutUdaDiputus()
         {
@@ -190,6 +190,10 @@ namespace ChatClient
             {
                 Setting_variabel.KoneksiUtama.StopKoneksi();
             }
+            // The saved session and the stored chats go too, so the next start shows the sign-in
+            // form and the next user of this machine sees none of them.
+            new Database_Total().HapusDB();
+            new Database_Total();
 
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
@@ -274,7 +278,7 @@ namespace ChatClient
                 chat.ReadTime = e.ReadTime;
                 chat.CreateDate = e.CreateDate;
                 chat.Status = e.Status;
-                if (e.SourceID != Setting_variabel.UserID)
+                if (e.Status != "P")
                 {
                     chat.JmlPesanBaru = chat.JmlPesanBaru + 1;
                     if (!IsActive)
