@@ -14,7 +14,7 @@ namespace TTUpdate
     {
         private const string NamaApp = "TTUpdate";
         private const string KeepAliveClient = "WelveTo";
-        private string url_file = "http://updates.example/download/welveto.rar";
+        private string url_file = "https://updates.example/download/welveto.rar";
         private string path_file = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "welveto.rar");
         private string path_exe = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "");
         
@@ -143,8 +143,10 @@ namespace TTUpdate
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Console.WriteLine(e.Message);
+                throw;
             }
         }
 
@@ -171,6 +173,10 @@ namespace TTUpdate
             {
                 Console.WriteLine("Install finished!");
                 HapusHasilExtractan();
+                if (args.Error != null)
+                {
+                    MessageBox.Show("Could not install the update: " + args.Error.Message);
+                }
                 tabcontrol_utama.SelectedIndex = 3;
 
                 if (System.IO.File.Exists(path_exe + @"\WelveTo.exe"))
@@ -244,7 +250,10 @@ namespace TTUpdate
             List<Process> processes = new List<Process>();
             processes.AddRange(Process.GetProcessesByName(KeepAliveClient));
             foreach (Process process in processes)
+            {
                 process.Kill();
+                process.WaitForExit();
+            }
         }
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
