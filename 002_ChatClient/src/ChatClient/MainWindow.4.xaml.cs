@@ -2,6 +2,7 @@ using MahApps.Metro.Controls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -255,16 +256,16 @@ namespace ChatClient
                         else
                             isi.Gender = "Male";
                         isi.IsOnline = item.IsOnline;
-                        isi.Latitude = double.Parse(item.StrLatitude);
-                        isi.Longitude = double.Parse(item.StrLongitude);
+                        isi.Latitude = double.Parse(item.StrLatitude ?? "0", CultureInfo.InvariantCulture);
+                        isi.Longitude = double.Parse(item.StrLongitude ?? "0", CultureInfo.InvariantCulture);
                         isi.Alamat = item.Alamat;
 
                         list_isi.Add(isi);
-                        EksekusiCommandSQLite("insert into MasterTeman (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + SqlText(isi.UserID) + "','" + SqlText(isi.Email) + "','" + SqlText(isi.NamaTeman) + "','" + SqlText(isi.StatusProfil) + "','" + SqlText(isi.Foto) + "','" + SqlText(isi.Gender) + "','" + SqlText(isi.Alamat) + "'," + isi.Latitude + "," + isi.Longitude + ") as tmp  where not exists (select * from MasterTeman where UserID='" + SqlText(isi.UserID) + "' )  ");
-                        EksekusiCommandSQLite("update MasterTeman set Nama='" + SqlText(isi.NamaTeman) + "',StatusProfil='" + SqlText(isi.StatusProfil) + "',Foto='" + SqlText(isi.Foto) + "',Gender='" + SqlText(isi.Gender) + "',Alamat='" + SqlText(isi.Alamat) + "',Latitude=" + isi.Latitude + ",Longitude=" + isi.Longitude + "  where UserID='" + SqlText(isi.UserID) + "' ");
+                        EksekusiCommandSQLite("insert into MasterTeman (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + SqlText(isi.UserID) + "','" + SqlText(isi.Email) + "','" + SqlText(isi.NamaTeman) + "','" + SqlText(isi.StatusProfil) + "','" + SqlText(isi.Foto) + "','" + SqlText(isi.Gender) + "','" + SqlText(isi.Alamat) + "'," + isi.Latitude.ToString(CultureInfo.InvariantCulture) + "," + isi.Longitude.ToString(CultureInfo.InvariantCulture) + ") as tmp  where not exists (select * from MasterTeman where UserID='" + SqlText(isi.UserID) + "' )  ");
+                        EksekusiCommandSQLite("update MasterTeman set Nama='" + SqlText(isi.NamaTeman) + "',StatusProfil='" + SqlText(isi.StatusProfil) + "',Foto='" + SqlText(isi.Foto) + "',Gender='" + SqlText(isi.Gender) + "',Alamat='" + SqlText(isi.Alamat) + "',Latitude=" + isi.Latitude.ToString(CultureInfo.InvariantCulture) + ",Longitude=" + isi.Longitude.ToString(CultureInfo.InvariantCulture) + "  where UserID='" + SqlText(isi.UserID) + "' ");
 
-                        EksekusiCommandSQLite("insert into MasterDaftarPengguna (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + SqlText(isi.UserID) + "','" + SqlText(isi.Email) + "','" + SqlText(isi.NamaTeman) + "','" + SqlText(isi.StatusProfil) + "','" + SqlText(isi.Foto) + "','" + SqlText(isi.Gender) + "','" + SqlText(isi.Alamat) + "'," + isi.Latitude + "," + isi.Longitude + ") as tmp  where not exists (select * from MasterDaftarPengguna where UserID='" + SqlText(isi.UserID) + "' )  ");
-                        EksekusiCommandSQLite("update MasterDaftarPengguna set Nama='" + SqlText(isi.NamaTeman) + "',StatusProfil='" + SqlText(isi.StatusProfil) + "',Foto='" + SqlText(isi.Foto) + "',Gender='" + SqlText(isi.Gender) + "',Alamat='" + SqlText(isi.Alamat) + "',Latitude=" + isi.Latitude + ",Longitude=" + isi.Longitude + "  where UserID='" + SqlText(isi.UserID) + "' ");
+                        EksekusiCommandSQLite("insert into MasterDaftarPengguna (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + SqlText(isi.UserID) + "','" + SqlText(isi.Email) + "','" + SqlText(isi.NamaTeman) + "','" + SqlText(isi.StatusProfil) + "','" + SqlText(isi.Foto) + "','" + SqlText(isi.Gender) + "','" + SqlText(isi.Alamat) + "'," + isi.Latitude.ToString(CultureInfo.InvariantCulture) + "," + isi.Longitude.ToString(CultureInfo.InvariantCulture) + ") as tmp  where not exists (select * from MasterDaftarPengguna where UserID='" + SqlText(isi.UserID) + "' )  ");
+                        EksekusiCommandSQLite("update MasterDaftarPengguna set Nama='" + SqlText(isi.NamaTeman) + "',StatusProfil='" + SqlText(isi.StatusProfil) + "',Foto='" + SqlText(isi.Foto) + "',Gender='" + SqlText(isi.Gender) + "',Alamat='" + SqlText(isi.Alamat) + "',Latitude=" + isi.Latitude.ToString(CultureInfo.InvariantCulture) + ",Longitude=" + isi.Longitude.ToString(CultureInfo.InvariantCulture) + "  where UserID='" + SqlText(isi.UserID) + "' ");
                     }
                     dataStreamResponse.Close();
                     response.Close();
@@ -354,16 +355,16 @@ namespace ChatClient
                         else
                             isi.Gender = "Male";
                         isi.IsOnline = item.IsOnline;
-                        isi.Latitude = double.Parse(item.StrLatitude);
-                        isi.Longitude = double.Parse(item.StrLongitude);
+                        isi.Latitude = double.Parse(item.StrLatitude ?? "0", CultureInfo.InvariantCulture);
+                        isi.Longitude = double.Parse(item.StrLongitude ?? "0", CultureInfo.InvariantCulture);
                         isi.Alamat = item.Alamat;
                         isi.TipeAkun = "FRIEND";
                         isi.KodeCompany = "";
                         isi.KodeGrup = "";
 
                         list_daftar_teman.Add(isi);
-                        EksekusiCommandSQLite("insert into MasterTeman (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + SqlText(isi.UserID) + "','" + SqlText(isi.Email) + "','" + SqlText(isi.NamaTeman) + "','" + SqlText(isi.StatusProfil) + "','" + SqlText(isi.Foto) + "','" + SqlText(isi.Gender) + "','" + SqlText(isi.Alamat) + "'," + isi.Latitude + "," + isi.Longitude + ") as tmp  where not exists (select * from MasterTeman where UserID='" + SqlText(isi.UserID) + "' )  ");
-                        EksekusiCommandSQLite("update MasterTeman set Nama='" + SqlText(isi.NamaTeman) + "',StatusProfil='" + SqlText(isi.StatusProfil) + "',Foto='" + SqlText(isi.Foto) + "',Gender='" + SqlText(isi.Gender) + "',Alamat='" + SqlText(isi.Alamat) + "',Latitude=" + isi.Latitude + ",Longitude=" + isi.Longitude + "  where UserID='" + SqlText(isi.UserID) + "' ");
+                        EksekusiCommandSQLite("insert into MasterTeman (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + SqlText(isi.UserID) + "','" + SqlText(isi.Email) + "','" + SqlText(isi.NamaTeman) + "','" + SqlText(isi.StatusProfil) + "','" + SqlText(isi.Foto) + "','" + SqlText(isi.Gender) + "','" + SqlText(isi.Alamat) + "'," + isi.Latitude.ToString(CultureInfo.InvariantCulture) + "," + isi.Longitude.ToString(CultureInfo.InvariantCulture) + ") as tmp  where not exists (select * from MasterTeman where UserID='" + SqlText(isi.UserID) + "' )  ");
+                        EksekusiCommandSQLite("update MasterTeman set Nama='" + SqlText(isi.NamaTeman) + "',StatusProfil='" + SqlText(isi.StatusProfil) + "',Foto='" + SqlText(isi.Foto) + "',Gender='" + SqlText(isi.Gender) + "',Alamat='" + SqlText(isi.Alamat) + "',Latitude=" + isi.Latitude.ToString(CultureInfo.InvariantCulture) + ",Longitude=" + isi.Longitude.ToString(CultureInfo.InvariantCulture) + "  where UserID='" + SqlText(isi.UserID) + "' ");
                     }
 
                     dataStreamResponse.Close();
@@ -443,16 +444,16 @@ namespace ChatClient
                                 else
                                     isi.Gender = "Male";
                                 isi.IsOnline = item.IsOnline;
-                                isi.Latitude = double.Parse(item.StrLatitude);
-                                isi.Longitude = double.Parse(item.StrLongitude);
+                                isi.Latitude = double.Parse(item.StrLatitude ?? "0", CultureInfo.InvariantCulture);
+                                isi.Longitude = double.Parse(item.StrLongitude ?? "0", CultureInfo.InvariantCulture);
                                 isi.Alamat = item.Alamat;
 
                                 list_isi_x.Add(isi);
-                                EksekusiCommandSQLite("insert into MasterTeman (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + SqlText(isi.UserID) + "','" + SqlText(isi.Email) + "','" + SqlText(isi.NamaTeman) + "','" + SqlText(isi.StatusProfil) + "','" + SqlText(isi.Foto) + "','" + SqlText(isi.Gender) + "','" + SqlText(isi.Alamat) + "'," + isi.Latitude + "," + isi.Longitude + ") as tmp  where not exists (select * from MasterTeman where UserID='" + SqlText(isi.UserID) + "' )  ");
-                                EksekusiCommandSQLite("update MasterTeman set Nama='" + SqlText(isi.NamaTeman) + "',StatusProfil='" + SqlText(isi.StatusProfil) + "',Foto='" + SqlText(isi.Foto) + "',Gender='" + SqlText(isi.Gender) + "',Alamat='" + SqlText(isi.Alamat) + "',Latitude=" + isi.Latitude + ",Longitude=" + isi.Longitude + "  where UserID='" + SqlText(isi.UserID) + "' ");
+                                EksekusiCommandSQLite("insert into MasterTeman (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + SqlText(isi.UserID) + "','" + SqlText(isi.Email) + "','" + SqlText(isi.NamaTeman) + "','" + SqlText(isi.StatusProfil) + "','" + SqlText(isi.Foto) + "','" + SqlText(isi.Gender) + "','" + SqlText(isi.Alamat) + "'," + isi.Latitude.ToString(CultureInfo.InvariantCulture) + "," + isi.Longitude.ToString(CultureInfo.InvariantCulture) + ") as tmp  where not exists (select * from MasterTeman where UserID='" + SqlText(isi.UserID) + "' )  ");
+                                EksekusiCommandSQLite("update MasterTeman set Nama='" + SqlText(isi.NamaTeman) + "',StatusProfil='" + SqlText(isi.StatusProfil) + "',Foto='" + SqlText(isi.Foto) + "',Gender='" + SqlText(isi.Gender) + "',Alamat='" + SqlText(isi.Alamat) + "',Latitude=" + isi.Latitude.ToString(CultureInfo.InvariantCulture) + ",Longitude=" + isi.Longitude.ToString(CultureInfo.InvariantCulture) + "  where UserID='" + SqlText(isi.UserID) + "' ");
 
-                                EksekusiCommandSQLite("insert into MasterDaftarPengguna (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + SqlText(isi.UserID) + "','" + SqlText(isi.Email) + "','" + SqlText(isi.NamaTeman) + "','" + SqlText(isi.StatusProfil) + "','" + SqlText(isi.Foto) + "','" + SqlText(isi.Gender) + "','" + SqlText(isi.Alamat) + "'," + isi.Latitude + "," + isi.Longitude + ") as tmp  where not exists (select * from MasterDaftarPengguna where UserID='" + SqlText(isi.UserID) + "' )  ");
-                                EksekusiCommandSQLite("update MasterDaftarPengguna set Nama='" + SqlText(isi.NamaTeman) + "',StatusProfil='" + SqlText(isi.StatusProfil) + "',Foto='" + SqlText(isi.Foto) + "',Gender='" + SqlText(isi.Gender) + "',Alamat='" + SqlText(isi.Alamat) + "',Latitude=" + isi.Latitude + ",Longitude=" + isi.Longitude + "  where UserID='" + SqlText(isi.UserID) + "' ");
+                                EksekusiCommandSQLite("insert into MasterDaftarPengguna (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + SqlText(isi.UserID) + "','" + SqlText(isi.Email) + "','" + SqlText(isi.NamaTeman) + "','" + SqlText(isi.StatusProfil) + "','" + SqlText(isi.Foto) + "','" + SqlText(isi.Gender) + "','" + SqlText(isi.Alamat) + "'," + isi.Latitude.ToString(CultureInfo.InvariantCulture) + "," + isi.Longitude.ToString(CultureInfo.InvariantCulture) + ") as tmp  where not exists (select * from MasterDaftarPengguna where UserID='" + SqlText(isi.UserID) + "' )  ");
+                                EksekusiCommandSQLite("update MasterDaftarPengguna set Nama='" + SqlText(isi.NamaTeman) + "',StatusProfil='" + SqlText(isi.StatusProfil) + "',Foto='" + SqlText(isi.Foto) + "',Gender='" + SqlText(isi.Gender) + "',Alamat='" + SqlText(isi.Alamat) + "',Latitude=" + isi.Latitude.ToString(CultureInfo.InvariantCulture) + ",Longitude=" + isi.Longitude.ToString(CultureInfo.InvariantCulture) + "  where UserID='" + SqlText(isi.UserID) + "' ");
 
                             }
                         }

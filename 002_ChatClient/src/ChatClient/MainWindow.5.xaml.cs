@@ -2,6 +2,7 @@ using MahApps.Metro.Controls;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -89,16 +90,16 @@ namespace ChatClient
                         }
 
                         sel.IsOnline = kol.IsOnline;
-                        sel.Latitude = Double.Parse(kol.StrLatitude);
-                        sel.Longitude = Double.Parse(kol.StrLongitude);
+                        sel.Latitude = Double.Parse(kol.StrLatitude ?? "0", CultureInfo.InvariantCulture);
+                        sel.Longitude = Double.Parse(kol.StrLongitude ?? "0", CultureInfo.InvariantCulture);
                         sel.Alamat = kol.Alamat;
 
                         Console.WriteLine("DOWNLOAD >>>> " + sel.NamaTeman + " - " + sel.UserID);
 
                         list_output.Add(sel);
 
-                        EksekusiCommandSQLite("insert into MasterDaftarPengguna (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + EscapeSqlLiteral(sel.UserID) + "','" + EscapeSqlLiteral(sel.Email) + "','" + EscapeSqlLiteral(sel.NamaTeman) + "','" + EscapeSqlLiteral(sel.StatusProfil) + "','" + EscapeSqlLiteral(sel.Foto) + "','" + sel.Gender + "','" + EscapeSqlLiteral(sel.Alamat) + "'," + sel.Latitude + "," + sel.Longitude + ") as tmp  where not exists (select * from MasterDaftarPengguna where UserID='" + EscapeSqlLiteral(sel.UserID) + "' )  ");
-                        EksekusiCommandSQLite("update MasterDaftarPengguna set Nama='" + EscapeSqlLiteral(sel.NamaTeman) + "',StatusProfil='" + EscapeSqlLiteral(sel.StatusProfil) + "',Foto='" + EscapeSqlLiteral(sel.Foto) + "',Gender='" + sel.Gender + "',Alamat='" + EscapeSqlLiteral(sel.Alamat) + "',Latitude=" + sel.Latitude + ",Longitude=" + sel.Longitude + "  where UserID='" + EscapeSqlLiteral(sel.UserID) + "' ");
+                        EksekusiCommandSQLite("insert into MasterDaftarPengguna (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + EscapeSqlLiteral(sel.UserID) + "','" + EscapeSqlLiteral(sel.Email) + "','" + EscapeSqlLiteral(sel.NamaTeman) + "','" + EscapeSqlLiteral(sel.StatusProfil) + "','" + EscapeSqlLiteral(sel.Foto) + "','" + sel.Gender + "','" + EscapeSqlLiteral(sel.Alamat) + "'," + sel.Latitude.ToString(CultureInfo.InvariantCulture) + "," + sel.Longitude.ToString(CultureInfo.InvariantCulture) + ") as tmp  where not exists (select * from MasterDaftarPengguna where UserID='" + EscapeSqlLiteral(sel.UserID) + "' )  ");
+                        EksekusiCommandSQLite("update MasterDaftarPengguna set Nama='" + EscapeSqlLiteral(sel.NamaTeman) + "',StatusProfil='" + EscapeSqlLiteral(sel.StatusProfil) + "',Foto='" + EscapeSqlLiteral(sel.Foto) + "',Gender='" + sel.Gender + "',Alamat='" + EscapeSqlLiteral(sel.Alamat) + "',Latitude=" + sel.Latitude.ToString(CultureInfo.InvariantCulture) + ",Longitude=" + sel.Longitude.ToString(CultureInfo.InvariantCulture) + "  where UserID='" + EscapeSqlLiteral(sel.UserID) + "' ");
                     }
                     dataStream.Close();
                     webResponse.Close();
@@ -193,16 +194,16 @@ namespace ChatClient
                                 }
 
                                 sel.IsOnline = kol.IsOnline;
-                                sel.Latitude = Double.Parse(kol.StrLatitude);
-                                sel.Longitude = Double.Parse(kol.StrLongitude);
+                                sel.Latitude = Double.Parse(kol.StrLatitude ?? "0", CultureInfo.InvariantCulture);
+                                sel.Longitude = Double.Parse(kol.StrLongitude ?? "0", CultureInfo.InvariantCulture);
                                 sel.Alamat = kol.Alamat;
                                 sel.TipeAkun = "FRIEND";
                                 sel.KodeCompany = "";
                                 sel.KodeGrup = "";
 
                                 list_daftar_teman.Add(sel);
-                                EksekusiCommandSQLite("insert into MasterTeman (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + EscapeSqlLiteral(sel.UserID) + "','" + EscapeSqlLiteral(sel.Email) + "','" + EscapeSqlLiteral(sel.NamaTeman) + "','" + EscapeSqlLiteral(sel.StatusProfil) + "','" + EscapeSqlLiteral(sel.Foto) + "','" + sel.Gender + "','" + EscapeSqlLiteral(sel.Alamat) + "'," + sel.Latitude + "," + sel.Longitude + ") as tmp  where not exists (select * from MasterTeman where UserID='" + EscapeSqlLiteral(sel.UserID) + "' )  ");
-                                EksekusiCommandSQLite("update MasterTeman set Nama='" + EscapeSqlLiteral(sel.NamaTeman) + "',StatusProfil='" + EscapeSqlLiteral(sel.StatusProfil) + "',Foto='" + EscapeSqlLiteral(sel.Foto) + "',Gender='" + sel.Gender + "',Alamat='" + EscapeSqlLiteral(sel.Alamat) + "',Latitude=" + sel.Latitude + ",Longitude=" + sel.Longitude + "  where UserID='" + EscapeSqlLiteral(sel.UserID) + "' ");
+                                EksekusiCommandSQLite("insert into MasterTeman (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + EscapeSqlLiteral(sel.UserID) + "','" + EscapeSqlLiteral(sel.Email) + "','" + EscapeSqlLiteral(sel.NamaTeman) + "','" + EscapeSqlLiteral(sel.StatusProfil) + "','" + EscapeSqlLiteral(sel.Foto) + "','" + sel.Gender + "','" + EscapeSqlLiteral(sel.Alamat) + "'," + sel.Latitude.ToString(CultureInfo.InvariantCulture) + "," + sel.Longitude.ToString(CultureInfo.InvariantCulture) + ") as tmp  where not exists (select * from MasterTeman where UserID='" + EscapeSqlLiteral(sel.UserID) + "' )  ");
+                                EksekusiCommandSQLite("update MasterTeman set Nama='" + EscapeSqlLiteral(sel.NamaTeman) + "',StatusProfil='" + EscapeSqlLiteral(sel.StatusProfil) + "',Foto='" + EscapeSqlLiteral(sel.Foto) + "',Gender='" + sel.Gender + "',Alamat='" + EscapeSqlLiteral(sel.Alamat) + "',Latitude=" + sel.Latitude.ToString(CultureInfo.InvariantCulture) + ",Longitude=" + sel.Longitude.ToString(CultureInfo.InvariantCulture) + "  where UserID='" + EscapeSqlLiteral(sel.UserID) + "' ");
                             }
                         }
                     }
