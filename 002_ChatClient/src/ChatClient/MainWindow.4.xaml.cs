@@ -429,7 +429,7 @@ namespace ChatClient
                     var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Teman>>(hasil.ToString());
                     foreach (Kolom_Teman item in deserialized)
                     {
-                        var x = (from z in list_daftar_teman where z.UserID == userid select z);
+                        var x = System.Windows.Application.Current.Dispatcher.Invoke(() => (from z in list_daftar_teman where z.UserID == userid select z).ToList());
                         if (x != null)
                         {
                             if (x.ToList().Count == 0) {

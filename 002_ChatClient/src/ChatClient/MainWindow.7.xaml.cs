@@ -40,7 +40,7 @@ namespace ChatClient
                 // that appears twice in xxx passes the check both times and gets two entries.
                 foreach (var sss in xxx)
                 {
-                    var aa = ano.list_daftar_teman.Where(z => z.UserID == sss.KodeCompany);
+                    var aa = Application.Current.Dispatcher.Invoke(() => ano.list_daftar_teman.Where(z => z.UserID == sss.KodeCompany).ToList());
 
                     if (aa != null)
                     {
@@ -215,9 +215,9 @@ namespace ChatClient
             {
                 foreach (var s in x)
                 {
-                    // The collection is read from a worker thread here while adds are still queued
-                    // on the dispatcher, so a code that appears twice in x can be added twice.
-                    var aa = list_daftar_teman.Where(z => z.UserID == s.KodeCompany);
+                    // The collection is read on the UI thread, ahead of the adds still queued there,
+                    // so a code that appears twice in x can be added twice.
+                    var aa = Application.Current.Dispatcher.Invoke(() => list_daftar_teman.Where(z => z.UserID == s.KodeCompany).ToList());
 
                     if (aa != null)
                     {
@@ -263,7 +263,7 @@ namespace ChatClient
             {
                 foreach (var s in x)
                 {
-                    var aa = list_daftar_teman.Where(z => z.UserID == s.UserID);
+                    var aa = Application.Current.Dispatcher.Invoke(() => list_daftar_teman.Where(z => z.UserID == s.UserID).ToList());
 
                     if (aa != null)
                     {
@@ -308,7 +308,7 @@ namespace ChatClient
             {
                 foreach (var s in x)
                 {
-                    var aa = list_daftar_teman.Where(z => z.UserID == s.KodeGrup);
+                    var aa = Application.Current.Dispatcher.Invoke(() => list_daftar_teman.Where(z => z.UserID == s.KodeGrup).ToList());
 
                     if (aa != null)
                     {
@@ -353,7 +353,7 @@ namespace ChatClient
             {
                 foreach (var s in x)
                 {
-                    var aa = list_daftar_teman.Where(z => z.UserID == userid);
+                    var aa = Application.Current.Dispatcher.Invoke(() => list_daftar_teman.Where(z => z.UserID == userid).ToList());
 
                     if (aa != null)
                     {
@@ -400,7 +400,7 @@ namespace ChatClient
             {
                 foreach (var s in x)
                 {
-                    var query_search_userid = list_daftar_chat_home.Where(z => z.UserID == userid && z.KodeCompany == kodecom && z.KodeGrup == kodegrup);
+                    var query_search_userid = Application.Current.Dispatcher.Invoke(() => list_daftar_chat_home.Where(z => z.UserID == userid && z.KodeCompany == kodecom && z.KodeGrup == kodegrup).ToList());
                     if (query_search_userid != null)
                     {
                         if (query_search_userid.ToList().Count > 0)
