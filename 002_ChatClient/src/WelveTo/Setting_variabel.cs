@@ -153,7 +153,7 @@ namespace WelveTo
 
             csDecrypt.Read(fromEncrypt, 0, fromEncrypt.Length);
 
-            return System.Text.Encoding.ASCII.GetString(fromEncrypt);
+            return System.Text.Encoding.UTF8.GetString(fromEncrypt).TrimEnd('\0');
         }
 
         public static string EncryptRJ256(string prm_text_to_encrypt)
@@ -174,7 +174,7 @@ namespace WelveTo
             MemoryStream msEncrypt = new MemoryStream();
             CryptoStream csEncrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write);
 
-            byte[] toEncrypt = System.Text.Encoding.ASCII.GetBytes(sToEncrypt);
+            byte[] toEncrypt = System.Text.Encoding.UTF8.GetBytes(sToEncrypt);
 
             csEncrypt.Write(toEncrypt, 0, toEncrypt.Length);
             csEncrypt.FlushFinalBlock();
