@@ -269,7 +269,7 @@ namespace WelveTo
             if (span.Days > 365)
             {
                 int years = (span.Days / 365);
-                if (span.Days % 365 != 0)
+                if (span.Days % 365 >= 183)
                     years += 1;
                 return String.Format("about {0} {1} ago",
                 years, years == 1 ? "year" : "years");
@@ -277,7 +277,7 @@ namespace WelveTo
             if (span.Days > 30)
             {
                 int months = (span.Days / 30);
-                if (span.Days % 30 != 0)
+                if (span.Days % 30 >= 15)
                     months += 1;
                 return String.Format("about {0} {1} ago",
                 months, months == 1 ? "month" : "months");
