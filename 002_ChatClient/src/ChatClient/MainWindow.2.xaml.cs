@@ -742,7 +742,7 @@ namespace ChatClient
                 {
                     tmp_userid = a.UserID;
                     tmp_email = a.Email;
-                    tmp_password = a.Password;
+                    tmp_password = Setting_variabel.BukaPassword(a.Password);
 
                 }
 

@@ -369,13 +369,37 @@ namespace WelveTo
             }
         }
 
+        /// <summary>
+        /// A password kept on this machine is readable only by the same Windows user (DPAPI).
+        /// </summary>
+        public static string LindungiPassword(string pass)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(pass), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// Reads back a password kept by LindungiPassword. One saved in plain text before is
+        /// returned as it is, and is kept protected the next time it is saved.
+        /// </summary>
+        public static string BukaPassword(string simpanan)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(simpanan), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return simpanan;
+            }
+        }
+
         public static void simpanDATAuserx(string user, string pass, string kodeunik)
         {
             string docPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
             string tulis = Path.Combine(docPath, "userx.txt");
 
-            File.WriteAllText(tulis, user + "<ttx#$%>" + pass + "<ttx#$%>" + kodeunik);
+            File.WriteAllText(tulis, user + "<ttx#$%>" + LindungiPassword(pass) + "<ttx#$%>" + kodeunik);
         }
 
         public static void hapusDATAuserx()
@@ -400,7 +424,7 @@ namespace WelveTo
                 if (pecah.Length == 3)
                 {
                     userlogin = pecah[0];
-                    passlogin = pecah[1];
+                    passlogin = BukaPassword(pecah[1]);
                 }
             }
             else
