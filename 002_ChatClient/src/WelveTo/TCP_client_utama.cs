@@ -374,141 +374,144 @@ namespace WelveTo
         private void ListenerUtama()
         {
             Boolean tst = false;
-            try
+            do
             {
-                this.socketForServer = new TcpClient(this.SERVERIP, this.SERVERPORT);
-                tst = true;
-                Console.WriteLine(">>> " + this.SERVERPORT);
-                if (this.SERVERPORT != 30000)
-                {
-                    //jika sesi telah dialihkan maka kembalikan port ke semula
-                    this.SERVERPORT = 30000;
-                }
-            }
-            catch
-            {
-                Console.WriteLine("Gagal konek");
-                tst = false;
-            }
-            if (tst)
-            {
-                this.networkStream = socketForServer.GetStream();
-                streamReader = new System.IO.StreamReader(this.networkStream);
-                streamWriter = new System.IO.StreamWriter(this.networkStream);
-
-                Console.WriteLine("WelveTo XXX Started");
-                this.IsJalan = true;
                 try
                 {
-                    this.KirimLogin(Setting_variabel.userlogin, Setting_variabel.passlogin, Setting_variabel.kodeunik);
-                    string strTerimaData = "";
-                    while (IsJalan)
+                    this.socketForServer = new TcpClient(this.SERVERIP, this.SERVERPORT);
+                    tst = true;
+                    Console.WriteLine(">>> " + this.SERVERPORT);
+                    if (this.SERVERPORT != 30000)
                     {
-                        if (networkStream.CanRead)
-                        {
-                            byte[] myReadBuffer = new byte[2048];
-                            StringBuilder myCompleteMessage = new StringBuilder();
-                            int numberOfBytesRead = 0;
-                            do
-                            {
-                                try
-                                {
-                                    numberOfBytesRead = networkStream.Read(myReadBuffer, 0, myReadBuffer.Length);
+                        //jika sesi telah dialihkan maka kembalikan port ke semula
+                        this.SERVERPORT = 30000;
+                    }
+                }
+                catch
+                {
+                    Console.WriteLine("Gagal konek");
+                    tst = false;
+                }
+                if (tst)
+                {
+                    this.networkStream = socketForServer.GetStream();
+                    streamReader = new System.IO.StreamReader(this.networkStream);
+                    streamWriter = new System.IO.StreamWriter(this.networkStream);
 
-                                    myCompleteMessage.AppendFormat("{0}", Encoding.ASCII.GetString(myReadBuffer, 0, numberOfBytesRead));
-                                    if (numberOfBytesRead == 0)
+                    Console.WriteLine("WelveTo XXX Started");
+                    this.IsJalan = true;
+                    try
+                    {
+                        this.KirimLogin(Setting_variabel.userlogin, Setting_variabel.passlogin, Setting_variabel.kodeunik);
+                        string strTerimaData = "";
+                        while (IsJalan)
+                        {
+                            if (networkStream.CanRead)
+                            {
+                                byte[] myReadBuffer = new byte[2048];
+                                StringBuilder myCompleteMessage = new StringBuilder();
+                                int numberOfBytesRead = 0;
+                                do
+                                {
+                                    try
                                     {
-                                        Console.WriteLine("Koneksi putus");
+                                        numberOfBytesRead = networkStream.Read(myReadBuffer, 0, myReadBuffer.Length);
+
+                                        myCompleteMessage.AppendFormat("{0}", Encoding.ASCII.GetString(myReadBuffer, 0, numberOfBytesRead));
+                                        if (numberOfBytesRead == 0)
+                                        {
+                                            Console.WriteLine("Koneksi putus");
+                                            IsJalan = false;
+                                            break;
+                                        }
+                                    }
+                                    catch (Exception)
+                                    {
                                         IsJalan = false;
                                         break;
                                     }
                                 }
-                                catch (Exception)
-                                {
-                                    IsJalan = false;
-                                    break;
-                                }
+                                while (networkStream.DataAvailable);
+
+                                strTerimaData = myCompleteMessage.ToString();
+
                             }
-                            while (networkStream.DataAvailable);
-
-                            strTerimaData = myCompleteMessage.ToString();
-
-                        }
-                        else
-                        {
-                            Console.WriteLine("Tidak bisa membaca data.");
-                            IsJalan = false;
-                            break;
-                        }
-
-                        //ketika ada report ada data masuk
-                        Setting_variabel.dapatKodeUnik = true;
-                        OnAdaDataMasuk(new MyEventArgs(strTerimaData));
-
-                        Boolean a = false, b = false;
-                        //cek pengalihan server
-                        try
-                        {
-                            a = System.Text.RegularExpressions.Regex.IsMatch(strTerimaData, "[\\w\\W\\s]*OPEN[\\*]#P=([0-9]*)[\\w\\W\\s]*?");
-                            if (a)
+                            else
                             {
-                                if (streamWriter != null)
-                                {
-                                    streamWriter.WriteLine("<ACKLOGIN>OK</ACKLOGIN>");
-                                    streamWriter.Flush();
-                                }
-                                try
-                                {
-                                    System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("[\\w\\W\\s]*OPEN[\\*]#P=([0-9]*)[\\w\\W\\s]*?");
-                                    this.SERVERPORT = Convert.ToInt32(reg.Match(strTerimaData).Groups[1].Value);
-                                    IsJalan = false;
-                                    break;
-                                }
-                                catch (ArgumentException)
-                                {
-                                }
+                                Console.WriteLine("Tidak bisa membaca data.");
+                                IsJalan = false;
+                                break;
                             }
-                        }
-                        catch (ArgumentException)
-                        {
-                        }
 
-                        //mendapatkan kode uniq
-                        try
-                        {
-                            b = System.Text.RegularExpressions.Regex.IsMatch(strTerimaData, "[\\w\\W\\s]*<ACKLOGIN>([\\w\\W\\s]*)</ACKLOGIN>[\\w\\W\\s]*?");
-                            if (b)
+                            //ketika ada report ada data masuk
+                            Setting_variabel.dapatKodeUnik = true;
+                            OnAdaDataMasuk(new MyEventArgs(strTerimaData));
+
+                            Boolean a = false, b = false;
+                            //cek pengalihan server
+                            try
                             {
-                                string temp = "";
-                                try
+                                a = System.Text.RegularExpressions.Regex.IsMatch(strTerimaData, "[\\w\\W\\s]*OPEN[\\*]#P=([0-9]*)[\\w\\W\\s]*?");
+                                if (a)
                                 {
-                                    System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("[\\w\\W\\s]*<ACKLOGIN>([\\w\\W\\s]*)</ACKLOGIN>[\\w\\W\\s]*?");
-                                    temp = reg.Match(strTerimaData).Groups[1].Value;
                                     if (streamWriter != null)
                                     {
-                                        streamWriter.WriteLine("<ACKILL>" + temp + "</ACKILL>");
+                                        streamWriter.WriteLine("<ACKLOGIN>OK</ACKLOGIN>");
                                         streamWriter.Flush();
                                     }
-                                    temp = null;
-                                    Console.WriteLine("CONNECTED");
-                                }
-                                catch (ArgumentException)
-                                {
+                                    try
+                                    {
+                                        System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("[\\w\\W\\s]*OPEN[\\*]#P=([0-9]*)[\\w\\W\\s]*?");
+                                        this.SERVERPORT = Convert.ToInt32(reg.Match(strTerimaData).Groups[1].Value);
+                                        IsJalan = false;
+                                        break;
+                                    }
+                                    catch (ArgumentException)
+                                    {
+                                    }
                                 }
                             }
-                        }
-                        catch (ArgumentException)
-                        {
+                            catch (ArgumentException)
+                            {
+                            }
+
+                            //mendapatkan kode uniq
+                            try
+                            {
+                                b = System.Text.RegularExpressions.Regex.IsMatch(strTerimaData, "[\\w\\W\\s]*<ACKLOGIN>([\\w\\W\\s]*)</ACKLOGIN>[\\w\\W\\s]*?");
+                                if (b)
+                                {
+                                    string temp = "";
+                                    try
+                                    {
+                                        System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("[\\w\\W\\s]*<ACKLOGIN>([\\w\\W\\s]*)</ACKLOGIN>[\\w\\W\\s]*?");
+                                        temp = reg.Match(strTerimaData).Groups[1].Value;
+                                        if (streamWriter != null)
+                                        {
+                                            streamWriter.WriteLine("<ACKILL>" + temp + "</ACKILL>");
+                                            streamWriter.Flush();
+                                        }
+                                        temp = null;
+                                        Console.WriteLine("CONNECTED");
+                                    }
+                                    catch (ArgumentException)
+                                    {
+                                    }
+                                }
+                            }
+                            catch (ArgumentException)
+                            {
+                            }
                         }
                     }
+                    catch (Exception exke)
+                    {
+                        Console.WriteLine("Exception: " + exke.StackTrace);
+                    }
+                    this.StopKoneksi();
                 }
-                catch (Exception exke)
-                {
-                    Console.WriteLine("Exception: " + exke.StackTrace);
-                }
-                this.StopKoneksi();
-                this.StartKoneksi_NoThread();
             }
+            while (tst);
         }
         public void StartKoneksi()
         {
