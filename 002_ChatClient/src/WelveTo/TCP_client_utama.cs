@@ -443,6 +443,11 @@ namespace WelveTo
                                 break;
                             }
 
+                            if (strTerimaData.Length == 0)
+                            {
+                                break;
+                            }
+
                             //ketika ada report ada data masuk
                             Setting_variabel.dapatKodeUnik = true;
                             OnAdaDataMasuk(new MyEventArgs(strTerimaData));
