@@ -135,7 +135,7 @@ namespace ChatClient
                 Setting_variabel.ELSA_nama_db = login.ELSANamaDB;
 
                 koneksi_sqlite.Execute("insert or replace into MasterPengguna (UserID,Email,Password,Nama,StatusProfil,Alamat,Pendidikan,Pekerjaan) values (?,?,?,?,?,?,?,?)",
-                    login.UserID, usr, pass, login.NamaPengguna, login.StatusProfil, login.Alamat, login.Pendidikan, login.Pekerjaan);
+                    login.UserID, usr, Setting_variabel.LindungiPassword(pass), login.NamaPengguna, login.StatusProfil, login.Alamat, login.Pendidikan, login.Pekerjaan);
                 return true;
             }
             catch (Exception x)
