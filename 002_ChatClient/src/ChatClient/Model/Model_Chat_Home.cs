@@ -446,7 +446,7 @@ namespace ChatClient.Model
         {
             Image = null;
             ProgressX = 0;
-            IsDownloading = true;
+            IsDownloading = !Foto.Equals("");
 
             if (!Foto.Equals(""))
             {
@@ -461,11 +461,20 @@ namespace ChatClient.Model
                 };
 
                 // The callback runs on a thread-pool thread. EndInvoke surfaces any exception from
-                // the lookup, and the bitmap is then created through this object's Dispatcher so
-                // it belongs to the UI thread.
+                // the lookup (a Foto that is not an absolute URL), which ends the download there;
+                // otherwise the bitmap is created through this object's Dispatcher so it belongs
+                // to the UI thread.
                 primeServicePoint.BeginInvoke(ar =>
                 {
-                    primeServicePoint.EndInvoke(ar);
+                    try
+                    {
+                        primeServicePoint.EndInvoke(ar);
+                    }
+                    catch (Exception)
+                    {
+                        IsDownloading = false;
+                        return;
+                    }
                     Dispatcher.BeginInvoke(new Action(InitializeImage));
                 }, null);
             }
@@ -483,9 +492,10 @@ namespace ChatClient.Model
             image.BeginInit();
             // Foto must be an absolute URI string, or the Uri constructor throws on the UI thread.
             image.UriSource = new Uri(Foto);
-            // No bitmap caching and a cache-bypassing request policy force a fresh download every
-            // time, so a changed picture at the same URL is picked up.
+            // No bitmap caching, no in-process image cache and a cache-bypassing request policy
+            // force a fresh download every time, so a changed picture at the same URL is picked up.
             image.CacheOption = BitmapCacheOption.None;
+            image.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
             image.UriCachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.BypassCache);
             image.EndInit();
             Image = image;
