@@ -615,7 +615,10 @@ namespace ChatClient
                             });
 
                         }
-                        item.IsClickedAksi = System.Windows.Visibility.Collapsed;
+                        // An answered offer, or one this side sent (SourceID is _USERID, not the
+                        // UserID Model_Chat compares with), hides Accept/Decline; an unanswered
+                        // offer from the other side keeps them.
+                        if (s.IsClickedAksi || s.SourceID == _USERID) { item.IsClickedAksi = System.Windows.Visibility.Collapsed; }
 
                         if (s.IsFinishedDownload)
                         {
@@ -806,6 +809,8 @@ namespace ChatClient
             item.KodeIMG = kodeimg;
             item.KodeCompany = _KodeCompany;
             item.KodeGrup = _KodeGrup;
+            // This side's own offer carries _USERID, which Model_Chat does not take for the user.
+            if (idasal == _USERID) { item.IsClickedAksi = Visibility.Collapsed; }
             try
             {
                 Regex pattern = new Regex(@"[\w\W]*(ACM_[0-9]*)_[\w\W\s]*");

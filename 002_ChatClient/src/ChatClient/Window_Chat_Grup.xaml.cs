@@ -402,7 +402,10 @@ namespace ChatClient
 
                                               }
 
-                                              item.IsClickedAksi = Visibility.Collapsed;
+                                              // An answered offer hides Accept/Decline; otherwise
+                                              // Model_Chat shows them only on a file the other
+                                              // side offered.
+                                              if (s.IsClickedAksi) { item.IsClickedAksi = Visibility.Collapsed; }
 
                                               if (s.IsFinishedDownload)
                                               {

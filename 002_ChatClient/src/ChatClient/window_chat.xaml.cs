@@ -387,7 +387,9 @@ namespace ChatClient
 
                             }
 
-                            item.IsClickedAksi = Visibility.Collapsed;
+                            // An answered offer hides Accept/Decline; otherwise Model_Chat shows them
+                            // only on a file the other side offered.
+                            if (s.IsClickedAksi) { item.IsClickedAksi = Visibility.Collapsed; }
                             if(s.IsFinishedDownload)
                             {
                                 item.IsFinishedDownload = Visibility.Visible;
@@ -452,7 +454,7 @@ namespace ChatClient
                             IsSenderP2P = s.IsSenderP2P,
                         };
 
-                        item.IsClickedAksi = Visibility.Collapsed;
+                        if (s.IsClickedAksi) { item.IsClickedAksi = Visibility.Collapsed; }
 
                         if (s.IsFinishedDownload)
                         {
