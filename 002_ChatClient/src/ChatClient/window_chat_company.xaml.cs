@@ -600,6 +600,8 @@ namespace ChatClient
         {
             grid_flip.Opacity = 0.5;
             grid_flip.Visibility = Visibility.Visible;
+            // A flash still running is stopped first, so only one timer ever runs.
+            if (timer != null) { timer.Stop(); }
             timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromMilliseconds(1);
             timer.Tick += timer_Tick;
