@@ -1044,10 +1044,11 @@ namespace ChatClient
                     model_p2p.TujuanID = _UserIDTujuan;
                     Setting_variabel.list_antrian_P2P.Add(model_p2p);
 
-                    // The whole file is read into memory, and the Base64 copy adds about a third.
-                    // A 3 MB file becomes 4 MB of text, and the queue entry keeps both.
-                    byte[] attachbuffer = File.ReadAllBytes(PATH_ATTACH_FILE);
-                    String strbyte64 = Convert.ToBase64String(attachbuffer, 0, attachbuffer.Length);
+                    // An image (modes 1 and 2) is read whole into memory, and the Base64 copy adds
+                    // about a third: a 3 MB image becomes 4 MB of text, and the queue entry keeps
+                    // both. A plain file goes to the peer from disk and is not read here.
+                    byte[] attachbuffer = ModeClickedBtn != 0 ? File.ReadAllBytes(PATH_ATTACH_FILE) : null;
+                    String strbyte64 = attachbuffer != null ? Convert.ToBase64String(attachbuffer, 0, attachbuffer.Length) : null;
                     Model_Antrian_Gambar ant = new Model_Antrian_Gambar();
                     ant.BufferAsli = strbyte64;
                     ant.BufferByte = attachbuffer;

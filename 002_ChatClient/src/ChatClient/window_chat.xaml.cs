@@ -754,8 +754,9 @@ namespace ChatClient
                     Setting_variabel.list_antrian_P2P.Add(item);
 
                     // KIRIMKAN KOPIAN GAMBAR KE SERVER
-                    byte[] buffer = File.ReadAllBytes(PATH_ATTACH_FILE);
-                    var qsoSerializedFolder = Convert.ToBase64String(buffer, 0, buffer.Length);
+                    // Only images (modes 1 and 2) are read; a plain file goes to the peer from disk.
+                    byte[] buffer = ModeClickedBtn != 0 ? File.ReadAllBytes(PATH_ATTACH_FILE) : null;
+                    var qsoSerializedFolder = buffer != null ? Convert.ToBase64String(buffer, 0, buffer.Length) : null;
 
                     Model_Antrian_Gambar itemFinal = new Model_Antrian_Gambar();
                     itemFinal.BufferAsli = qsoSerializedFolder;
