@@ -1314,6 +1314,7 @@ namespace ChatClient
                     // If opening fails, an error message is shown and nothing is attached.
                     if ((myStream = openFileDialog1.OpenFile()) != null)
                     {
+                        myStream.Close();
                         // "report.pdf" gives "PDF"; a name without an extension gives "".
                         String strekstensi = System.IO.Path.GetExtension(openFileDialog1.FileName).Replace(".", "").ToUpper();
                         String filenamepath = openFileDialog1.FileName;
@@ -1438,6 +1439,7 @@ namespace ChatClient
                 {
                     if ((myStream = openFileDialog1.OpenFile()) != null)
                     {
+                        myStream.Close();
                         String strekstensi = System.IO.Path.GetExtension(openFileDialog1.FileName).Replace(".", "").ToUpper();
                         String filenamepath = openFileDialog1.FileName;
                         String filename = System.IO.Path.GetFileName(openFileDialog1.FileName);

@@ -1040,6 +1040,7 @@ namespace ChatClient
                 {
                     if ((myStream = openFileDialog1.OpenFile()) != null)
                     {
+                        myStream.Close();
                         // The extension is stored upper-case without its dot, for example
                         // "report.pdf" gives "PDF". A file with no extension gives an empty
                         // string.
@@ -1159,6 +1160,7 @@ namespace ChatClient
                 {
                     if ((myStream = openFileDialog1.OpenFile()) != null)
                     {
+                        myStream.Close();
                         string ekstensi = System.IO.Path.GetExtension(openFileDialog1.FileName).Replace(".", "").ToUpper();
                         string path = openFileDialog1.FileName;
                         string caption = System.IO.Path.GetFileName(openFileDialog1.FileName);
