@@ -47,6 +47,8 @@ namespace CaptureScreen
                 return bitmap;
             }
 
+            PlatformInvokeGDI32.DeleteDC(hDest);
+            PlatformInvokeUSER32.ReleaseDC(PlatformInvokeUSER32.GetDesktopWindow(), hSrce);
             return null;
         }
     }

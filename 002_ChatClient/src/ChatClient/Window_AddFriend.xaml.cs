@@ -99,6 +99,8 @@ namespace ChatClient
             catch (Exception e)
             {
                 Console.WriteLine(e.Message + " " + e.StackTrace);
+                await this.ShowMessageAsync("Error", e.Message);
+                return;
             }
 
             if (!ada)

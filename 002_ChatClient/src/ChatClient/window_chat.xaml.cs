@@ -1497,6 +1497,7 @@ namespace ChatClient
             // destination starts at 0,0. Width and height come from WPF units rounded to whole
             // pixels.
             g.CopyFromScreen(xx-7, yy-7, 0, 0, new System.Drawing.Size(w, h), CopyPixelOperation.SourceCopy);
+            g.Dispose();
 
             string folderpath = @"C:\tmp\screenshot";
 
@@ -1510,6 +1511,7 @@ namespace ChatClient
             // Screenshots go to a fixed folder, which is created on first use.
             string filepath= @"C:\tmp\screenshot\" + Setting_variabel.generate_namascreenshot() + ".png";
             b.Save(filepath);
+            b.Dispose();
 
             var tmp = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
             if (tmp != null)

@@ -108,11 +108,10 @@ namespace WelveTo
 
 
 
-                // The message is shown even when some or all files were skipped, locked or
-                // missing.
+                // Names still in the list were skipped, locked, missing or failed to move.
                 System.Windows.Application.Current.Dispatcher.Invoke((Action)delegate
                 {
-                    this.ShowMessageAsync("Information", "Success saved to \"" + destinationpath + "\"");
+                    this.ShowMessageAsync("Information", list_namafile.Count == 0 ? "Success saved to \"" + destinationpath + "\"" : "Could not save " + String.Join(", ", list_namafile) + " to \"" + destinationpath + "\"");
                 });
 
                 
