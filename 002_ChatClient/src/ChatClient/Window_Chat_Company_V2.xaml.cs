@@ -1705,7 +1705,7 @@ namespace ChatClient
 
             if (saveFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                switch (System.IO.Path.GetExtension(saveFileDialog1.FileName))
+                switch (System.IO.Path.GetExtension(saveFileDialog1.FileName).ToLower())
                 {
                     case ".jpg":
                         format = System.Drawing.Imaging.ImageFormat.Jpeg;

@@ -1550,7 +1550,7 @@ namespace ChatClient
            
             if (savefile.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                switch(System.IO.Path.GetExtension(savefile.FileName))
+                switch(System.IO.Path.GetExtension(savefile.FileName).ToLower())
                 {
                     case ".jpg":
                         format = System.Drawing.Imaging.ImageFormat.Jpeg;
