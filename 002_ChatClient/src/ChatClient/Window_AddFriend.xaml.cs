@@ -96,11 +96,15 @@ namespace ChatClient
                     theResponse.Close();
                 }
             }
+            catch (WebException e)
+            {
+                // The server could not be reached or answered with an error: say so, not "not found".
+                await this.ShowMessageAsync("Error", e.Message);
+                return;
+            }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message + " " + e.StackTrace);
-                await this.ShowMessageAsync("Error", e.Message);
-                return;
             }
 
             if (!ada)
