@@ -411,13 +411,14 @@ namespace ChatClient
             //Set up channel
             System.Runtime.Remoting.Channels.SoapServerFormatterSinkProvider soapProvider = new System.Runtime.Remoting.Channels.SoapServerFormatterSinkProvider();
             System.Runtime.Remoting.Channels.BinaryServerFormatterSinkProvider binaryProvider = new System.Runtime.Remoting.Channels.BinaryServerFormatterSinkProvider();
-            soapProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
-            binaryProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+            //channel ini hanya menerima callback Server_PostData(string, byte[]) dan Server_Update(string): Low cukup
+            soapProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
+            binaryProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
             soapProvider.Next = binaryProvider;
 
             System.Collections.IDictionary props = new System.Collections.Hashtable();
             props["port"] = "0";
-            System.Runtime.Remoting.RemotingConfiguration.CustomErrorsMode = System.Runtime.Remoting.CustomErrorsModes.Off;
+            System.Runtime.Remoting.RemotingConfiguration.CustomErrorsMode = System.Runtime.Remoting.CustomErrorsModes.RemoteOnly;
             channel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel(props, null, soapProvider);
             System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(channel, false);
 
