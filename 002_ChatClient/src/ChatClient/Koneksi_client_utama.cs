@@ -472,36 +472,40 @@ namespace ChatClient
         }
         public async void KirimPaketIMGP2P()
         {
-            if (this.Server == null)
+            //satu pengiriman pada satu waktu: RemoveAt(0) hanya membuang gambar yang sudah diupload
+            lock (Setting_variabel.list_antrian_gambar)
             {
-                KonekFTPp2p();
-            }
-            while (Setting_variabel.list_antrian_gambar.Count > 0)
-            {
-                try
+                if (this.Server == null)
                 {
-                    List<UploadData> upload = new List<UploadData>();
-                    System.Console.WriteLine("Kirim gambar p2p");
+                    KonekFTPp2p();
+                }
+                while (Setting_variabel.list_antrian_gambar.Count > 0)
+                {
+                    try
+                    {
+                        List<UploadData> upload = new List<UploadData>();
+                        System.Console.WriteLine("Kirim gambar p2p");
                     
-                    UploadData data = new UploadData();
-                    data.Filename = Setting_variabel.list_antrian_gambar[0].getKodeIMG() + ".jpg";
-                    data.File = Setting_variabel.list_antrian_gambar[0].getBufferTotalByte();
-                    upload.Add(data);
-                    System.Console.WriteLine("IP:" + MachineInfo.GetJustIP());
-                    this.Server.Upload(MachineInfo.GetJustIP(), upload);
+                        UploadData data = new UploadData();
+                        data.Filename = Setting_variabel.list_antrian_gambar[0].getKodeIMG() + ".jpg";
+                        data.File = Setting_variabel.list_antrian_gambar[0].getBufferTotalByte();
+                        upload.Add(data);
+                        System.Console.WriteLine("IP:" + MachineInfo.GetJustIP());
+                        this.Server.Upload(MachineInfo.GetJustIP(), upload);
 
-                    AmbilChatBelumTerkirimIMG(Setting_variabel.list_antrian_gambar[0].getKodeIMG());
-                    Setting_variabel.list_antrian_gambar.RemoveAt(0);
-                }
-                catch (Exception x)
-                {
-                    // The image stays queued for the next send; the loop ends here.
-                    System.Console.WriteLine(x.Message + " " + x.StackTrace);
-                    break;
-                }
+                        AmbilChatBelumTerkirimIMG(Setting_variabel.list_antrian_gambar[0].getKodeIMG());
+                        Setting_variabel.list_antrian_gambar.RemoveAt(0);
+                    }
+                    catch (Exception x)
+                    {
+                        // The image stays queued for the next send; the loop ends here.
+                        System.Console.WriteLine(x.Message + " " + x.StackTrace);
+                        break;
+                    }
 
 
                 
+                }
             }
 
         }
