@@ -1137,11 +1137,20 @@ namespace ChatClient
             var fileNameLengthBytes = new byte[4];
             var fileLengthBytes = new byte[8];
 
-            await ns.ReadAsync(fileLengthBytes, 0, 8);
-            await ns.ReadAsync(fileNameLengthBytes, 0, 4);
+            await BacaPenuh(ns, fileLengthBytes);
+            await BacaPenuh(ns, fileNameLengthBytes);
 
-            var fileNameBytes = new byte[BitConverter.ToInt32(fileNameLengthBytes, 0)];
-            await ns.ReadAsync(fileNameBytes, 0, fileNameBytes.Length);
+            //nama file paling panjang 255 karakter
+            int panjangNama = BitConverter.ToInt32(fileNameLengthBytes, 0);
+            if (panjangNama < 0 || panjangNama > 255)
+            {
+                client.Close();
+                listener.Stop();
+                HapusUpNP(port);
+                return;
+            }
+            var fileNameBytes = new byte[panjangNama];
+            await BacaPenuh(ns, fileNameBytes);
 
             var fileLength = BitConverter.ToInt64(fileLengthBytes, 0);
             var fileName = System.Text.Encoding.ASCII.GetString(fileNameBytes);
@@ -1204,11 +1213,20 @@ namespace ChatClient
             var fileNameLengthBytes = new byte[4];
             var fileLengthBytes = new byte[8];
 
-            await ns.ReadAsync(fileLengthBytes, 0, 8);
-            await ns.ReadAsync(fileNameLengthBytes, 0, 4);
+            await BacaPenuh(ns, fileLengthBytes);
+            await BacaPenuh(ns, fileNameLengthBytes);
 
-            var fileNameBytes = new byte[BitConverter.ToInt32(fileNameLengthBytes, 0)];
-            await ns.ReadAsync(fileNameBytes, 0, fileNameBytes.Length);
+            //nama file paling panjang 255 karakter
+            int panjangNama = BitConverter.ToInt32(fileNameLengthBytes, 0);
+            if (panjangNama < 0 || panjangNama > 255)
+            {
+                client.Close();
+                listener.Stop();
+                HapusUpNP(port);
+                return;
+            }
+            var fileNameBytes = new byte[panjangNama];
+            await BacaPenuh(ns, fileNameBytes);
 
             var fileLength = BitConverter.ToInt64(fileLengthBytes, 0);
             var fileName = System.Text.Encoding.ASCII.GetString(fileNameBytes);
@@ -1275,6 +1293,16 @@ namespace ChatClient
         }
         private readonly string[] SizeSuffixes = 
                    { "bytes", "KB", "MB", "GB", "TB", "PB", "EB", "ZB", "YB" };
+        //TCP bisa memecah header di beberapa segmen: baca sampai buffer penuh atau koneksi ditutup
+        private static async System.Threading.Tasks.Task BacaPenuh(System.Net.Sockets.NetworkStream ns, byte[] buffer)
+        {
+            int total = 0;
+            int read;
+            while (total < buffer.Length && (read = await ns.ReadAsync(buffer, total, buffer.Length - total)) > 0)
+            {
+                total += read;
+            }
+        }
         private async void EksekusiKirimP2P(string path, string alamat, int port, string kode,string idtujuan,string kodecom,string kodegrup)
         {
 
