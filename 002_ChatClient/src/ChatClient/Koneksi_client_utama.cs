@@ -1140,9 +1140,9 @@ namespace ChatClient
             await BacaPenuh(ns, fileLengthBytes);
             await BacaPenuh(ns, fileNameLengthBytes);
 
-            //nama file paling panjang 255 karakter
+            //nama file paling panjang 255 karakter, dalam UTF-8 paling banyak 3 byte per karakter
             int panjangNama = BitConverter.ToInt32(fileNameLengthBytes, 0);
-            if (panjangNama < 0 || panjangNama > 255)
+            if (panjangNama < 0 || panjangNama > 255 * 3)
             {
                 client.Close();
                 listener.Stop();
@@ -1153,7 +1153,7 @@ namespace ChatClient
             await BacaPenuh(ns, fileNameBytes);
 
             var fileLength = BitConverter.ToInt64(fileLengthBytes, 0);
-            var fileName = System.Text.Encoding.ASCII.GetString(fileNameBytes);
+            var fileName = System.Text.Encoding.UTF8.GetString(fileNameBytes);
             //simpan di folder tmp 
             string root = @"C:\tmp";
             if (!System.IO.Directory.Exists(root))
@@ -1216,9 +1216,9 @@ namespace ChatClient
             await BacaPenuh(ns, fileLengthBytes);
             await BacaPenuh(ns, fileNameLengthBytes);
 
-            //nama file paling panjang 255 karakter
+            //nama file paling panjang 255 karakter, dalam UTF-8 paling banyak 3 byte per karakter
             int panjangNama = BitConverter.ToInt32(fileNameLengthBytes, 0);
-            if (panjangNama < 0 || panjangNama > 255)
+            if (panjangNama < 0 || panjangNama > 255 * 3)
             {
                 client.Close();
                 listener.Stop();
@@ -1229,7 +1229,7 @@ namespace ChatClient
             await BacaPenuh(ns, fileNameBytes);
 
             var fileLength = BitConverter.ToInt64(fileLengthBytes, 0);
-            var fileName = System.Text.Encoding.ASCII.GetString(fileNameBytes);
+            var fileName = System.Text.Encoding.UTF8.GetString(fileNameBytes);
             //File dialog
             var sfd = new Microsoft.Win32.SaveFileDialog();
             sfd.CreatePrompt = false;
@@ -1350,7 +1350,7 @@ namespace ChatClient
 
             Console.WriteLine("Sending file info...");
             UpdateTampilanStatusProgres(kode, idtujuan, "Sending file info...", kodecom, kodegrup); 
-            var fileName = Encoding.ASCII.GetBytes(file.Name);
+            var fileName = Encoding.UTF8.GetBytes(file.Name);
             var fileNameLength = BitConverter.GetBytes(fileName.Length);
             var fileLength = BitConverter.GetBytes(file.Length);
             await ns.WriteAsync(fileLength, 0, fileLength.Length);
