@@ -1343,6 +1343,8 @@ namespace ChatClient
             {
                 Console.WriteLine("Error connecting to destination");
                 Console.WriteLine(x.Message + x.StackTrace);
+                fileStream.Dispose();
+                client.Close();
                 return;
             }
             //Send File info
