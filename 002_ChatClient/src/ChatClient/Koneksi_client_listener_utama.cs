@@ -118,7 +118,7 @@ namespace ChatClient
             // Ini dibuat jadi 2 koneksi maksimum
             for (int i = 0; i < 2; i++)
             {
-                Task task = new Task(Service, TaskCreationOptions.None);
+                Task task = new Task(() => { while (true) Service(); }, TaskCreationOptions.None);
                 task.Start();
                 tasks.Add(task);
             }
@@ -726,7 +726,6 @@ namespace ChatClient
 
 
             Console.WriteLine("JML TASK UNTUK CLIENT INISIAL: " + tasks.Count);
-            Service();
 
         }
         #endregion
