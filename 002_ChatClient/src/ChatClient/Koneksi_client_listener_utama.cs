@@ -215,16 +215,14 @@ namespace ChatClient
         #region SERVICE DASAR
 
 
-        int count_putus = 0;
-        Boolean mRun = true;
-
-
         private void Service()
         {
             string data = "";
             string apps = "";
 
-            mRun = true;
+            //milik sesi ini saja: LOGOUT atau putusnya client lain tidak ikut menghentikan sesi ini
+            int count_putus = 0;
+            Boolean mRun = true;
             Socket soketConnection = null;
 
             StreamWriter streamWriter = null;
