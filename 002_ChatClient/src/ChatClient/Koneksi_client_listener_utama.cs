@@ -193,18 +193,21 @@ namespace ChatClient
         public void KirimBroadcast(string paket)
         {
             Console.WriteLine("Kirim broadcast : " + paket);
-            for (int i = 0; i < list_streamwriter.Count; i++)
+            lock (list_streamwriter)
             {
-                if (list_streamwriter[i] != null)
-                    try
-                    {
-                        list_streamwriter[i].WriteLine(paket);
-                        list_streamwriter[i].Flush();
-                    }
-                    catch (Exception re)
-                    {
+                for (int i = 0; i < list_streamwriter.Count; i++)
+                {
+                    if (list_streamwriter[i] != null)
+                        try
+                        {
+                            list_streamwriter[i].WriteLine(paket);
+                            list_streamwriter[i].Flush();
+                        }
+                        catch (Exception re)
+                        {
 
-                    }
+                        }
+                }
             }
         }
 
@@ -241,7 +244,7 @@ namespace ChatClient
                     networkStream = new NetworkStream(soketConnection);
 
                     streamWriter = new StreamWriter(networkStream);
-                    list_streamwriter.Add(streamWriter);
+                    lock (list_streamwriter) list_streamwriter.Add(streamWriter);
                     streamReader = new StreamReader(networkStream);
 
 
@@ -696,7 +699,7 @@ namespace ChatClient
                 }
                 if (streamWriter != null)
                 {
-                    list_streamwriter.Remove(streamWriter);
+                    lock (list_streamwriter) list_streamwriter.Remove(streamWriter);
                     streamWriter.Close();
                     streamWriter.Dispose();
                 }
