@@ -231,6 +231,8 @@ namespace ChatClient
             StreamWriter streamWriter = null;
             StreamReader streamReader = null;
             NetworkStream networkStream = null;
+            //UTF-8 seperti balasan StreamWriter; huruf yang terpotong di antara dua Read disambung oleh decoder
+            Decoder dekoder = Encoding.UTF8.GetDecoder();
 
             soketConnection = tcpListener.AcceptSocket();
 
@@ -264,7 +266,8 @@ namespace ChatClient
                                     try
                                     {
                                         numberOfBytesRead = networkStream.Read(myReadBuffer, 0, myReadBuffer.Length);
-                                        myCompleteMessage.AppendFormat("{0}", Encoding.ASCII.GetString(myReadBuffer, 0, numberOfBytesRead));
+                                        char[] huruf = new char[dekoder.GetCharCount(myReadBuffer, 0, numberOfBytesRead)];
+                                        myCompleteMessage.Append(huruf, 0, dekoder.GetChars(myReadBuffer, 0, numberOfBytesRead, huruf, 0));
 
                                         if (myReadBuffer == null)
                                         {
