@@ -112,6 +112,8 @@ namespace ChatClient
             catch (Exception e)
             {
                 Console.WriteLine(e.Message + " " + e.StackTrace);
+                //tanpa port tidak ada yang bisa dilayani: berhenti di sini dengan penyebabnya
+                throw;
             }
 
             // Menanti koneksi koneksi datang
