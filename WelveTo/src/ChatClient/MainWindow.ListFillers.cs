@@ -22,47 +22,47 @@ namespace ChatClient
 {
     public partial class MainWindow : MetroWindow
     {
-        private sealed partial class fw
+        private sealed partial class ListFiller
         {
             #region "ISI DAFTAR PUBLIC ACCOUNT"
             /// <summary>
-            /// Adds one list entry per public account in xxx whose KodeCompany is not yet a UserID
-            /// in ano.list_daftar_teman; the first such account also gets a header row placed ahead
+            /// Adds one list entry per public account in daftar_public_account whose KodeCompany is not yet a UserID
+            /// in window.list_daftar_teman; the first such account also gets a header row placed ahead
             /// of it.
             /// </summary>
             internal void isiDaftarPublicAccount()
             {
                 // Read and set inside the dispatched actions, so the header is added only once: by
                 // the first action that runs, before that action's own entry.
-                int tmp = 0;
+                int header_added = 0;
 
                 // The duplicate check runs here, before any queued add has run, so a KodeCompany
-                // that appears twice in xxx passes the check both times and gets two entries.
-                foreach (var sss in xxx)
+                // that appears twice in daftar_public_account passes the check both times and gets two entries.
+                foreach (var account in daftar_public_account)
                 {
-                    var aa = Application.Current.Dispatcher.Invoke(() => ano.list_daftar_teman.Where(z => z.UserID == sss.KodeCompany).ToList());
+                    var existing = Application.Current.Dispatcher.Invoke(() => window.list_daftar_teman.Where(z => z.UserID == account.KodeCompany).ToList());
 
-                    if (aa != null)
+                    if (existing != null)
                     {
                         // Where never returns null, so the null test above always passes; only
                         // this count decides whether an entry is added.
-                        if (aa.ToList().Count == 0)
+                        if (existing.Count == 0)
                         {
                             // list_daftar_teman is changed only through the dispatcher, because a
                             // collection shown in the UI has to be changed on the UI thread.
                             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                             {
-                                if (tmp == 0)
+                                if (header_added == 0)
                                 {
                                     // The header copies the first account's fields but sorts by
                                     // "A_A" and has IsHeader true, so sorting by FlagSorting keeps
                                     // it ahead of public entries named "A_" plus their name.
                                     Model_Teman header = new Model_Teman()
                                     {
-                                        UserID = sss.KodeCompany,
-                                        NamaTeman = sss.NamaAccount,
+                                        UserID = account.KodeCompany,
+                                        NamaTeman = account.NamaAccount,
                                         StatusProfil = "Hello, Can I Help You? Let's Chat With Us",
-                                        Foto = sss.Foto,
+                                        Foto = account.Foto,
                                         Email = "",
                                         Gender = "Verified",
                                         IsOnline = false,
@@ -70,21 +70,21 @@ namespace ChatClient
                                         Longitude = 0,
                                         Alamat = "Indonesia",
                                         TipeAkun = "PUBLIC",
-                                        KodeCompany = sss.KodeCompany,
+                                        KodeCompany = account.KodeCompany,
                                         KodeGrup = "",
                                         FlagSorting = "A_A",
                                         IsHeader = true
                                     };
-                                    ano.list_daftar_teman.Add(header);
-                                    tmp = 1;
+                                    window.list_daftar_teman.Add(header);
+                                    header_added = 1;
                                 }
 
                                 Model_Teman z = new Model_Teman()
                                 {
-                                    UserID = sss.KodeCompany,
-                                    NamaTeman = sss.NamaAccount,
+                                    UserID = account.KodeCompany,
+                                    NamaTeman = account.NamaAccount,
                                     StatusProfil = "Hello, Can I Help You? Let's Chat With Us",
-                                    Foto = sss.Foto,
+                                    Foto = account.Foto,
                                     Email = "",
                                     Gender = "Verified",
                                     IsOnline = false,
@@ -92,14 +92,14 @@ namespace ChatClient
                                     Longitude = 0,
                                     Alamat = "Indonesia",
                                     TipeAkun = "PUBLIC",
-                                    KodeCompany = sss.KodeCompany,
+                                    KodeCompany = account.KodeCompany,
                                     KodeGrup = ""
                                 };
                                 // The "A_" prefix groups public accounts together when the list is
                                 // sorted by FlagSorting.
                                 z.FlagSorting = "A_" + z.NamaTeman;
                                 z.IsHeader = false;
-                                ano.list_daftar_teman.Add(z);
+                                window.list_daftar_teman.Add(z);
                             }));
                         }
                     }
@@ -109,33 +109,33 @@ namespace ChatClient
 
             #region "ISI DAFTAR CHAT HOME"
             /// <summary>
-            /// Builds one chat-home entry for each row in xxxx, fills in the display name from the
+            /// Builds one chat-home entry for each row in daftar_chat_home, fills in the display name from the
             /// local database where the row calls for it, and updates the active-chat label after
             /// each add.
             /// </summary>
             internal void isiDaftarChatHome()
             {
-                foreach (var ssss in xxxx)
+                foreach (var chat in daftar_chat_home)
                 {
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                     {
                         Model_Chat_Home z = new Model_Chat_Home();
                         // An empty KodeGrup means a one-to-one chat; any other value means a group
                         // chat, and the group code then replaces UserID and DestinationID.
-                        if (ssss.KodeGrup.Equals(""))
+                        if (chat.KodeGrup.Equals(""))
                         {
                             // When UserID equals KodeCompany the chat is with a public account, so
                             // the name comes from the PublicAccount table instead of the row.
-                            if (!ssss.UserID.Equals(ssss.KodeCompany))
+                            if (!chat.UserID.Equals(chat.KodeCompany))
                             {
-                                z.Nama = ssss.Nama;
+                                z.Nama = chat.Nama;
                             }
                             else
                             {
                                 #region "Ambil Nama"
                                 using (var ds = new SQLiteConnection(Setting_variabel.dbPath, false))
                                 {
-                                    List<PublicAccount> total = ds.Query<PublicAccount>("select NamaAccount from PublicAccount where KodeCompany=?", ssss.KodeCompany);
+                                    List<PublicAccount> total = ds.Query<PublicAccount>("select NamaAccount from PublicAccount where KodeCompany=?", chat.KodeCompany);
                                     // If several rows match, the last one wins; if none match,
                                     // Nama stays at its default.
                                     foreach (var data in total)
@@ -153,15 +153,15 @@ namespace ChatClient
                                 }
                                 #endregion
                             }
-                            z.UserID = ssss.UserID;
-                            z.DestinationID = ssss.DestinationID;
+                            z.UserID = chat.UserID;
+                            z.DestinationID = chat.DestinationID;
                         }
                         else
                         {
                             #region "Ambil Nama"
                             using (var ds = new SQLiteConnection(Setting_variabel.dbPath, false))
                             {
-                                List<MasterGrup> total = ds.Query<MasterGrup>("select NamaGrup from MasterGrup where KodeGrup=?", ssss.KodeGrup);
+                                List<MasterGrup> total = ds.Query<MasterGrup>("select NamaGrup from MasterGrup where KodeGrup=?", chat.KodeGrup);
                                 foreach (var data in total)
                                 {
                                     try
@@ -177,26 +177,26 @@ namespace ChatClient
                             }
                             #endregion
 
-                            z.UserID = ssss.KodeGrup;
-                            z.DestinationID = ssss.KodeGrup;
+                            z.UserID = chat.KodeGrup;
+                            z.DestinationID = chat.KodeGrup;
                         }
 
-                        z.KodeChat = ssss.KodeChat;
-                        z.Pesan = ssss.Pesan;
-                        z.SourceID = ssss.SourceID;
-                        z.DeliveredTime = ssss.DeliveredTime;
-                        z.ReadTime = ssss.ReadTime;
-                        z.CreateDate = ssss.CreateDate;
-                        z.Status = ssss.Status;
-                        z.KodeCompany = ssss.KodeCompany;
-                        z.KodeGrup = ssss.KodeGrup;
-                        z.JmlPesanBaru = ssss.JmlPesanBaru;
-                        z.Foto = ssss.Foto;
+                        z.KodeChat = chat.KodeChat;
+                        z.Pesan = chat.Pesan;
+                        z.SourceID = chat.SourceID;
+                        z.DeliveredTime = chat.DeliveredTime;
+                        z.ReadTime = chat.ReadTime;
+                        z.CreateDate = chat.CreateDate;
+                        z.Status = chat.Status;
+                        z.KodeCompany = chat.KodeCompany;
+                        z.KodeGrup = chat.KodeGrup;
+                        z.JmlPesanBaru = chat.JmlPesanBaru;
+                        z.Foto = chat.Foto;
 
-                        ano.list_daftar_chat_home.Add(z);
+                        window.list_daftar_chat_home.Add(z);
                         // The count is read after this add, so the label counts the entries added
                         // so far.
-                        ano.label_jmlchataktif.Content = ano.list_daftar_chat_home.Count + " active chat";
+                        window.label_jmlchataktif.Content = window.list_daftar_chat_home.Count + " active chat";
                     }));
                 }
             }

@@ -473,7 +473,7 @@ namespace ChatClient {
             await Task.Factory.StartNew(() => updateListTemanGrup(daftar_grup));
 
             List<Model_Public_Account> daftar_public_account = await AmbilTask_TampilDaftarPublicAccount();
-            await Task.Factory.StartNew(() => new fw { ano = this, xxx = daftar_public_account }.isiDaftarPublicAccount());
+            await Task.Factory.StartNew(() => new ListFiller { window = this, daftar_public_account = daftar_public_account }.isiDaftarPublicAccount());
 
             Application.Current.Dispatcher.Invoke(() => {
                 try {
@@ -484,7 +484,7 @@ namespace ChatClient {
                 catch (Exception) { }
             });
             List<Model_Chat_Home> daftar_chat_home = await AmbilTask_Ambil_Daftar_Chat_Home();
-            await Task.Factory.StartNew(() => new fw { ano = this, xxxx = daftar_chat_home }.isiDaftarChatHome());
+            await Task.Factory.StartNew(() => new ListFiller { window = this, daftar_chat_home = daftar_chat_home }.isiDaftarChatHome());
 
 
             await controller.CloseAsync();

@@ -37,11 +37,11 @@ namespace ChatClient
         [DllImport("kernel32.dll")]
         static extern bool AllocConsole();
 
-        private sealed partial class fw
+        private sealed partial class ListFiller
         {
-            internal MainWindow ano;
-            internal List<Model_Public_Account> xxx;
-            internal List<Model_Chat_Home> xxxx;
+            internal MainWindow window;
+            internal List<Model_Public_Account> daftar_public_account;
+            internal List<Model_Chat_Home> daftar_chat_home;
         }
 
         #region sign in
