@@ -68,7 +68,7 @@ namespace ChatClient
         /// <returns>True; jika port sudah dipakai program lain. False; jika port masih bisa dipakai.</returns>
         private static bool CekPortTCP_dipakai(int port)
         {
-            bool isAvailable = false;
+            bool isDipakai = false;
             System.Net.NetworkInformation.IPGlobalProperties ipGlobalProperties = System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties();
             System.Net.IPEndPoint[] endpoints = ipGlobalProperties.GetActiveTcpListeners();
 
@@ -77,12 +77,12 @@ namespace ChatClient
                 if (endpoint.Port == port)
                 {
 
-                    isAvailable = true;
+                    isDipakai = true;
                     break;
 
                 }
             }
-            return isAvailable;
+            return isDipakai;
 
         }
 
@@ -146,7 +146,7 @@ namespace ChatClient
                     tcpListener.Stop();
 
                 }
-                catch (Exception eslef)
+                catch (Exception ex)
                 {
 
                 }
@@ -709,7 +709,7 @@ namespace ChatClient
                     streamWriter.Dispose();
                 }
             }
-            catch (Exception exd)
+            catch (Exception ex)
             {
 
             }
@@ -717,7 +717,7 @@ namespace ChatClient
             {
                 soketConnection.Close();
             }
-            catch (Exception eszfd)
+            catch (Exception ex)
             {
 
             }

@@ -1018,7 +1018,7 @@ namespace ChatClient
         }
         private static bool CekPortTCP_dipakai(int port)
         {
-            bool isAvailable = false;
+            bool isDipakai = false;
             System.Net.NetworkInformation.IPGlobalProperties ipGlobalProps = System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties();
             System.Net.IPEndPoint[] endpoints = ipGlobalProps.GetActiveTcpListeners();
 
@@ -1026,19 +1026,19 @@ namespace ChatClient
             {
                 if (endpoint.Port == port)
                 {
-                    isAvailable = true;
+                    isDipakai = true;
                     break;
                 }
             }
-            return isAvailable;
+            return isDipakai;
         }
         public void UpdateTampilanProgres(string kode,string idtujuan,int progres,string kodecom,string kodegrup)
         {
             //update tampilan
-            Model_Window_Chat compos = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany==kodecom && bk.KodeGrup==kodegrup);
-            if (compos != null)
+            Model_Window_Chat win_chat = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany==kodecom && bk.KodeGrup==kodegrup);
+            if (win_chat != null)
             {
-                compos.Window.UpdateProgresP2P(kode, progres);
+                win_chat.Window.UpdateProgresP2P(kode, progres);
             }
             else
             {
@@ -1049,10 +1049,10 @@ namespace ChatClient
         public void UpdateTampilanStatusProgres(string kode,string idtujuan,string status,string kodecom,string kodegrup)
         {
             //update tampilan    
-            Model_Window_Chat compos = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
-            if (compos != null)
+            Model_Window_Chat win_chat = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
+            if (win_chat != null)
             {
-                compos.Window.UpdateStatusProgresP2P(kode, status);
+                win_chat.Window.UpdateStatusProgresP2P(kode, status);
             }
             else
             {
@@ -1066,10 +1066,10 @@ namespace ChatClient
         public void UpdateTampilanPesanProgres(string kode,string idtujuan,string pesan, string kodecom, string kodegrup)
         {
             //update tampilan    
-            Model_Window_Chat compos = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
-            if (compos != null)
+            Model_Window_Chat win_chat = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
+            if (win_chat != null)
             {
-                compos.Window.UpdatePesanP2P(kode, pesan);
+                win_chat.Window.UpdatePesanP2P(kode, pesan);
             }
             else
             {
@@ -1082,10 +1082,10 @@ namespace ChatClient
         public void UpdateTampilanPathFinal(string kode, string idtujuan, string pesan, string kodecom, string kodegrup)
         {
             //update tampilan    
-            Model_Window_Chat compos = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
-            if (compos != null)
+            Model_Window_Chat win_chat = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
+            if (win_chat != null)
             {
-                compos.Window.UpdatePathFinalP2P(kode, pesan);
+                win_chat.Window.UpdatePathFinalP2P(kode, pesan);
             }
             else
             {
@@ -1412,7 +1412,7 @@ namespace ChatClient
 
                 if (e.Paket != null)
                 {
-                    string pesan = (string)CompressString.Decompress(e.Paket);
+                    string pesan = CompressString.Decompress(e.Paket);
                     Console.WriteLine("*** Pesan published : " + pesan);
                     Console.WriteLine("*** STATUS published : " + e.IsPublished);
 
@@ -1429,7 +1429,7 @@ namespace ChatClient
             {
 
 
-                string pesan = (string)CompressString.Decompress(System.Text.Encoding.Default.GetString(e.Message));
+                string pesan = CompressString.Decompress(System.Text.Encoding.Default.GetString(e.Message));
                 Console.WriteLine("*** Diterima oleh " + USERID);
                 Console.WriteLine("*** Topik: " + e.Topic);
                 Console.WriteLine("*** Pesan akhir: " + pesan);
@@ -1450,24 +1450,24 @@ namespace ChatClient
                             bool result = false;
                             try
                             {
-                                if (ls_paket[i].ToString().Length >= 20)
+                                if (ls_paket[i].Length >= 20)
                                 {
-                                    String val = ls_paket[i].ToString().Substring(0, 20) + ls_paket[i].ToString().Substring(ls_paket[i].ToString().Length - 20, ls_paket[i].ToString().Length - (ls_paket[i].ToString().Length - 20));
+                                    String val = ls_paket[i].Substring(0, 20) + ls_paket[i].Substring(ls_paket[i].Length - 20, ls_paket[i].Length - (ls_paket[i].Length - 20));
                                     result = Regex.IsMatch(val, @"[\w\W\s]*<SEND>[\w\W\s]*</SEND>[\w\W\s]*?"); 
                                 }
                             }
                             catch (ArgumentException)
                             { }
-                            bool cuk = false;
+                            bool ada_send = false;
                             if (result == true)
                             {
                                 String val = "";
-                                if (ls_paket[i].ToString().Length >= 30)
+                                if (ls_paket[i].Length >= 30)
                                 {
-                                    val = ls_paket[i].ToString().Substring(0, 30) + ls_paket[i].ToString().Substring(ls_paket[i].ToString().Length - 30, ls_paket[i].ToString().Length - (ls_paket[i].ToString().Length - 30));
-                                    cuk = Regex.IsMatch(val, @"[\w\W\s]*<SEND>[\w\W\s]*</SEND>[\w\W\s]*?");
+                                    val = ls_paket[i].Substring(0, 30) + ls_paket[i].Substring(ls_paket[i].Length - 30, ls_paket[i].Length - (ls_paket[i].Length - 30));
+                                    ada_send = Regex.IsMatch(val, @"[\w\W\s]*<SEND>[\w\W\s]*</SEND>[\w\W\s]*?");
                                 }
-                                if (cuk)
+                                if (ada_send)
                                 {
                                     try
                                     {
@@ -1483,28 +1483,28 @@ namespace ChatClient
                                         string namasender;
                                         if (ambilnama)
                                         {
-                                            Regex x2 = new Regex(@"[\w\W\s]*<SEND>[\w\W\s]*<id_asal>[\s]*([\w\W]*)[\s]*</id_asal>[\w\W\s]*?<id_tujuan>[\s]*([\w\W]*)[\s]*</id_tujuan>[\w\W\s]*?<id_pesan>[\s]*([\w\W]*)[\s]*</id_pesan>[\w\W\s]*?<pesan>([\w\W\s]*)</pesan>[\w\W\s]*<date>([\w\W\s]*)</date>[\w\W\s]*<kode_img>([\w\W\s]*)</kode_img>[\w\W\s]*<com>([\w\W\s]*)</com>[\w\W\s]*<grup>([\w\W\s]*)</grup>[\w\W\s]*<nama>([\w\W\s]*)</nama>[\w\W\s]*</SEND>[\w\W\s]*?");
-                                            iduser = x2.Match(ls_paket[i]).Groups[1].Value;
-                                            idtujuan = x2.Match(ls_paket[i]).Groups[2].Value;
-                                            kodepesan = x2.Match(ls_paket[i]).Groups[3].Value;
-                                            isipesan = x2.Match(ls_paket[i]).Groups[4].Value;
-                                            datesent = x2.Match(ls_paket[i]).Groups[5].Value;
-                                            kodeimg = x2.Match(ls_paket[i]).Groups[6].Value;
-                                            kodecomp = x2.Match(ls_paket[i]).Groups[7].Value;
-                                            kodegrup = x2.Match(ls_paket[i]).Groups[8].Value;
-                                            namasender = x2.Match(ls_paket[i]).Groups[9].Value;
+                                            Regex regex_send_nama = new Regex(@"[\w\W\s]*<SEND>[\w\W\s]*<id_asal>[\s]*([\w\W]*)[\s]*</id_asal>[\w\W\s]*?<id_tujuan>[\s]*([\w\W]*)[\s]*</id_tujuan>[\w\W\s]*?<id_pesan>[\s]*([\w\W]*)[\s]*</id_pesan>[\w\W\s]*?<pesan>([\w\W\s]*)</pesan>[\w\W\s]*<date>([\w\W\s]*)</date>[\w\W\s]*<kode_img>([\w\W\s]*)</kode_img>[\w\W\s]*<com>([\w\W\s]*)</com>[\w\W\s]*<grup>([\w\W\s]*)</grup>[\w\W\s]*<nama>([\w\W\s]*)</nama>[\w\W\s]*</SEND>[\w\W\s]*?");
+                                            iduser = regex_send_nama.Match(ls_paket[i]).Groups[1].Value;
+                                            idtujuan = regex_send_nama.Match(ls_paket[i]).Groups[2].Value;
+                                            kodepesan = regex_send_nama.Match(ls_paket[i]).Groups[3].Value;
+                                            isipesan = regex_send_nama.Match(ls_paket[i]).Groups[4].Value;
+                                            datesent = regex_send_nama.Match(ls_paket[i]).Groups[5].Value;
+                                            kodeimg = regex_send_nama.Match(ls_paket[i]).Groups[6].Value;
+                                            kodecomp = regex_send_nama.Match(ls_paket[i]).Groups[7].Value;
+                                            kodegrup = regex_send_nama.Match(ls_paket[i]).Groups[8].Value;
+                                            namasender = regex_send_nama.Match(ls_paket[i]).Groups[9].Value;
                                         }
                                         else
                                         {
-                                            Regex y2 = new Regex(@"[\w\W\s]*<SEND>[\w\W\s]*<id_asal>[\s]*([\w\W]*)[\s]*</id_asal>[\w\W\s]*?<id_tujuan>[\s]*([\w\W]*)[\s]*</id_tujuan>[\w\W\s]*?<id_pesan>[\s]*([\w\W]*)[\s]*</id_pesan>[\w\W\s]*?<pesan>([\w\W\s]*)</pesan>[\w\W\s]*<date>([\w\W\s]*)</date>[\w\W\s]*<kode_img>([\w\W\s]*)</kode_img>[\w\W\s]*<com>([\w\W\s]*)</com>[\w\W\s]*<grup>([\w\W\s]*)</grup>[\w\W\s]*</SEND>[\w\W\s]*?");
-                                            iduser = y2.Match(ls_paket[i]).Groups[1].Value;
-                                            idtujuan = y2.Match(ls_paket[i]).Groups[2].Value;
-                                            kodepesan = y2.Match(ls_paket[i]).Groups[3].Value;
-                                            isipesan = y2.Match(ls_paket[i]).Groups[4].Value;
-                                            datesent = y2.Match(ls_paket[i]).Groups[5].Value;
-                                            kodeimg = y2.Match(ls_paket[i]).Groups[6].Value;
-                                            kodecomp = y2.Match(ls_paket[i]).Groups[7].Value;
-                                            kodegrup = y2.Match(ls_paket[i]).Groups[8].Value;
+                                            Regex regex_send = new Regex(@"[\w\W\s]*<SEND>[\w\W\s]*<id_asal>[\s]*([\w\W]*)[\s]*</id_asal>[\w\W\s]*?<id_tujuan>[\s]*([\w\W]*)[\s]*</id_tujuan>[\w\W\s]*?<id_pesan>[\s]*([\w\W]*)[\s]*</id_pesan>[\w\W\s]*?<pesan>([\w\W\s]*)</pesan>[\w\W\s]*<date>([\w\W\s]*)</date>[\w\W\s]*<kode_img>([\w\W\s]*)</kode_img>[\w\W\s]*<com>([\w\W\s]*)</com>[\w\W\s]*<grup>([\w\W\s]*)</grup>[\w\W\s]*</SEND>[\w\W\s]*?");
+                                            iduser = regex_send.Match(ls_paket[i]).Groups[1].Value;
+                                            idtujuan = regex_send.Match(ls_paket[i]).Groups[2].Value;
+                                            kodepesan = regex_send.Match(ls_paket[i]).Groups[3].Value;
+                                            isipesan = regex_send.Match(ls_paket[i]).Groups[4].Value;
+                                            datesent = regex_send.Match(ls_paket[i]).Groups[5].Value;
+                                            kodeimg = regex_send.Match(ls_paket[i]).Groups[6].Value;
+                                            kodecomp = regex_send.Match(ls_paket[i]).Groups[7].Value;
+                                            kodegrup = regex_send.Match(ls_paket[i]).Groups[8].Value;
                                             namasender = "Someone";
                                         }
 
@@ -1537,18 +1537,18 @@ namespace ChatClient
                                                                 kodepesan, iduser, idtujuan, isipesan, deliveredtime.ToString(), logtime.ToString(), logtime.ToString(), kodeimg, waktuskrg, kodecomp, kodegrup, namasender, kodepesan);
                                                 if (!kodeimg.Trim().Equals(""))
                                                 {
-                                                    String cek = "http://" + Setting_variabel.SERVER_TT_IP + ":18083/" + kodeimg + ".jpg/800";
-                                                    EksekusiCommandSQLiteParam("update HistoryChat set KodeFile=?,PathFinal=? where KodeIMG=? ", kodeimg, cek, kodeimg);
+                                                    String urlimage = "http://" + Setting_variabel.SERVER_TT_IP + ":18083/" + kodeimg + ".jpg/800";
+                                                    EksekusiCommandSQLiteParam("update HistoryChat set KodeFile=?,PathFinal=? where KodeIMG=? ", kodeimg, urlimage, kodeimg);
 
                                                 }
 
-                                                Model_Window_Chat compos;
+                                                Model_Window_Chat win_chat;
                                                 if (kodecomp.Equals("")) { 
-                                                    compos = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == iduser && bk.KodeCompany == kodecomp && bk.KodeGrup == kodegrup);
-                                                    if (compos != null)
+                                                    win_chat = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == iduser && bk.KodeCompany == kodecomp && bk.KodeGrup == kodegrup);
+                                                    if (win_chat != null)
                                                     {
-                                                        compos.Window.AddPaketCHAT(kodepesan, iduser, idtujuan, isipesan, deliveredtime, logtime, logtime, kodeimg,namasender);
-                                                        compos.Window.UpdateStatusChat(kodepesan, "D");
+                                                        win_chat.Window.AddPaketCHAT(kodepesan, iduser, idtujuan, isipesan, deliveredtime, logtime, logtime, kodeimg,namasender);
+                                                        win_chat.Window.UpdateStatusChat(kodepesan, "D");
                                                     }
                                                  }
                                                  else{
@@ -1559,11 +1559,11 @@ namespace ChatClient
                                                     System.Console.WriteLine("idtujuan:"+idtujuan);
                                                     try
                                                     {
-                                                        Regex xx2 = new Regex(@"[\w\W]*_split_([\w\W]*)");
-                                                        System.Text.RegularExpressions.Match pesanpaket3 = xx2.Match(idtujuan);
-                                                        if (pesanpaket3.Success)
+                                                        Regex regex_split = new Regex(@"[\w\W]*_split_([\w\W]*)");
+                                                        System.Text.RegularExpressions.Match match_split = regex_split.Match(idtujuan);
+                                                        if (match_split.Success)
                                                         {
-                                                            if (!pesanpaket3.Groups[1].Value.Equals(Setting_variabel.UserID))
+                                                            if (!match_split.Groups[1].Value.Equals(Setting_variabel.UserID))
                                                             {
                                                                 iduser = idtujuan;
                                                                 System.Console.WriteLine("iduser diganti:" + iduser);
@@ -1583,10 +1583,10 @@ namespace ChatClient
 
                                                     }
                                                     System.Console.WriteLine("iduser2:" + iduser);
-                                                    Model_Window_Chat_PublicAccount_V2 compos2 = Setting_variabel.list_window_chat_publicaccount_V2.Find(bk => bk.UserIDTujuan == iduser && bk.KodeCompany == kodecomp && bk.KodeGrup == kodegrup);
-                                                     if(compos2!=null){
-                                                        compos2.Window.AddPaketCHAT(kodepesan, iduser, idtujuan, isipesan, deliveredtime, logtime, logtime, kodeimg,namasender);
-                                                        compos2.Window.UpdateStatusChat(kodepesan, "D");
+                                                    Model_Window_Chat_PublicAccount_V2 win_chat_tc = Setting_variabel.list_window_chat_publicaccount_V2.Find(bk => bk.UserIDTujuan == iduser && bk.KodeCompany == kodecomp && bk.KodeGrup == kodegrup);
+                                                     if(win_chat_tc!=null){
+                                                        win_chat_tc.Window.AddPaketCHAT(kodepesan, iduser, idtujuan, isipesan, deliveredtime, logtime, logtime, kodeimg,namasender);
+                                                        win_chat_tc.Window.UpdateStatusChat(kodepesan, "D");
                                                      }
                                                      else{
 
@@ -1625,11 +1625,11 @@ namespace ChatClient
                                                 string formatx = "yyyy-MM-dd HH:mm:ss.fff";
                                                 string waktuskrg = logtime.ToString(formatx);
                                                 DateTime deliveredtime = DateTime.ParseExact(datesent, "yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture);
-                                                Model_Window_Chat_Grup compos = Setting_variabel.list_window_chat_grup.Find(bk => bk.UserIDTujuan == kodegrup && bk.KodeCompany == kodecomp && bk.KodeGrup == kodegrup);
-                                                if (compos != null)
+                                                Model_Window_Chat_Grup win_chat = Setting_variabel.list_window_chat_grup.Find(bk => bk.UserIDTujuan == kodegrup && bk.KodeCompany == kodecomp && bk.KodeGrup == kodegrup);
+                                                if (win_chat != null)
                                                 {
-                                                    compos.Window.AddPaketCHAT(kodepesan, iduser, idtujuan, isipesan, deliveredtime, logtime, logtime, kodeimg,namasender);
-                                                    compos.Window.UpdateStatusChat(kodepesan, "D");
+                                                    win_chat.Window.AddPaketCHAT(kodepesan, iduser, idtujuan, isipesan, deliveredtime, logtime, logtime, kodeimg,namasender);
+                                                    win_chat.Window.UpdateStatusChat(kodepesan, "D");
                                                 }
                                                 else
                                                 {
@@ -1642,8 +1642,8 @@ namespace ChatClient
 
                                                 if (!kodeimg.Trim().Equals(""))
                                                 {
-                                                    String cek = "http://" + Setting_variabel.SERVER_TT_IP + ":18083/" + kodeimg + ".jpg/800";
-                                                    EksekusiCommandSQLiteParam("update HistoryChat set KodeFile=?,PathFinal=? where KodeIMG=? ", kodeimg, cek, kodeimg);
+                                                    String urlimage = "http://" + Setting_variabel.SERVER_TT_IP + ":18083/" + kodeimg + ".jpg/800";
+                                                    EksekusiCommandSQLiteParam("update HistoryChat set KodeFile=?,PathFinal=? where KodeIMG=? ", kodeimg, urlimage, kodeimg);
                                                 }
 
                                                 AdaUpdateChatBaruArgs isi = new AdaUpdateChatBaruArgs();
@@ -1690,18 +1690,18 @@ namespace ChatClient
                     for (int i = 0; i < ls_pesan.Length; i++)
                     {
                         //for post
-                        bool cuklagi = false;
+                        bool ada_post = false;
                         try
                         {
-                            if (ls_pesan[i].ToString().Length >= 20)
+                            if (ls_pesan[i].Length >= 20)
                             {
-                                String val = ls_pesan[i].ToString().Substring(0, 20) + ls_pesan[i].ToString().Substring(ls_pesan[i].ToString().Length - 20, ls_pesan[i].ToString().Length - (ls_pesan[i].ToString().Length - 20));
-                                cuklagi = Regex.IsMatch(val, @"[\w\W\s]*<POST>[\w\W\s]*</POST>[\w\W\s]*?");
+                                String val = ls_pesan[i].Substring(0, 20) + ls_pesan[i].Substring(ls_pesan[i].Length - 20, ls_pesan[i].Length - (ls_pesan[i].Length - 20));
+                                ada_post = Regex.IsMatch(val, @"[\w\W\s]*<POST>[\w\W\s]*</POST>[\w\W\s]*?");
                             }
                         }
                         catch (ArgumentException)
                         { }
-                        if (cuklagi)
+                        if (ada_post)
                         {
                             string ack = "";
                             string kodepesan = "";
@@ -1712,14 +1712,14 @@ namespace ChatClient
                             string kodegrup = "";
                             try
                             {
-                                Regex y3 = new Regex(@"[\w\W\s]*<POST>[\w\W\s]*<ACK>([\w\S\W]*)</ACK>[\w\W\s]*<id_pesan>([\w\W\s]*)</id_pesan>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_tujuan>([\w\W\s]*)</id_tujuan>[\w\W\s]*<date>([\w\W\s]*)</date>[\w\W\s]*<com>([\w\W\s]*)</com>[\w\W\s]*<grup>([\w\W\s]*)</grup>[\w\W\s]*</POST>[\w\W\s]*?");
-                                ack = y3.Match(ls_pesan[i]).Groups[1].Value;
-                                kodepesan = y3.Match(ls_pesan[i]).Groups[2].Value;
-                                idasal = y3.Match(ls_pesan[i]).Groups[3].Value;
-                                idtujuan = y3.Match(ls_pesan[i]).Groups[4].Value;
-                                date = y3.Match(ls_pesan[i]).Groups[5].Value;
-                                kodecom = y3.Match(ls_pesan[i]).Groups[6].Value;
-                                kodegrup = y3.Match(ls_pesan[i]).Groups[7].Value;
+                                Regex regex_post = new Regex(@"[\w\W\s]*<POST>[\w\W\s]*<ACK>([\w\S\W]*)</ACK>[\w\W\s]*<id_pesan>([\w\W\s]*)</id_pesan>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_tujuan>([\w\W\s]*)</id_tujuan>[\w\W\s]*<date>([\w\W\s]*)</date>[\w\W\s]*<com>([\w\W\s]*)</com>[\w\W\s]*<grup>([\w\W\s]*)</grup>[\w\W\s]*</POST>[\w\W\s]*?");
+                                ack = regex_post.Match(ls_pesan[i]).Groups[1].Value;
+                                kodepesan = regex_post.Match(ls_pesan[i]).Groups[2].Value;
+                                idasal = regex_post.Match(ls_pesan[i]).Groups[3].Value;
+                                idtujuan = regex_post.Match(ls_pesan[i]).Groups[4].Value;
+                                date = regex_post.Match(ls_pesan[i]).Groups[5].Value;
+                                kodecom = regex_post.Match(ls_pesan[i]).Groups[6].Value;
+                                kodegrup = regex_post.Match(ls_pesan[i]).Groups[7].Value;
 
                                 DateTime logtime = DateTime.Now;
                                 string formatx = "yyyy-MM-dd HH:mm:ss.fff";
@@ -1747,10 +1747,10 @@ namespace ChatClient
                                             }
                                             if (id_user_ada_split)
                                             {
-                                                Model_Window_Chat_PublicAccount_V2 compos = Setting_variabel.list_window_chat_publicaccount_V2.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
-                                                if (compos != null)
+                                                Model_Window_Chat_PublicAccount_V2 win_chat = Setting_variabel.list_window_chat_publicaccount_V2.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
+                                                if (win_chat != null)
                                                 {
-                                                    compos.Window.UpdateStatusChat(kodepesan, ack);
+                                                    win_chat.Window.UpdateStatusChat(kodepesan, ack);
                                                 }
                                                 else
                                                 {
@@ -1759,10 +1759,10 @@ namespace ChatClient
                                             }
                                             else
                                             {
-                                                Model_Window_Chat compos = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
-                                                if (compos != null)
+                                                Model_Window_Chat win_chat = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
+                                                if (win_chat != null)
                                                 {
-                                                    compos.Window.UpdateStatusChat(kodepesan, ack);
+                                                    win_chat.Window.UpdateStatusChat(kodepesan, ack);
                                                 }
                                                 else
                                                 {
@@ -1772,10 +1772,10 @@ namespace ChatClient
                                         }
                                         else
                                         {
-                                            Model_Window_Chat_PublicAccount_V2 compos = Setting_variabel.list_window_chat_publicaccount_V2.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
-                                            if (compos != null)
+                                            Model_Window_Chat_PublicAccount_V2 win_chat = Setting_variabel.list_window_chat_publicaccount_V2.Find(bk => bk.UserIDTujuan == idtujuan && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
+                                            if (win_chat != null)
                                             {
-                                                compos.Window.UpdateStatusChat(kodepesan, ack);
+                                                win_chat.Window.UpdateStatusChat(kodepesan, ack);
                                             }
                                             else
                                             {
@@ -1787,10 +1787,10 @@ namespace ChatClient
                                 }
                                 else
                                 {
-                                    Model_Window_Chat_Grup compos = Setting_variabel.list_window_chat_grup.Find(bk => bk.UserIDTujuan == kodegrup && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
-                                    if (compos != null)
+                                    Model_Window_Chat_Grup win_chat = Setting_variabel.list_window_chat_grup.Find(bk => bk.UserIDTujuan == kodegrup && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
+                                    if (win_chat != null)
                                     {
-                                        compos.Window.UpdateStatusChat(kodepesan, ack);
+                                        win_chat.Window.UpdateStatusChat(kodepesan, ack);
                                     }
                                     else
                                     {
@@ -1828,9 +1828,9 @@ namespace ChatClient
                         bool ada_reqp2p = false;
                         try
                         {
-                            if (ls_pesanREQP2P[i].ToString().Length >= 20)
+                            if (ls_pesanREQP2P[i].Length >= 20)
                             {
-                                String val = ls_pesanREQP2P[i].ToString().Substring(0, 20) + ls_pesanREQP2P[i].ToString().Substring(ls_pesanREQP2P[i].ToString().Length - 20, ls_pesanREQP2P[i].ToString().Length - (ls_pesanREQP2P[i].ToString().Length - 20));
+                                String val = ls_pesanREQP2P[i].Substring(0, 20) + ls_pesanREQP2P[i].Substring(ls_pesanREQP2P[i].Length - 20, ls_pesanREQP2P[i].Length - (ls_pesanREQP2P[i].Length - 20));
                                 ada_reqp2p = Regex.IsMatch(val, @"[\w\W\s]*<REQP2P>[\w\W\s]*</REQP2P>[\w\W\s]*?");
                             }
 
@@ -1838,13 +1838,13 @@ namespace ChatClient
                             {
                                 try
                                 {
-                                    Regex p1 = new Regex(@"[\w\W\s]*<REQP2P>([\w\W\s]*)<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_tujuan>([\w\W\s]*)</id_tujuan>[\w\W\s]*<kode>([\w\W\s]*)</kode>[\w\W\s]*<com>([\w\W\s]*)</com>[\w\W\s]*<grup>([\w\W\s]*)</grup>[\w\W\s]*</REQP2P>[\w\W\s]*");
-                                    string jenis = p1.Match(ls_pesanREQP2P[i]).Groups[1].Value;
-                                    string idasal = p1.Match(ls_pesanREQP2P[i]).Groups[2].Value;
-                                    string idtujuan = p1.Match(ls_pesanREQP2P[i]).Groups[3].Value;
-                                    string kode = p1.Match(ls_pesanREQP2P[i]).Groups[4].Value;
-                                    string kodecom = p1.Match(ls_pesanREQP2P[i]).Groups[5].Value;
-                                    string kodegrup = p1.Match(ls_pesanREQP2P[i]).Groups[6].Value;
+                                    Regex regex_reqp2p = new Regex(@"[\w\W\s]*<REQP2P>([\w\W\s]*)<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_tujuan>([\w\W\s]*)</id_tujuan>[\w\W\s]*<kode>([\w\W\s]*)</kode>[\w\W\s]*<com>([\w\W\s]*)</com>[\w\W\s]*<grup>([\w\W\s]*)</grup>[\w\W\s]*</REQP2P>[\w\W\s]*");
+                                    string jenis = regex_reqp2p.Match(ls_pesanREQP2P[i]).Groups[1].Value;
+                                    string idasal = regex_reqp2p.Match(ls_pesanREQP2P[i]).Groups[2].Value;
+                                    string idtujuan = regex_reqp2p.Match(ls_pesanREQP2P[i]).Groups[3].Value;
+                                    string kode = regex_reqp2p.Match(ls_pesanREQP2P[i]).Groups[4].Value;
+                                    string kodecom = regex_reqp2p.Match(ls_pesanREQP2P[i]).Groups[5].Value;
+                                    string kodegrup = regex_reqp2p.Match(ls_pesanREQP2P[i]).Groups[6].Value;
 
                                     System.Console.WriteLine("idasal:" + idasal);
                                     System.Console.WriteLine("idtujuan:" + idtujuan);
@@ -1861,20 +1861,20 @@ namespace ChatClient
                                         DateTime logtime = DateTime.Now;
                                         string formatx = "yyyy-MM-dd HH:mm:ss.fff";
                                         string waktuskrg = logtime.ToString(formatx);
-                                        Model_Window_Chat compos = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idasal && bk.KodeCompany==kodecom && bk.KodeGrup==kodegrup);
-                                        if (compos != null)
+                                        Model_Window_Chat win_chat = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idasal && bk.KodeCompany==kodecom && bk.KodeGrup==kodegrup);
+                                        if (win_chat != null)
                                         {
                                             if (jenis.Equals(Setting_variabel._INDIRECT))
                                             {
                                                 kommand = null;
                                                 isipesan = "Someone want to share files to you. Do you want to accept this request?";
-                                                compos.Window.AddPaketFILE(kodepesan, idasal, idtujuan, isipesan, logtime, logtime, logtime, kode, "", "", "", "", "");
+                                                win_chat.Window.AddPaketFILE(kodepesan, idasal, idtujuan, isipesan, logtime, logtime, logtime, kode, "", "", "", "", "");
                                             }
                                             else
                                             {
                                                 kommand = kode;
                                                 isipesan = "Image";
-                                                compos.Window.AddPaketFILE(kodepesan, idasal, idtujuan, isipesan, logtime, logtime, logtime, kode, "", "", "", "",kode);
+                                                win_chat.Window.AddPaketFILE(kodepesan, idasal, idtujuan, isipesan, logtime, logtime, logtime, kode, "", "", "", "",kode);
                                             }
 
                                         }
@@ -1939,28 +1939,28 @@ namespace ChatClient
                 {
                     for (int i = 0; i < ls_pesanRESP2P.Length; i++)
                     {
-                        bool ada_pesanREQP2P = false;
+                        bool ada_resp2p = false;
                         try
                         {
-                            if (ls_pesanRESP2P[i].ToString().Length >= 20)
+                            if (ls_pesanRESP2P[i].Length >= 20)
                             {
-                                String val = ls_pesanRESP2P[i].ToString().Substring(0, 20) + ls_pesanRESP2P[i].ToString().Substring(ls_pesanRESP2P[i].ToString().Length - 20, ls_pesanRESP2P[i].ToString().Length - (ls_pesanRESP2P[i].ToString().Length - 20));
-                                ada_pesanREQP2P = Regex.IsMatch(val, @"[\w\W\s]*<RESP2P>[\w\W\s]*</RESP2P>[\w\W\s]*?");
+                                String val = ls_pesanRESP2P[i].Substring(0, 20) + ls_pesanRESP2P[i].Substring(ls_pesanRESP2P[i].Length - 20, ls_pesanRESP2P[i].Length - (ls_pesanRESP2P[i].Length - 20));
+                                ada_resp2p = Regex.IsMatch(val, @"[\w\W\s]*<RESP2P>[\w\W\s]*</RESP2P>[\w\W\s]*?");
                             }
 
-                            if (ada_pesanREQP2P)
+                            if (ada_resp2p)
                             {
                                 try
                                 {
-                                    Regex p1 = new Regex(@"[\w\W\s]*<RESP2P>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_tujuan>([\w\W\s]*)</id_tujuan>[\w\W\s]*<kode>([\w\W\s]*)</kode>[\w\W\s]*<act>([\w\W\s]*)</act>[\w\W\s]*<alamat_ip>([\w\W\s]*)</alamat_ip>[\w\W\s]*<port>([0-9]*)</port>[0-9]*<com>([\w\W\s]*)</com>[\w\W\s]*<grup>([\w\W\s]*)</grup>[\w\W\s]*</RESP2P>[\w\W\s]*");
-                                    string idasal = p1.Match(ls_pesanRESP2P[i]).Groups[1].Value;
-                                    string idtujuan = p1.Match(ls_pesanRESP2P[i]).Groups[2].Value;
-                                    string kode = p1.Match(ls_pesanRESP2P[i]).Groups[3].Value;
-                                    string aksi = p1.Match(ls_pesanRESP2P[i]).Groups[4].Value;
-                                    string alamatip = p1.Match(ls_pesanRESP2P[i]).Groups[5].Value;
-                                    string port = p1.Match(ls_pesanRESP2P[i]).Groups[6].Value;
-                                    string kodecom = p1.Match(ls_pesanRESP2P[i]).Groups[7].Value;
-                                    string kodegrup = p1.Match(ls_pesanRESP2P[i]).Groups[8].Value;
+                                    Regex regex_resp2p = new Regex(@"[\w\W\s]*<RESP2P>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_tujuan>([\w\W\s]*)</id_tujuan>[\w\W\s]*<kode>([\w\W\s]*)</kode>[\w\W\s]*<act>([\w\W\s]*)</act>[\w\W\s]*<alamat_ip>([\w\W\s]*)</alamat_ip>[\w\W\s]*<port>([0-9]*)</port>[0-9]*<com>([\w\W\s]*)</com>[\w\W\s]*<grup>([\w\W\s]*)</grup>[\w\W\s]*</RESP2P>[\w\W\s]*");
+                                    string idasal = regex_resp2p.Match(ls_pesanRESP2P[i]).Groups[1].Value;
+                                    string idtujuan = regex_resp2p.Match(ls_pesanRESP2P[i]).Groups[2].Value;
+                                    string kode = regex_resp2p.Match(ls_pesanRESP2P[i]).Groups[3].Value;
+                                    string aksi = regex_resp2p.Match(ls_pesanRESP2P[i]).Groups[4].Value;
+                                    string alamatip = regex_resp2p.Match(ls_pesanRESP2P[i]).Groups[5].Value;
+                                    string port = regex_resp2p.Match(ls_pesanRESP2P[i]).Groups[6].Value;
+                                    string kodecom = regex_resp2p.Match(ls_pesanRESP2P[i]).Groups[7].Value;
+                                    string kodegrup = regex_resp2p.Match(ls_pesanRESP2P[i]).Groups[8].Value;
 
                                     System.Console.WriteLine("kode:" + kode);
                                     System.Console.WriteLine("aksi:" + aksi);
@@ -1992,10 +1992,10 @@ namespace ChatClient
                                     //update db
                                     EksekusiCommandSQLiteParam("update HistoryChat set AksiP2P=? where KodeFILE=?", aksi, kode);
                                     //update tampilan
-                                    Model_Window_Chat compos = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idasal && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
-                                    if (compos != null)
+                                    Model_Window_Chat win_chat = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == idasal && bk.KodeCompany == kodecom && bk.KodeGrup == kodegrup);
+                                    if (win_chat != null)
                                     {
-                                        compos.Window.UpdateAksiP2P(kode, aksi);
+                                        win_chat.Window.UpdateAksiP2P(kode, aksi);
                                     }
                                     else
                                     {
@@ -2023,35 +2023,35 @@ namespace ChatClient
 
 
                 //data permintaan friend request
-                bool cekcek = false;
+                bool ada_freq = false;
                 try
                 {
-                    if (pesan.ToString().Length >= 20)
+                    if (pesan.Length >= 20)
                     {
-                        String val = pesan.ToString().Substring(0, 20) + pesan.ToString().Substring(pesan.ToString().Length - 20, pesan.ToString().Length - (pesan.ToString().Length - 20));
-                        cekcek = Regex.IsMatch(val, @"[\w\W\s]*<FREQ>[\w\W\s]*</FREQ>[\w\W\s]*?");
+                        String val = pesan.Substring(0, 20) + pesan.Substring(pesan.Length - 20, pesan.Length - (pesan.Length - 20));
+                        ada_freq = Regex.IsMatch(val, @"[\w\W\s]*<FREQ>[\w\W\s]*</FREQ>[\w\W\s]*?");
                     }
 
-                    if (cekcek)
+                    if (ada_freq)
                     {
                         string sourceid = "";
                         string destinationid = "";
                         string status = "";
                         string nama = "";
 
-                        bool xxx = false;
+                        bool freq_lengkap = false;
                         try
                         {
-                           xxx = Regex.IsMatch(pesan, @"[\w\W\s]*<FREQ>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_tujuan>([\w\W\s]*)</id_tujuan>[\w\W\s]*<status_req>([\w\W\s]*)</status_req>[\w\W\s]*<nama>([\w\W\s]*)</nama>[\w\W\s]*</FREQ>[\w\W\s]*?");
-                            if (xxx)
+                           freq_lengkap = Regex.IsMatch(pesan, @"[\w\W\s]*<FREQ>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_tujuan>([\w\W\s]*)</id_tujuan>[\w\W\s]*<status_req>([\w\W\s]*)</status_req>[\w\W\s]*<nama>([\w\W\s]*)</nama>[\w\W\s]*</FREQ>[\w\W\s]*?");
+                            if (freq_lengkap)
                             {
                                 try
                                 {
-                                    Regex cuk23 = new Regex(@"[\w\W\s]*<FREQ>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_tujuan>([\w\W\s]*)</id_tujuan>[\w\W\s]*<status_req>([\w\W\s]*)</status_req>[\w\W\s]*<nama>([\w\W\s]*)</nama>[\w\W\s]*</FREQ>[\w\W\s]*?");
-                                    sourceid = cuk23.Match(pesan).Groups[1].Value;
-                                    destinationid = cuk23.Match(pesan).Groups[2].Value;
-                                    status = cuk23.Match(pesan).Groups[3].Value;
-                                    nama = cuk23.Match(pesan).Groups[4].Value;
+                                    Regex regex_freq = new Regex(@"[\w\W\s]*<FREQ>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_tujuan>([\w\W\s]*)</id_tujuan>[\w\W\s]*<status_req>([\w\W\s]*)</status_req>[\w\W\s]*<nama>([\w\W\s]*)</nama>[\w\W\s]*</FREQ>[\w\W\s]*?");
+                                    sourceid = regex_freq.Match(pesan).Groups[1].Value;
+                                    destinationid = regex_freq.Match(pesan).Groups[2].Value;
+                                    status = regex_freq.Match(pesan).Groups[3].Value;
+                                    nama = regex_freq.Match(pesan).Groups[4].Value;
 
                                     if (status == "REQ")
                                     {
@@ -2106,17 +2106,17 @@ namespace ChatClient
                 catch (ArgumentException)
                 { }
                 //acptt
-                bool xxx2 = false;
+                bool ada_acptt = false;
                 try
                 {
-                    if (pesan.ToString().Length >= 20)
+                    if (pesan.Length >= 20)
                     {
-                        String val = pesan.ToString().Substring(0, 20) + pesan.ToString().Substring(pesan.ToString().Length - 20, pesan.ToString().Length - (pesan.ToString().Length - 20));
-                        xxx2 = Regex.IsMatch(val, @"[\w\W\s]*<ACPTT>[\w\W\s]*</ACPTT>[\w\W\s]*?");
+                        String val = pesan.Substring(0, 20) + pesan.Substring(pesan.Length - 20, pesan.Length - (pesan.Length - 20));
+                        ada_acptt = Regex.IsMatch(val, @"[\w\W\s]*<ACPTT>[\w\W\s]*</ACPTT>[\w\W\s]*?");
                     }
 
 
-                    if (xxx2)
+                    if (ada_acptt)
                     {
                         string kode;
                         string id_asal;
@@ -2135,15 +2135,15 @@ namespace ChatClient
                             {
                                 try
                                 {
-                                    Regex y4 = new Regex(@"[\w\W\s]*<ACPTT>[\w\W\s]*<kode>([\w\W\s]*)</kode>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_tujuan>([\w\W\s]*)</id_tujuan>[\w\W\s]*<app_tujuan>([\w\W\s]*)</app_tujuan>[\w\W\s]*<type>([\w\W\s]*)</type><des>([\w\W\s]*)</des><paket>([\w\W\s]*)</paket>[\w\W\s]*<date>([\w\W\s]*)</date>[\w\W\s]*</ACPTT>[\w\W\s]*");
-                                    kode = y4.Match(pesan).Groups[1].Value;
-                                    id_asal = y4.Match(pesan).Groups[2].Value;
-                                    id_tujuan = y4.Match(pesan).Groups[3].Value;
-                                    app_tujuan = y4.Match(pesan).Groups[4].Value;
-                                    type = y4.Match(pesan).Groups[5].Value;
-                                    deskripsi = y4.Match(pesan).Groups[6].Value;
-                                    paket = y4.Match(pesan).Groups[7].Value;
-                                    tgl = y4.Match(pesan).Groups[8].Value;
+                                    Regex regex_acptt = new Regex(@"[\w\W\s]*<ACPTT>[\w\W\s]*<kode>([\w\W\s]*)</kode>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_tujuan>([\w\W\s]*)</id_tujuan>[\w\W\s]*<app_tujuan>([\w\W\s]*)</app_tujuan>[\w\W\s]*<type>([\w\W\s]*)</type><des>([\w\W\s]*)</des><paket>([\w\W\s]*)</paket>[\w\W\s]*<date>([\w\W\s]*)</date>[\w\W\s]*</ACPTT>[\w\W\s]*");
+                                    kode = regex_acptt.Match(pesan).Groups[1].Value;
+                                    id_asal = regex_acptt.Match(pesan).Groups[2].Value;
+                                    id_tujuan = regex_acptt.Match(pesan).Groups[3].Value;
+                                    app_tujuan = regex_acptt.Match(pesan).Groups[4].Value;
+                                    type = regex_acptt.Match(pesan).Groups[5].Value;
+                                    deskripsi = regex_acptt.Match(pesan).Groups[6].Value;
+                                    paket = regex_acptt.Match(pesan).Groups[7].Value;
+                                    tgl = regex_acptt.Match(pesan).Groups[8].Value;
 
                                     DateTime logtime = DateTime.Now;
                                     string formatx = "yyyy-MM-dd HH:mm:ss.fff";
@@ -2194,17 +2194,17 @@ namespace ChatClient
 
 
                 //APROVRES
-                bool xx3 = false;
+                bool ada_aprovres = false;
                 try
                 {
-                    if (pesan.ToString().Length >= 20)
+                    if (pesan.Length >= 20)
                     {
-                        String val = pesan.ToString().Substring(0, 20) + pesan.ToString().Substring(pesan.ToString().Length - 20, pesan.ToString().Length - (pesan.ToString().Length - 20));
-                        xx3 = Regex.IsMatch(val, @"[\w\W\s]*<APROVRES>[\w\W\s]*</APROVRES>[\w\W\s]*?");
+                        String val = pesan.Substring(0, 20) + pesan.Substring(pesan.Length - 20, pesan.Length - (pesan.Length - 20));
+                        ada_aprovres = Regex.IsMatch(val, @"[\w\W\s]*<APROVRES>[\w\W\s]*</APROVRES>[\w\W\s]*?");
                     }
 
 
-                    if (xx3)
+                    if (ada_aprovres)
                     {
 
                         string transid = "";
@@ -2222,13 +2222,13 @@ namespace ChatClient
                             {
                                 try
                                 {
-                                    Regex y4 = new Regex(@"[\w\W\s]*<APROVRES>[\w\W\s]*<transid>([\w\W\s]*)</transid>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_dest>([\w\W\s]*)</id_dest>[\w\W\s]*<status>([\w\W\s]*)</status>(?:[\w\W\s]*<email>([\w\W\s]*)</email>[\w\W\s]*<nama>([\w\W\s]*)</nama>)?[\w\W\s]*</APROVRES>[\w\W\s]*?");
-                                    transid = y4.Match(pesan).Groups[1].Value;
-                                    id_asal = y4.Match(pesan).Groups[2].Value;
-                                    id_dest = y4.Match(pesan).Groups[3].Value;
-                                    status = y4.Match(pesan).Groups[4].Value;
-                                    emailapprove = y4.Match(pesan).Groups[5].Value;
-                                    namaapprove = y4.Match(pesan).Groups[6].Value;
+                                    Regex regex_aprovres = new Regex(@"[\w\W\s]*<APROVRES>[\w\W\s]*<transid>([\w\W\s]*)</transid>[\w\W\s]*<id_asal>([\w\W\s]*)</id_asal>[\w\W\s]*<id_dest>([\w\W\s]*)</id_dest>[\w\W\s]*<status>([\w\W\s]*)</status>(?:[\w\W\s]*<email>([\w\W\s]*)</email>[\w\W\s]*<nama>([\w\W\s]*)</nama>)?[\w\W\s]*</APROVRES>[\w\W\s]*?");
+                                    transid = regex_aprovres.Match(pesan).Groups[1].Value;
+                                    id_asal = regex_aprovres.Match(pesan).Groups[2].Value;
+                                    id_dest = regex_aprovres.Match(pesan).Groups[3].Value;
+                                    status = regex_aprovres.Match(pesan).Groups[4].Value;
+                                    emailapprove = regex_aprovres.Match(pesan).Groups[5].Value;
+                                    namaapprove = regex_aprovres.Match(pesan).Groups[6].Value;
 
                                     AdaPaketApproval_Utama_Args isi = new AdaPaketApproval_Utama_Args();
                                     isi.KodeApproval = transid;
@@ -2257,17 +2257,17 @@ namespace ChatClient
                 { }
 
                 //paket ACK approval request
-                bool xxx4 = false;
+                bool ada_ackaprovreqdr = false;
                 try
                 {
-                    if (pesan.ToString().Length >= 20)
+                    if (pesan.Length >= 20)
                     {
-                        String val = pesan.ToString().Substring(0, 20) + pesan.ToString().Substring(pesan.ToString().Length - 20, pesan.ToString().Length - (pesan.ToString().Length - 20));
-                        xxx4 = Regex.IsMatch(val, @"[\w\W\s]*<ACKAPROVREQDR>[\w\W\s]*</ACKAPROVREQDR>[\w\W\s]*?");
+                        String val = pesan.Substring(0, 20) + pesan.Substring(pesan.Length - 20, pesan.Length - (pesan.Length - 20));
+                        ada_ackaprovreqdr = Regex.IsMatch(val, @"[\w\W\s]*<ACKAPROVREQDR>[\w\W\s]*</ACKAPROVREQDR>[\w\W\s]*?");
                     }
 
 
-                    if (xxx4)
+                    if (ada_ackaprovreqdr)
                     {
 
                         string transid = "";
@@ -2280,8 +2280,8 @@ namespace ChatClient
                             {
                                 try
                                 {
-                                    Regex y4 = new Regex(@"[\w\W\s]*<ACKAPROVREQDR>[\w\W\s]*<transid>([\w\W\s]*)</transid>[\w\W\s]*</ACKAPROVREQDR>[\w\W\s]*?");
-                                    transid = y4.Match(pesan).Groups[1].Value;
+                                    Regex regex_ackaprovreqdr = new Regex(@"[\w\W\s]*<ACKAPROVREQDR>[\w\W\s]*<transid>([\w\W\s]*)</transid>[\w\W\s]*</ACKAPROVREQDR>[\w\W\s]*?");
+                                    transid = regex_ackaprovreqdr.Match(pesan).Groups[1].Value;
                                     
                                     AdaPaketACKAPROVREQDR_Utama_Args isi = new AdaPaketACKAPROVREQDR_Utama_Args();
                                     isi.TransID = transid;
@@ -2306,17 +2306,17 @@ namespace ChatClient
                 { }
 
                 //paket ACK approval status
-                bool xxx5 = false;
+                bool ada_ackaprovstatdr = false;
                 try
                 {
-                    if (pesan.ToString().Length >= 20)
+                    if (pesan.Length >= 20)
                     {
-                        String val = pesan.ToString().Substring(0, 20) + pesan.ToString().Substring(pesan.ToString().Length - 20, pesan.ToString().Length - (pesan.ToString().Length - 20));
-                        xxx5 = Regex.IsMatch(val, @"[\w\W\s]*<ACKAPROVSTATDR>[\w\W\s]*</ACKAPROVSTATDR>[\w\W\s]*?");
+                        String val = pesan.Substring(0, 20) + pesan.Substring(pesan.Length - 20, pesan.Length - (pesan.Length - 20));
+                        ada_ackaprovstatdr = Regex.IsMatch(val, @"[\w\W\s]*<ACKAPROVSTATDR>[\w\W\s]*</ACKAPROVSTATDR>[\w\W\s]*?");
                     }
 
 
-                    if (xxx5)
+                    if (ada_ackaprovstatdr)
                     {
 
                         string transid = "";
@@ -2329,8 +2329,8 @@ namespace ChatClient
                             {
                                 try
                                 {
-                                    Regex y5 = new Regex(@"[\w\W\s]*<ACKAPROVSTATDR>[\w\W\s]*<transid>([\w\W\s]*)</transid>[\w\W\s]*</ACKAPROVSTATDR>[\w\W\s]*?");
-                                    transid = y5.Match(pesan).Groups[1].Value;
+                                    Regex regex_ackaprovstatdr = new Regex(@"[\w\W\s]*<ACKAPROVSTATDR>[\w\W\s]*<transid>([\w\W\s]*)</transid>[\w\W\s]*</ACKAPROVSTATDR>[\w\W\s]*?");
+                                    transid = regex_ackaprovstatdr.Match(pesan).Groups[1].Value;
 
                                     AdaPaketACKAPROVSTATDR_Utama_Args isi = new AdaPaketACKAPROVSTATDR_Utama_Args();
                                     isi.TransID = transid;
@@ -2357,10 +2357,10 @@ namespace ChatClient
                 //paket signout
                 try
                 {
-                    if (pesan.ToString().Length >= 9 && pesan.ToString().Length < 15)
+                    if (pesan.Length >= 9 && pesan.Length < 15)
                     {
-                        bool cekcek2 = Regex.IsMatch(pesan, @"[\w\W\s]*#SIGNOUT#[\w\W\s]*?");
-                        if (cekcek2)
+                        bool ada_signout = Regex.IsMatch(pesan, @"[\w\W\s]*#SIGNOUT#[\w\W\s]*?");
+                        if (ada_signout)
                         {
                             AdaPaketSIGNOOUTArgs i = new AdaPaketSIGNOOUTArgs();
                             i.IsSignout = true;
