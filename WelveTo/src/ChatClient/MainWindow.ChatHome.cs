@@ -30,7 +30,7 @@ namespace ChatClient
             try
             {
 
-                String harus = "select m.userid as UserID,"
+                String strSQL = "select m.userid as UserID,"
                     + "m.namalengkap as NamaTeman,"
                     + "m.statusprofil as StatusProfil,"
                     + "'http://media.example/images/profpic/'+m.UserID+'.jpg' as Foto,"
@@ -39,7 +39,7 @@ namespace ChatClient
                     + "m.longitude as StrLongitude,"
                     + "isnull(m.alamat,'') as Alamat from masterpengguna m where m.userid='" + EscapeSqlLiteral(userid) + "'";
 
-                String kirim = Setting_variabel.getFormatSELECTPOST(harus) == null ? "" : Setting_variabel.getFormatSELECTPOST(harus);
+                String kirim = Setting_variabel.getFormatSELECTPOST(strSQL) == null ? "" : Setting_variabel.getFormatSELECTPOST(strSQL);
                 byte[] buff = System.Text.Encoding.UTF8.GetBytes(kirim);
 
 
@@ -57,21 +57,20 @@ namespace ChatClient
                 webRequest.Method = "POST";
                 webRequest.ContentType = "application/x-www-form-urlencoded";
                 webRequest.ContentLength = buff.Length;
-                using (Stream streamReader = webRequest.GetRequestStream())
+                using (Stream stream = webRequest.GetRequestStream())
                 {
-                    streamReader.Write(buff, 0, buff.Length);
-                    streamReader.Close();
+                    stream.Write(buff, 0, buff.Length);
+                    stream.Close();
                 }
                 using (WebResponse webResponse = webRequest.GetResponse())
                 {
                     Stream dataStream = webResponse.GetResponseStream();
                     StreamReader sr = new StreamReader(dataStream);
-                    object obj;
-                    obj = sr.ReadToEnd();
+                    string hasil = sr.ReadToEnd();
 
-                    Console.WriteLine("Pesan:" + obj.ToString());
+                    Console.WriteLine("Pesan:" + hasil);
 
-                    List<Kolom_Teman> deserialize_pesan_JSON = JsonConvert.DeserializeObject<List<Kolom_Teman>>(obj.ToString());
+                    List<Kolom_Teman> deserialize_pesan_JSON = JsonConvert.DeserializeObject<List<Kolom_Teman>>(hasil);
                     foreach (Kolom_Teman kol in deserialize_pesan_JSON)
                     {
                         Model_Teman sel = new Model_Teman();
@@ -121,10 +120,10 @@ namespace ChatClient
 
         public async void EKSEK_Download_PenggunaByID(string userid,string kodecom,string kodegrup,string namasebelum)
         {
-            List<Model_Teman> list_daftar_teman = await AmbilTask_Download_PenggunaByID(userid);
+            List<Model_Teman> list_pengguna = await AmbilTask_Download_PenggunaByID(userid);
             Application.Current.Dispatcher.Invoke(() =>
             {
-                new_chat(tabcontrol_dalam, userid, userid + "_split_" + kodecom+"_split_"+kodegrup, userid,namasebelum,"", list_daftar_teman,true,kodecom,kodegrup, null);
+                new_chat(tabcontrol_dalam, userid, userid + "_split_" + kodecom+"_split_"+kodegrup, userid,namasebelum,"", list_pengguna,true,kodecom,kodegrup, null);
 
                 btn_daftar_teman.IsChecked = false;
                 btn_daftar_teman_umum.IsChecked = false;
@@ -137,8 +136,8 @@ namespace ChatClient
             try
             {
 
-                String harus = "select m.userid as UserID,m.namalengkap as NamaTeman,m.statusprofil as StatusProfil,'http://media.example/images/profpic/'+m.UserID+'.jpg' as Foto,m.email as Email,isnull(m.gender,0) as Gender,isnull(m.statusonline,0) as IsOnline,m.latitude as StrLatitude,m.longitude as StrLongitude,isnull(m.alamat,'') as Alamat from detailteman d, masterpengguna m where d.userid='" + Setting_variabel.UserID + "' and m.userid=d.temanid and m.userid='" + EscapeSqlLiteral(userid) + "' order by NamaLengkap asc";
-                String kirim = Setting_variabel.getFormatSELECTPOST(harus) == null ? "" : Setting_variabel.getFormatSELECTPOST(harus);
+                String strSQL = "select m.userid as UserID,m.namalengkap as NamaTeman,m.statusprofil as StatusProfil,'http://media.example/images/profpic/'+m.UserID+'.jpg' as Foto,m.email as Email,isnull(m.gender,0) as Gender,isnull(m.statusonline,0) as IsOnline,m.latitude as StrLatitude,m.longitude as StrLongitude,isnull(m.alamat,'') as Alamat from detailteman d, masterpengguna m where d.userid='" + Setting_variabel.UserID + "' and m.userid=d.temanid and m.userid='" + EscapeSqlLiteral(userid) + "' order by NamaLengkap asc";
+                String kirim = Setting_variabel.getFormatSELECTPOST(strSQL) == null ? "" : Setting_variabel.getFormatSELECTPOST(strSQL);
                 byte[] buff = System.Text.Encoding.UTF8.GetBytes(kirim);
 
                 
@@ -156,21 +155,20 @@ namespace ChatClient
                 webRequest.Method = "POST";
                 webRequest.ContentType = "application/x-www-form-urlencoded";
                 webRequest.ContentLength = buff.Length;
-                using (Stream streamReader = webRequest.GetRequestStream())
+                using (Stream stream = webRequest.GetRequestStream())
                 {
-                    streamReader.Write(buff, 0, buff.Length);
-                    streamReader.Close();
+                    stream.Write(buff, 0, buff.Length);
+                    stream.Close();
                 }
                 using (WebResponse webResponse = webRequest.GetResponse())
                 {
                     Stream dataStream = webResponse.GetResponseStream();
                     StreamReader sr = new StreamReader(dataStream);
-                    object obj;
-                    obj = sr.ReadToEnd();
+                    string hasil = sr.ReadToEnd();
 
-                    Console.WriteLine("Pesan:" + obj.ToString());
+                    Console.WriteLine("Pesan:" + hasil);
 
-                    List<Kolom_Teman> deserialize_pesan_JSON = JsonConvert.DeserializeObject<List<Kolom_Teman>>(obj.ToString());
+                    List<Kolom_Teman> deserialize_pesan_JSON = JsonConvert.DeserializeObject<List<Kolom_Teman>>(hasil);
                     foreach (Kolom_Teman kol in deserialize_pesan_JSON)
                     {
                         IEnumerable<Model_Teman> cekdaftar = list_daftar_teman.Where(z => z.UserID == userid);
@@ -225,7 +223,7 @@ namespace ChatClient
             
             using (SQLiteConnection conn = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
-                String harus = "select * from (select case when h.KodeGrup is NULL or h.KodeGrup='' then (case when h.SourceID='" + Setting_variabel.UserID + "' or h.SourceID like '%" + Setting_variabel.UserID + "' then h.DestinationID  else (case when h.DestinationID like '%" + Setting_variabel.UserID + "' then h.SourceID else (case when h.SourceID=h.KodeCompany then h.DestinationID when h.DestinationID=h.KodeCompany then h.SourceID else 'jancok' end) end) end) else h.KodeGrup end as UserID, " +
+                String strSQL = "select * from (select case when h.KodeGrup is NULL or h.KodeGrup='' then (case when h.SourceID='" + Setting_variabel.UserID + "' or h.SourceID like '%" + Setting_variabel.UserID + "' then h.DestinationID  else (case when h.DestinationID like '%" + Setting_variabel.UserID + "' then h.SourceID else (case when h.SourceID=h.KodeCompany then h.DestinationID when h.DestinationID=h.KodeCompany then h.SourceID else 'jancok' end) end) end) else h.KodeGrup end as UserID, " +
                         " case when ((h.KodeCompany is NULL or h.KodeCompany='') and (h.KodeGrup is NULL or h.KodeGrup=''))" +
                     " then ( case when (select Nama from MasterTeman where UserID=(case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else  h.SourceID end)) is NULL" +
                     " then (case when (select Nama from MasterDaftarPengguna where UserID=(case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else  h.SourceID end)) is NULL " +
@@ -246,7 +244,7 @@ namespace ChatClient
                         " from HistoryChat h  order by  h.CreateDateText  asc ) as a " +
                         " group by a.UserID,a.KodeCompanyX,a.KodeGrupX";
 
-                List<IsiDaftarChatHome> query_list = conn.Query<IsiDaftarChatHome>(harus);
+                List<IsiDaftarChatHome> query_list = conn.Query<IsiDaftarChatHome>(strSQL);
 
                 Console.WriteLine("JML:" + query_list.Count);
 
@@ -279,14 +277,14 @@ namespace ChatClient
 
                             if (uim.Success)
                             {
-                                String nnn = uim.Groups[1].Value;
+                                String userid = uim.Groups[1].Value;
                                 String nama = "Someone";
                                 using (SQLiteConnection conn2 = new SQLiteConnection(Setting_variabel.dbPath, false))
                                 {
-                                    List<MasterDaftarPengguna> list_model_company = conn2.Query<MasterDaftarPengguna>("select "
+                                    List<MasterDaftarPengguna> list_pengguna = conn2.Query<MasterDaftarPengguna>("select "
 
-                                     + " Nama from MasterDaftarPengguna where UserID=?", nnn);
-                                    foreach (var item in list_model_company)
+                                     + " Nama from MasterDaftarPengguna where UserID=?", userid);
+                                    foreach (var item in list_pengguna)
                                     {
                                         try
                                         {
@@ -369,14 +367,14 @@ namespace ChatClient
         {
             using (SQLiteConnection conn = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
-                String harus = "select (case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else h.SourceID end) as UserID, case when (select Nama from MasterTeman where UserID=(case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else  h.SourceID end)) is NULL" +
+                String strSQL = "select (case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else h.SourceID end) as UserID, case when (select Nama from MasterTeman where UserID=(case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else  h.SourceID end)) is NULL" +
                    " then (case when (select Nama from MasterDaftarPengguna where UserID=(case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else  h.SourceID end)) is NULL " +
                    "  then 'Someone' else (select Nama from MasterDaftarPengguna where UserID=(case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else  h.SourceID end)) end) " +
                    "  else (select Nama from MasterTeman where UserID=(case when h.SourceID='" + Setting_variabel.UserID + "' then h.DestinationID  else  h.SourceID end))  end as Nama ," +
                     " h.KodeChat,h.Pesan,h.SourceID,h.DestinationID, h.DeliveredTime, h.ReadTime ,h.CreateDate,h.Status,(case when h.KodeCompany is NULL then '' else h.KodeCompany end) as KodeCompanyX, (case when h.KodeGrup is NULL then '' else h.KodeGrup end) as KodeGrupX from HistoryChat h"
                     +" group by UserID,KodeCompanyX,KodeGrupX order by  h.CreateDateText  desc";
 
-                List<IsiDaftarChatHome> query_list = conn.Query<IsiDaftarChatHome>(harus);
+                List<IsiDaftarChatHome> query_list = conn.Query<IsiDaftarChatHome>(strSQL);
                 foreach (var row_db in query_list)
                 {
                     try

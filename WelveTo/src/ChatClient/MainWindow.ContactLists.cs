@@ -37,11 +37,11 @@ namespace ChatClient
                 HttpWebRequest request;
                 if (!Setting_variabel.IsTestLokal)
                 {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_online);
+                    request = WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_online);
                 }
                 else
                 {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_lokal);
+                    request = WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_lokal);
                     Console.WriteLine("http://" + WelveTo.Setting_variabel.url_lokal);
                 }
                 request.Method = "POST";
@@ -61,9 +61,9 @@ namespace ChatClient
                     StreamReader reader = new StreamReader(dataStreamResponse);
 
                     var hasil = reader.ReadToEnd();
-                    Console.WriteLine("Pesan:" + hasil.ToString());
+                    Console.WriteLine("Pesan:" + hasil);
 
-                    var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_PublicAccount>>(hasil.ToString());
+                    var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_PublicAccount>>(hasil);
 
                     foreach (Kolom_PublicAccount item in deserialized)
                     {
@@ -99,7 +99,7 @@ namespace ChatClient
         }
         public async void ASYNCTampilDaftarPublicAccount()
         {
-            List<Model.Model_Public_Account> x = await AmbilTask_TampilDaftarPublicAccount();
+            List<Model.Model_Public_Account> list_public_account = await AmbilTask_TampilDaftarPublicAccount();
 
             await Task.Factory.StartNew(() =>
             {
@@ -126,11 +126,11 @@ namespace ChatClient
                 HttpWebRequest request;
                 if (!Setting_variabel.IsTestLokal)
                 {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_online);
+                    request = WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_online);
                 }
                 else
                 {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_lokal);
+                    request = WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_lokal);
                     Console.WriteLine("http://" + WelveTo.Setting_variabel.url_lokal);
                 }
                 request.Method = "POST";
@@ -150,9 +150,9 @@ namespace ChatClient
                     StreamReader reader = new StreamReader(dataStreamResponse);
 
                     var hasil = reader.ReadToEnd();
-                    Console.WriteLine("Pesan:" + hasil.ToString());
+                    Console.WriteLine("Pesan:" + hasil);
 
-                    var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Grup>>(hasil.ToString());
+                    var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Grup>>(hasil);
 
                     foreach (Kolom_Grup item in deserialized)
                     {
@@ -186,7 +186,7 @@ namespace ChatClient
         }
         public async void ASYNCTampilDaftarGrup()
         {
-            List<Model.Model_Grup> x = await AmbilTask_TampilDaftarGrup();
+            List<Model.Model_Grup> list_grup = await AmbilTask_TampilDaftarGrup();
 
             await Task.Factory.StartNew(() =>
             {
@@ -215,11 +215,11 @@ namespace ChatClient
                 HttpWebRequest request;
                 if (!Setting_variabel.IsTestLokal)
                 {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_online);
+                    request = WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_online);
                 }
                 else
                 {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_lokal);
+                    request = WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_lokal);
                     Console.WriteLine("http://" + WelveTo.Setting_variabel.url_lokal);
                 }
                 request.Method = "POST";
@@ -239,9 +239,9 @@ namespace ChatClient
                     StreamReader reader = new StreamReader(dataStreamResponse);
 
                     var hasil = reader.ReadToEnd();
-                    Console.WriteLine("Pesan:" + hasil.ToString());
+                    Console.WriteLine("Pesan:" + hasil);
                     
-                    var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Teman>>(hasil.ToString());
+                    var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Teman>>(hasil);
 
                     foreach (Kolom_Teman item in deserialized)
                     {
@@ -251,7 +251,7 @@ namespace ChatClient
                         isi.StatusProfil = item.StatusProfil;
                         isi.Foto = item.Foto;
                         isi.Email = item.Email;
-                        if ((bool)item.Gender)
+                        if (item.Gender)
                             isi.Gender = "Female";
                         else
                             isi.Gender = "Male";
@@ -285,7 +285,7 @@ namespace ChatClient
         }
         public async void ASYNCTampilDaftarTeman()
         {
-            List<Model.Model_Teman> x = await AmbilTask_TampilDaftarTeman();
+            List<Model.Model_Teman> list_teman = await AmbilTask_TampilDaftarTeman();
             await Task.Factory.StartNew(() =>
             {
              
@@ -315,11 +315,11 @@ namespace ChatClient
                 HttpWebRequest request;
                 if (!Setting_variabel.IsTestLokal)
                 {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_online);
+                    request = WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_online);
                 }
                 else
                 {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_lokal);
+                    request = WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_lokal);
                     Console.WriteLine("http://" + WelveTo.Setting_variabel.url_lokal);
                 }
                 request.Method = "POST";
@@ -339,9 +339,9 @@ namespace ChatClient
                     StreamReader reader = new StreamReader(dataStreamResponse);
 
                     var hasil = reader.ReadToEnd();
-                    Console.WriteLine("Pesan:" + hasil.ToString());
+                    Console.WriteLine("Pesan:" + hasil);
 
-                    var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Teman>>(hasil.ToString());
+                    var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Teman>>(hasil);
                     foreach (Kolom_Teman item in deserialized)
                     {
                         Model.Model_Teman isi = new Model.Model_Teman();
@@ -350,7 +350,7 @@ namespace ChatClient
                         isi.StatusProfil = item.StatusProfil;
                         isi.Foto = item.Foto;
                         isi.Email = item.Email;
-                        if ((bool)item.Gender)
+                        if (item.Gender)
                             isi.Gender = "Female";
                         else
                             isi.Gender = "Male";
@@ -380,7 +380,7 @@ namespace ChatClient
 
         public List<Model.Model_Teman> Ambil_TampilDaftarTemanByID(string userid)
         {
-            List<Model.Model_Teman> list_isi_x = new List<Model.Model_Teman>();
+            List<Model.Model_Teman> list_isi = new List<Model.Model_Teman>();
             try
             {
                 string strSQL = "select " +
@@ -400,11 +400,11 @@ namespace ChatClient
                 HttpWebRequest request;
                 if (!Setting_variabel.IsTestLokal)
                 {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_online);
+                    request = WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_online);
                 }
                 else
                 {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_lokal);
+                    request = WebRequest.CreateHttp("http://" + WelveTo.Setting_variabel.url_lokal);
                     Console.WriteLine("http://" + WelveTo.Setting_variabel.url_lokal);
                 }
                 request.Method = "POST";
@@ -424,22 +424,22 @@ namespace ChatClient
                     StreamReader reader = new StreamReader(dataStreamResponse);
 
                     var hasil = reader.ReadToEnd();
-                    Console.WriteLine("Pesan:" + hasil.ToString());
+                    Console.WriteLine("Pesan:" + hasil);
 
-                    var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Teman>>(hasil.ToString());
+                    var deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Kolom_Teman>>(hasil);
                     foreach (Kolom_Teman item in deserialized)
                     {
-                        var x = System.Windows.Application.Current.Dispatcher.Invoke(() => (from z in list_daftar_teman where z.UserID == userid select z).ToList());
-                        if (x != null)
+                        var cekdaftar = System.Windows.Application.Current.Dispatcher.Invoke(() => (from z in list_daftar_teman where z.UserID == userid select z).ToList());
+                        if (cekdaftar != null)
                         {
-                            if (x.ToList().Count == 0) {
+                            if (cekdaftar.Count == 0) {
                                 Model.Model_Teman isi = new Model.Model_Teman();
                                 isi.UserID = item.UserID;
                                 isi.NamaTeman = item.NamaTeman;
                                 isi.StatusProfil = item.StatusProfil;
                                 isi.Foto = item.Foto;
                                 isi.Email = item.Email;
-                                if ((bool)item.Gender)
+                                if (item.Gender)
                                     isi.Gender = "Female";
                                 else
                                     isi.Gender = "Male";
@@ -448,7 +448,7 @@ namespace ChatClient
                                 isi.Longitude = double.Parse(item.StrLongitude ?? "0", CultureInfo.InvariantCulture);
                                 isi.Alamat = item.Alamat;
 
-                                list_isi_x.Add(isi);
+                                list_isi.Add(isi);
                                 EksekusiCommandSQLite("insert into MasterTeman (UserID,Email,Nama,StatusProfil,Foto,Gender,Alamat,Latitude,Longitude)  select * from (select '" + SqlText(isi.UserID) + "','" + SqlText(isi.Email) + "','" + SqlText(isi.NamaTeman) + "','" + SqlText(isi.StatusProfil) + "','" + SqlText(isi.Foto) + "','" + SqlText(isi.Gender) + "','" + SqlText(isi.Alamat) + "'," + isi.Latitude.ToString(CultureInfo.InvariantCulture) + "," + isi.Longitude.ToString(CultureInfo.InvariantCulture) + ") as tmp  where not exists (select * from MasterTeman where UserID='" + SqlText(isi.UserID) + "' )  ");
                                 EksekusiCommandSQLite("update MasterTeman set Nama='" + SqlText(isi.NamaTeman) + "',StatusProfil='" + SqlText(isi.StatusProfil) + "',Foto='" + SqlText(isi.Foto) + "',Gender='" + SqlText(isi.Gender) + "',Alamat='" + SqlText(isi.Alamat) + "',Latitude=" + isi.Latitude.ToString(CultureInfo.InvariantCulture) + ",Longitude=" + isi.Longitude.ToString(CultureInfo.InvariantCulture) + "  where UserID='" + SqlText(isi.UserID) + "' ");
 
@@ -468,7 +468,7 @@ namespace ChatClient
                 Console.WriteLine(ex.Message + " " + ex.StackTrace);
             }
 
-            return list_isi_x;
+            return list_isi;
         }
 
         public async Task<List<Model.Model_Teman>> AmbilTask_TampilDaftarTemanByID(string userid)
@@ -478,15 +478,15 @@ namespace ChatClient
         }
         public async void ASYNCTampilDaftarTemanByID(string userid)
         {
-            List<Model.Model_Teman> x = await AmbilTask_TampilDaftarTemanByID(userid);
+            List<Model.Model_Teman> list_teman = await AmbilTask_TampilDaftarTemanByID(userid);
             await Task.Factory.StartNew(() =>
             {
-                updateListTemanUserTeman(x, userid);
+                updateListTemanUserTeman(list_teman, userid);
             });
 
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
-                list_daftar_teman.Sort(ax => ax.FlagSorting, true);
+                list_daftar_teman.Sort(teman => teman.FlagSorting, true);
             });
         }
 

@@ -224,7 +224,7 @@ namespace ChatClient
         /// </summary>
         public void AdaHandler_PaketACP_Listener(object sender, AdaPaketACP_Listener_Args e)
         {
-            string tmp_body = "select UserID from masterpengguna where ";
+            string query = "select UserID from masterpengguna where ";
             Regex regexObj = new Regex("~#");
             // Splitting on the literal "~#" turns "a@x~#b@y" into two addresses. Regex.Split never
             // returns null and gives a one-element array even for an empty string, so the else
@@ -243,11 +243,11 @@ namespace ChatClient
                             // Doubling single quotes keeps an address containing an apostrophe
                             // inside its SQL literal. This is the only escaping applied before the
                             // text becomes part of the query.
-                            tmp_body = tmp_body + " email='" + tujuan[i].Replace("'", "''") + "' ";
+                            query = query + " email='" + tujuan[i].Replace("'", "''") + "' ";
                         }
                         else
                         {
-                            tmp_body = tmp_body + " or email='" + tujuan[i].Replace("'", "''") + "' ";
+                            query = query + " or email='" + tujuan[i].Replace("'", "''") + "' ";
                         }
 
                     }
@@ -257,7 +257,7 @@ namespace ChatClient
                     string KodeACP = Setting_variabel.generate_kodeACP(Setting_variabel.UserID);
                     // Addresses with no matching row in masterpengguna simply yield no UserID, so
                     // the list can be shorter than the address list, or empty.
-                    List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(tmp_body);
+                    List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(query);
 
                     // With no main server connection the request is dropped without any reply to
                     // the local app.
@@ -275,9 +275,9 @@ namespace ChatClient
                 }
                 else
                 {
-                    tmp_body = tmp_body + " email='" + (e.ListEmailTujuan ?? "").Replace("'", "''") + "' ";
+                    query = query + " email='" + (e.ListEmailTujuan ?? "").Replace("'", "''") + "' ";
                     string KodeACP = Setting_variabel.generate_kodeACP(Setting_variabel.UserID);
-                    List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(tmp_body);
+                    List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(query);
 
                     if (Setting_variabel.KoneksiUtama != null)
                     {
@@ -295,9 +295,9 @@ namespace ChatClient
             }
             else
             {
-                tmp_body = tmp_body + " email='" + (e.ListEmailTujuan ?? "").Replace("'", "''") + "' ";
+                query = query + " email='" + (e.ListEmailTujuan ?? "").Replace("'", "''") + "' ";
                 string KodeACP = Setting_variabel.generate_kodeACP(Setting_variabel.UserID);
-                List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(tmp_body);
+                List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(query);
 
                 if (Setting_variabel.KoneksiUtama != null)
                 {
@@ -323,7 +323,7 @@ namespace ChatClient
         public void AdaHandler_PaketAPPROVREQ_Listener(object sender, AdaPaketAPPROVREQ_Listener_Args e)
         {
             Console.WriteLine("A");
-            string tmp_body = "select UserID from masterpengguna where ";
+            string query = "select UserID from masterpengguna where ";
             Regex regexObj = new Regex("~#");
             string[] tujuan = regexObj.Split(e.ListEmailTujuan ?? "");
             if (tujuan != null)
@@ -336,16 +336,16 @@ namespace ChatClient
                     {
                         if (i == 0)
                         {
-                            tmp_body = tmp_body + " email='" + tujuan[i].Replace("'", "''") + "' ";
+                            query = query + " email='" + tujuan[i].Replace("'", "''") + "' ";
                         }
                         else
                         {
-                            tmp_body = tmp_body + " or email='" + tujuan[i].Replace("'", "''") + "' ";
+                            query = query + " or email='" + tujuan[i].Replace("'", "''") + "' ";
                         }
 
                     }
 
-                    List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(tmp_body);
+                    List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(query);
 
                     if (Setting_variabel.KoneksiUtama != null)
                     {
@@ -371,8 +371,8 @@ namespace ChatClient
                 else
                 {
                     Console.WriteLine("A3");
-                    tmp_body = tmp_body + " email='" + (e.ListEmailTujuan ?? "").Replace("'", "''") + "' ";
-                    List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(tmp_body);
+                    query = query + " email='" + (e.ListEmailTujuan ?? "").Replace("'", "''") + "' ";
+                    List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(query);
 
                     if (Setting_variabel.KoneksiUtama != null)
                     {
@@ -400,8 +400,8 @@ namespace ChatClient
             else
             {
                 Console.WriteLine("A4");
-                tmp_body = tmp_body + " email='" + (e.ListEmailTujuan ?? "").Replace("'", "''") + "' ";
-                List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(tmp_body);
+                query = query + " email='" + (e.ListEmailTujuan ?? "").Replace("'", "''") + "' ";
+                List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(query);
 
                 if (Setting_variabel.KoneksiUtama != null)
                 {
@@ -435,7 +435,7 @@ namespace ChatClient
         public void AdaHandler_PaketAPPROVSTAT_Listener(object sender, AdaPaketAPPROVSTAT_Listener_Args e)
         {
             Console.WriteLine("A");
-            string tmp_body = "select UserID from masterpengguna where ";
+            string query = "select UserID from masterpengguna where ";
             Regex regexObj = new Regex("~#");
             string[] tujuan = regexObj.Split(e.ListEmailTujuan ?? "");
             if (tujuan != null)
@@ -448,16 +448,16 @@ namespace ChatClient
                     {
                         if (i == 0)
                         {
-                            tmp_body = tmp_body + " email='" + tujuan[i].Replace("'", "''") + "' ";
+                            query = query + " email='" + tujuan[i].Replace("'", "''") + "' ";
                         }
                         else
                         {
-                            tmp_body = tmp_body + " or email='" + tujuan[i].Replace("'", "''") + "' ";
+                            query = query + " or email='" + tujuan[i].Replace("'", "''") + "' ";
                         }
 
                     }
 
-                    List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(tmp_body);
+                    List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(query);
 
                     if (Setting_variabel.KoneksiUtama != null)
                     {
@@ -473,8 +473,8 @@ namespace ChatClient
                 else
                 {
                     Console.WriteLine("A3");
-                    tmp_body = tmp_body + " email='" + (e.ListEmailTujuan ?? "").Replace("'", "''") + "' ";
-                    List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(tmp_body);
+                    query = query + " email='" + (e.ListEmailTujuan ?? "").Replace("'", "''") + "' ";
+                    List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(query);
 
                     if (Setting_variabel.KoneksiUtama != null)
                     {
@@ -492,8 +492,8 @@ namespace ChatClient
             else
             {
                 Console.WriteLine("A4");
-                tmp_body = tmp_body + " email='" + (e.ListEmailTujuan ?? "").Replace("'", "''") + "' ";
-                List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(tmp_body);
+                query = query + " email='" + (e.ListEmailTujuan ?? "").Replace("'", "''") + "' ";
+                List<string> list_tujuan_userid = AmbilUserIDdariListEmailACP(query);
 
                 if (Setting_variabel.KoneksiUtama != null)
                 {
@@ -709,18 +709,16 @@ namespace ChatClient
         
         /// <summary>
         /// Remembers the list that raised the change. OriginalSource may be a child control, in
-        /// which case listview_tmp becomes null.
+        /// which case listview_terpilih becomes null.
         /// </summary>
         private void list_kontak_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ListView listView = e.OriginalSource as ListView;
-            listview_tmp = listView;
+            listview_terpilih = e.OriginalSource as ListView;
         }
 
         private void list_daftar_chat_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ListView listView = e.OriginalSource as ListView;
-            listview_tmp = listView;
+            listview_terpilih = e.OriginalSource as ListView;
         }
 
         /// <summary>
@@ -736,13 +734,13 @@ namespace ChatClient
 
             using (SQLite.SQLiteConnection conn = new SQLite.SQLiteConnection(Setting_variabel.dbPath, false))
             {
-                List<Database_Total.MasterPengguna> isi_ = conn.Query<Database_Total.MasterPengguna>(
+                List<Database_Total.MasterPengguna> daftar_pengguna = conn.Query<Database_Total.MasterPengguna>(
                 "select UserID,Email,Password from MasterPengguna");
-                foreach (var a in isi_)
+                foreach (var pengguna in daftar_pengguna)
                 {
-                    tmp_userid = a.UserID;
-                    tmp_email = a.Email;
-                    tmp_password = Setting_variabel.BukaPassword(a.Password);
+                    tmp_userid = pengguna.UserID;
+                    tmp_email = pengguna.Email;
+                    tmp_password = Setting_variabel.BukaPassword(pengguna.Password);
 
                 }
 
@@ -831,8 +829,8 @@ namespace ChatClient
                 {
                     // If the online fetch fails, a previously stored root setting lets sign-in go
                     // ahead. Only with none stored does sign-in stop here.
-                    string tmp_ = BacaRoot();
-                    if (tmp_.Equals(""))
+                    string root = BacaRoot();
+                    if (root.Equals(""))
                     {
                         DialogManager.ShowMessageAsync(this, "Warning", "Could not retrieve default settings");
                         Setting_variabel._IS_PROSES_LOGIN = false;
@@ -916,8 +914,8 @@ namespace ChatClient
                 }
                 else
                 {
-                    string tmp_ = BacaRoot();
-                    if (tmp_.Equals(""))
+                    string root = BacaRoot();
+                    if (root.Equals(""))
                     {
                         DialogManager.ShowMessageAsync(this, "Warning", "Could not retrieve default settings");
                         Setting_variabel._IS_PROSES_LOGIN = false;
@@ -941,8 +939,8 @@ namespace ChatClient
         /// </summary>
         public async void ASYNC_CekVersiTT_online()
         {
-            var res_ty = await Task.Run(() => AmbilVersiWelveTo_online());
-            if (res_ty > Setting_variabel.WELVETO_VERSION)
+            var versi_online = await Task.Run(() => AmbilVersiWelveTo_online());
+            if (versi_online > Setting_variabel.WELVETO_VERSION)
             {
                 //kasih pilihan, untuk update
                 Console.WriteLine("UPDATE VERSI>>>");

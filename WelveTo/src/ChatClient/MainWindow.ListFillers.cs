@@ -209,19 +209,19 @@ namespace ChatClient
         /// yet a UserID in the list. Unlike isiDaftarPublicAccount it adds no header and leaves
         /// FlagSorting unset.
         /// </summary>
-        public void updateListTeman(List<Model_Public_Account> x)
+        public void updateListTeman(List<Model_Public_Account> list_public_account)
         {
             Task.Run(() =>
             {
-                foreach (var s in x)
+                foreach (var account in list_public_account)
                 {
                     // The collection is read on the UI thread, ahead of the adds still queued there,
-                    // so a code that appears twice in x can be added twice.
-                    var aa = Application.Current.Dispatcher.Invoke(() => list_daftar_teman.Where(z => z.UserID == s.KodeCompany).ToList());
+                    // so a code that appears twice in list_public_account can be added twice.
+                    var existing = Application.Current.Dispatcher.Invoke(() => list_daftar_teman.Where(z => z.UserID == account.KodeCompany).ToList());
 
-                    if (aa != null)
+                    if (existing != null)
                     {
-                        if (aa.ToList().Count == 0)
+                        if (existing.Count == 0)
                         {
 
 
@@ -229,10 +229,10 @@ namespace ChatClient
                                {
                                    Model_Teman z = new Model_Teman()
                                    {
-                                       UserID = s.KodeCompany,
-                                       NamaTeman = s.NamaAccount,
+                                       UserID = account.KodeCompany,
+                                       NamaTeman = account.NamaAccount,
                                        StatusProfil = "Hello, Can I Help You? Let's Chat With Us",
-                                       Foto = s.Foto,
+                                       Foto = account.Foto,
                                        Email = "",
                                        Gender = "Verified",
                                        IsOnline = false,
@@ -240,7 +240,7 @@ namespace ChatClient
                                        Longitude = 0,
                                        Alamat = "Indonesia",
                                        TipeAkun = "PUBLIC",
-                                       KodeCompany = s.KodeCompany,
+                                       KodeCompany = account.KodeCompany,
                                        KodeGrup = ""
                                    };
                                     list_daftar_teman.Add(z);
@@ -257,32 +257,32 @@ namespace ChatClient
         /// Adds a FRIEND entry for each friend whose UserID is not already in the list, copying
         /// that friend's profile fields.
         /// </summary>
-        public void updateListTemanTeman(List<Model_Teman> x)
+        public void updateListTemanTeman(List<Model_Teman> list_teman)
         {
             Task.Run(() =>
             {
-                foreach (var s in x)
+                foreach (var teman in list_teman)
                 {
-                    var aa = Application.Current.Dispatcher.Invoke(() => list_daftar_teman.Where(z => z.UserID == s.UserID).ToList());
+                    var existing = Application.Current.Dispatcher.Invoke(() => list_daftar_teman.Where(z => z.UserID == teman.UserID).ToList());
 
-                    if (aa != null)
+                    if (existing != null)
                     {
-                        if (aa.ToList().Count == 0)
+                        if (existing.Count == 0)
                         {
                             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                             {
                                 Model_Teman z = new Model_Teman()
                                 {
-                                    UserID = s.UserID,
-                                    NamaTeman = s.NamaTeman,
-                                    StatusProfil = s.StatusProfil,
-                                    Foto = s.Foto,
-                                    Email = s.Email,
-                                    Gender = s.Gender,
-                                    IsOnline = s.IsOnline,
-                                    Latitude = s.Latitude,
-                                    Longitude = s.Longitude,
-                                    Alamat = s.Alamat,
+                                    UserID = teman.UserID,
+                                    NamaTeman = teman.NamaTeman,
+                                    StatusProfil = teman.StatusProfil,
+                                    Foto = teman.Foto,
+                                    Email = teman.Email,
+                                    Gender = teman.Gender,
+                                    IsOnline = teman.IsOnline,
+                                    Latitude = teman.Latitude,
+                                    Longitude = teman.Longitude,
+                                    Alamat = teman.Alamat,
                                     TipeAkun = "FRIEND",
                                     KodeCompany = "",
                                     KodeGrup = ""
@@ -302,26 +302,26 @@ namespace ChatClient
         /// Adds groups to the same list as GRUP entries, keyed by KodeGrup, so a group code and a
         /// user ID must never be the same value.
         /// </summary>
-        public void updateListTemanGrup(List<Model_Grup> x)
+        public void updateListTemanGrup(List<Model_Grup> list_grup)
         {
             Task.Run(() =>
             {
-                foreach (var s in x)
+                foreach (var grup in list_grup)
                 {
-                    var aa = Application.Current.Dispatcher.Invoke(() => list_daftar_teman.Where(z => z.UserID == s.KodeGrup).ToList());
+                    var existing = Application.Current.Dispatcher.Invoke(() => list_daftar_teman.Where(z => z.UserID == grup.KodeGrup).ToList());
 
-                    if (aa != null)
+                    if (existing != null)
                     {
-                        if (aa.ToList().Count == 0)
+                        if (existing.Count == 0)
                         {
                             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                             {
                                 Model_Teman z = new Model_Teman()
                                 {
-                                    UserID = s.KodeGrup,
-                                    NamaTeman = s.NamaGrup,
-                                    StatusProfil = s.Deskripsi,
-                                    Foto = s.Foto,
+                                    UserID = grup.KodeGrup,
+                                    NamaTeman = grup.NamaGrup,
+                                    StatusProfil = grup.Deskripsi,
+                                    Foto = grup.Foto,
                                     Email = "",
                                     Gender = "Active",
                                     IsOnline = false,
@@ -330,7 +330,7 @@ namespace ChatClient
                                     Alamat = "Indonesia",
                                     TipeAkun = "GRUP",
                                     KodeCompany = "",
-                                    KodeGrup = s.KodeGrup
+                                    KodeGrup = grup.KodeGrup
                                 };
 
                                 list_daftar_teman.Add(z);
@@ -344,35 +344,35 @@ namespace ChatClient
 
         #region "UPDATE LIST CHAT BODY - TEMAN"
         /// <summary>
-        /// The check tests the userid argument, not each s.UserID, so either every friend in x is
+        /// The check tests the userid argument, not each teman.UserID, so either every friend in list_teman is
         /// added or none is, depending on whether userid is already in the list.
         /// </summary>
-        public void updateListTemanUserTeman(List<Model_Teman> x, string userid)
+        public void updateListTemanUserTeman(List<Model_Teman> list_teman, string userid)
         {
             Task.Run(() =>
             {
-                foreach (var s in x)
+                foreach (var teman in list_teman)
                 {
-                    var aa = Application.Current.Dispatcher.Invoke(() => list_daftar_teman.Where(z => z.UserID == userid).ToList());
+                    var existing = Application.Current.Dispatcher.Invoke(() => list_daftar_teman.Where(z => z.UserID == userid).ToList());
 
-                    if (aa != null)
+                    if (existing != null)
                     {
-                        if (aa.ToList().Count == 0)
+                        if (existing.Count == 0)
                         {
                             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                             {
                                 Model_Teman z = new Model_Teman()
                                 {
-                                    UserID = s.UserID,
-                                    NamaTeman = s.NamaTeman,
-                                    StatusProfil = s.StatusProfil,
-                                    Foto = s.Foto,
-                                    Email = s.Email,
-                                    Gender = s.Gender,
-                                    IsOnline = s.IsOnline,
-                                    Latitude = s.Latitude,
-                                    Longitude = s.Longitude,
-                                    Alamat = s.Alamat,
+                                    UserID = teman.UserID,
+                                    NamaTeman = teman.NamaTeman,
+                                    StatusProfil = teman.StatusProfil,
+                                    Foto = teman.Foto,
+                                    Email = teman.Email,
+                                    Gender = teman.Gender,
+                                    IsOnline = teman.IsOnline,
+                                    Latitude = teman.Latitude,
+                                    Longitude = teman.Longitude,
+                                    Alamat = teman.Alamat,
                                     TipeAkun = "FRIEND",
                                     KodeCompany = "",
                                     KodeGrup = ""
@@ -394,16 +394,16 @@ namespace ChatClient
         /// Renames every chat-home entry that matches userid, kodecom and kodegrup to namasebelum
         /// followed by a friend's name.
         /// </summary>
-        public void updateChatHomeTeman(List<Model_Teman> x, string userid, string kodecom, string kodegrup, string namasebelum)
+        public void updateChatHomeTeman(List<Model_Teman> list_teman, string userid, string kodecom, string kodegrup, string namasebelum)
         {
             Task.Run(() =>
             {
-                foreach (var s in x)
+                foreach (var teman in list_teman)
                 {
                     var query_search_userid = Application.Current.Dispatcher.Invoke(() => list_daftar_chat_home.Where(z => z.UserID == userid && z.KodeCompany == kodecom && z.KodeGrup == kodegrup).ToList());
                     if (query_search_userid != null)
                     {
-                        if (query_search_userid.ToList().Count > 0)
+                        if (query_search_userid.Count > 0)
                         {
                             // The query is turned into a list before the loop, so each queued
                             // rename has its own fixed entry.
@@ -411,9 +411,9 @@ namespace ChatClient
                             {
                                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                                 {
-                                    // Each s in x queues its own rename, so the entry ends up
-                                    // named after the last friend in x.
-                                    data.Nama = namasebelum + s.NamaTeman;
+                                    // Each teman in list_teman queues its own rename, so the entry ends up
+                                    // named after the last friend in list_teman.
+                                    data.Nama = namasebelum + teman.NamaTeman;
                                     System.Console.WriteLine("@@@ set "+data.Nama);
                                 }));
                             }
@@ -429,27 +429,27 @@ namespace ChatClient
         /// Adds one chat-home entry per row, resolving the name the same way isiDaftarChatHome
         /// does, but it does not update the active-chat label.
         /// </summary>
-        public void updateListChatHome(List<Model_Chat_Home> x)
+        public void updateListChatHome(List<Model_Chat_Home> list_chat_home)
         {
             Task.Run(() =>
             {
-                foreach (var s in x)
+                foreach (var chat in list_chat_home)
                 {
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                         {
                             Model_Chat_Home z = new Model_Chat_Home();
-                            if (s.KodeGrup.Equals(""))
+                            if (chat.KodeGrup.Equals(""))
                             {
-                                if (!s.UserID.Equals(s.KodeCompany))
+                                if (!chat.UserID.Equals(chat.KodeCompany))
                                 {
-                                    z.Nama = s.Nama;
+                                    z.Nama = chat.Nama;
                                 }
                                 else
                                 {
                                     #region "Ambil Nama"
                                     using (var ds = new SQLiteConnection(Setting_variabel.dbPath, false))
                                     {
-                                        List<PublicAccount> total = ds.Query<PublicAccount>("select NamaAccount from PublicAccount where KodeCompany=?", s.KodeCompany);
+                                        List<PublicAccount> total = ds.Query<PublicAccount>("select NamaAccount from PublicAccount where KodeCompany=?", chat.KodeCompany);
                                         foreach (var data in total)
                                         {
                                             try
@@ -465,8 +465,8 @@ namespace ChatClient
                                     }
                                     #endregion
                                 }
-                                z.UserID = s.UserID;
-                                z.DestinationID = s.DestinationID;
+                                z.UserID = chat.UserID;
+                                z.DestinationID = chat.DestinationID;
 
                             }
                             else
@@ -474,7 +474,7 @@ namespace ChatClient
                                 #region "Ambil Nama"
                                 using (var ds = new SQLiteConnection(Setting_variabel.dbPath, false))
                                 {
-                                    List<MasterGrup> total = ds.Query<MasterGrup>("select NamaGrup from MasterGrup where KodeGrup=?", s.KodeGrup);
+                                    List<MasterGrup> total = ds.Query<MasterGrup>("select NamaGrup from MasterGrup where KodeGrup=?", chat.KodeGrup);
                                     foreach (var data in total)
                                     {
                                         try
@@ -490,21 +490,21 @@ namespace ChatClient
                                 }
                                 #endregion
 
-                                z.UserID = s.KodeGrup;
-                                z.DestinationID = s.KodeGrup;
+                                z.UserID = chat.KodeGrup;
+                                z.DestinationID = chat.KodeGrup;
                             }
 
-                            z.KodeChat = s.KodeChat;
-                            z.Pesan = s.Pesan;
-                            z.SourceID = s.SourceID;
-                            z.DeliveredTime = s.DeliveredTime;
-                            z.ReadTime = s.ReadTime;
-                            z.CreateDate = s.CreateDate;
-                            z.Status = s.Status;
-                            z.KodeCompany = s.KodeCompany;
-                            z.KodeGrup = s.KodeGrup;
-                            z.JmlPesanBaru = s.JmlPesanBaru;
-                            z.Foto = s.Foto;
+                            z.KodeChat = chat.KodeChat;
+                            z.Pesan = chat.Pesan;
+                            z.SourceID = chat.SourceID;
+                            z.DeliveredTime = chat.DeliveredTime;
+                            z.ReadTime = chat.ReadTime;
+                            z.CreateDate = chat.CreateDate;
+                            z.Status = chat.Status;
+                            z.KodeCompany = chat.KodeCompany;
+                            z.KodeGrup = chat.KodeGrup;
+                            z.JmlPesanBaru = chat.JmlPesanBaru;
+                            z.Foto = chat.Foto;
 
                             list_daftar_chat_home.Add(z);
                         }));

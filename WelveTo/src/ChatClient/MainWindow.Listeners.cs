@@ -194,8 +194,8 @@ namespace ChatClient {
             Setting_variabel.KoneksiUtama.TambahSubscription(Setting_variabel.UserID + "_RZ");
 
             using (SQLiteConnection conn = new SQLiteConnection(Setting_variabel.dbPath, false)) {
-                List<PublicAccountCustService> cek_ada_friend = conn.Query<PublicAccountCustService>("select KodeCompany from PublicAccountCustService");
-                foreach (PublicAccountCustService akun in cek_ada_friend) {
+                List<PublicAccountCustService> daftar_akun = conn.Query<PublicAccountCustService>("select KodeCompany from PublicAccountCustService");
+                foreach (PublicAccountCustService akun in daftar_akun) {
                     try {
                         Setting_variabel.KoneksiUtama.TambahSubscription(akun.KodeCompany + "_RZ");
                     }
@@ -207,8 +207,8 @@ namespace ChatClient {
             }
 
             using (SQLiteConnection conn = new SQLiteConnection(Setting_variabel.dbPath, false)) {
-                List<MasterGrup> cek_ada_friend = conn.Query<MasterGrup>("select KodeGrup from MasterGrup");
-                foreach (MasterGrup gr in cek_ada_friend) {
+                List<MasterGrup> daftar_grup = conn.Query<MasterGrup>("select KodeGrup from MasterGrup");
+                foreach (MasterGrup gr in daftar_grup) {
                     try {
                         Setting_variabel.KoneksiUtama.TambahSubscription(gr.KodeGrup + "_RZ");
                     }
@@ -260,11 +260,11 @@ namespace ChatClient {
 
                 HttpWebRequest request;
                 if (!Setting_variabel.IsTestLokal) {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + Setting_variabel.url_online);
+                    request = WebRequest.CreateHttp("http://" + Setting_variabel.url_online);
 
                 }
                 else {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + Setting_variabel.url_lokal);
+                    request = WebRequest.CreateHttp("http://" + Setting_variabel.url_lokal);
                     Console.WriteLine("http://" + Setting_variabel.url_lokal);
                 }
 
@@ -285,13 +285,13 @@ namespace ChatClient {
                     Stream stream = response.GetResponseStream();
                     StreamReader reader = new StreamReader(stream);
 
-                    object pesan = reader.ReadToEnd();
-                    Console.WriteLine("Pesan:" + pesan.ToString());
+                    string pesan = reader.ReadToEnd();
+                    Console.WriteLine("Pesan:" + pesan);
 
                     //Deserialize the hasil query json string to object
-                    List<Kolom_Tujuan_ACP_APPROVAL> dts = JsonConvert.DeserializeObject<List<Kolom_Tujuan_ACP_APPROVAL>>(pesan.ToString());
+                    List<Kolom_Tujuan_ACP_APPROVAL> hasil = JsonConvert.DeserializeObject<List<Kolom_Tujuan_ACP_APPROVAL>>(pesan);
 
-                    foreach (var item in dts) {
+                    foreach (var item in hasil) {
                         String userID = item.UserID ;
                         if (!daftar_userid.Contains(userID)) {
                             daftar_userid.Add(userID + "" ?? "");
@@ -320,11 +320,11 @@ namespace ChatClient {
 
                 HttpWebRequest request;
                 if (!Setting_variabel.IsTestLokal) {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + Setting_variabel.url_online);
+                    request = WebRequest.CreateHttp("http://" + Setting_variabel.url_online);
 
                 }
                 else {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + Setting_variabel.url_lokal);
+                    request = WebRequest.CreateHttp("http://" + Setting_variabel.url_lokal);
                     Console.WriteLine("http://" + Setting_variabel.url_lokal);
                 }
 
@@ -345,13 +345,13 @@ namespace ChatClient {
                     Stream stream = response.GetResponseStream();
                     StreamReader reader = new StreamReader(stream);
 
-                    object pesan = reader.ReadToEnd();
-                    Console.WriteLine("Pesan:" + pesan.ToString());
+                    string pesan = reader.ReadToEnd();
+                    Console.WriteLine("Pesan:" + pesan);
 
                     //Deserialize the hasil query json string to object
-                    List<Kolom_Friend_Request> dts = JsonConvert.DeserializeObject<List<Kolom_Friend_Request>>(pesan.ToString());
+                    List<Kolom_Friend_Request> hasil = JsonConvert.DeserializeObject<List<Kolom_Friend_Request>>(pesan);
 
-                    foreach (var item in dts) {
+                    foreach (var item in hasil) {
                         Model_Friend_Request m = new Model_Friend_Request();
                         m.UserID = item.UserID;
                         m.Email = item.Email;
@@ -380,11 +380,11 @@ namespace ChatClient {
 
                 HttpWebRequest request;
                 if (!Setting_variabel.IsTestLokal) {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + Setting_variabel.url_online);
+                    request = WebRequest.CreateHttp("http://" + Setting_variabel.url_online);
 
                 }
                 else {
-                    request = (HttpWebRequest)WebRequest.CreateHttp("http://" + Setting_variabel.url_lokal);
+                    request = WebRequest.CreateHttp("http://" + Setting_variabel.url_lokal);
                     Console.WriteLine("http://" + Setting_variabel.url_lokal);
                 }
 
@@ -405,13 +405,13 @@ namespace ChatClient {
                     Stream stream = response.GetResponseStream();
                     StreamReader reader = new StreamReader(stream);
 
-                    object pesan = reader.ReadToEnd();
-                    Console.WriteLine("Pesan:" + pesan.ToString());
+                    string pesan = reader.ReadToEnd();
+                    Console.WriteLine("Pesan:" + pesan);
 
                     //Deserialize the hasil query json string to object
-                    List<Kolom_MyWork> dts = JsonConvert.DeserializeObject<List<Kolom_MyWork>>(pesan.ToString());
+                    List<Kolom_MyWork> hasil = JsonConvert.DeserializeObject<List<Kolom_MyWork>>(pesan);
 
-                    foreach (var item in dts) {
+                    foreach (var item in hasil) {
                         Model_MyWork m = new Model_MyWork();
                         m.KodeCompany = item.KodeCompany;
                         m.NamaCompany = item.NamaCompany;

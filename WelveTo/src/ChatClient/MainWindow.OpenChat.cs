@@ -66,11 +66,11 @@ namespace ChatClient {
 
 						if (!cek) {
 							//jika window chat nya sudah ada
-							Model_Window_Chat win_chatt = Setting_variabel.list_window_chat.Find(delegate(Model_Window_Chat bk) {
+							Model_Window_Chat win_chatt = Setting_variabel.list_window_chat.Find(delegate(Model_Window_Chat win) {
 								// An open window is identified by the triple of target UserID,
 								// KodeCompany and KodeGrup. A window is reused only when all three
 								// are equal.
-								return bk.UserIDTujuan == model.UserID && bk.KodeCompany == model.KodeCompany && bk.KodeGrup == model.KodeGrup;
+								return win.UserIDTujuan == model.UserID && win.KodeCompany == model.KodeCompany && win.KodeGrup == model.KodeGrup;
 							});
 							if (win_chatt != null) {
 								// A minimized window is restored first, because activating it
@@ -92,14 +92,14 @@ namespace ChatClient {
                                     #region 1 - 2
 
 									if(find.ToList().Count > 0) {                                        
-                                        foreach (var bb in find.ToList()) {
+                                        foreach (var teman in find.ToList()) {
 
                                             Model_Window_Chat model_window_chat = new Model_Window_Chat();
                                             // Name and id come from the conversation entry, while
                                             // status, photo and gender come from the loaded
                                             // contact. One window is created for each matching
                                             // contact entry.
-                                            model_window_chat.Window = new Window_Chat(model.UserID, model.Nama, bb.StatusProfil, bb.Foto, bb.Gender, model.KodeCompany, model.KodeGrup);
+                                            model_window_chat.Window = new Window_Chat(model.UserID, model.Nama, teman.StatusProfil, teman.Foto, teman.Gender, model.KodeCompany, model.KodeGrup);
                                             model_window_chat.UserIDTujuan = model.UserID;
                                             model_window_chat.KodeCompany = model.KodeCompany;
                                             model_window_chat.KodeGrup = model.KodeGrup;
@@ -127,14 +127,14 @@ namespace ChatClient {
 										// are read from the local database instead. If no row
 										// matches, no window opens.
 										using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath, false)) {
-											List<MasterDaftarPengguna> result2 = tht_database.Query<MasterDaftarPengguna>("select userid,nama,statusprofil,foto,gender from masterdaftarpengguna where userid=? ", model.UserID);
-											foreach (var bb in result2) {
+											List<MasterDaftarPengguna> hasil = tht_database.Query<MasterDaftarPengguna>("select userid,nama,statusprofil,foto,gender from masterdaftarpengguna where userid=? ", model.UserID);
+											foreach (var pengguna in hasil) {
 												try {
 
 													Model_Window_Chat model_window_chat = new Model_Window_Chat();
 													// In this path the name and id come from the
 													// database row, not from the conversation entry.
-													model_window_chat.Window = new Window_Chat(bb.UserID, bb.Nama, bb.StatusProfil, bb.Foto, bb.Gender, model.KodeCompany, model.KodeGrup);
+													model_window_chat.Window = new Window_Chat(pengguna.UserID, pengguna.Nama, pengguna.StatusProfil, pengguna.Foto, pengguna.Gender, model.KodeCompany, model.KodeGrup);
 													model_window_chat.UserIDTujuan = model.UserID;
 													model_window_chat.KodeCompany = model.KodeCompany;
 													model_window_chat.KodeGrup = model.KodeGrup;
@@ -165,12 +165,12 @@ namespace ChatClient {
 									#region 0
 
 									using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath, false)) {
-										List<MasterDaftarPengguna> result2 = tht_database.Query<MasterDaftarPengguna>("select userid,nama,statusprofil,foto,gender from masterdaftarpengguna where userid=? ", model.UserID);
-										foreach (var bb in result2) {
+										List<MasterDaftarPengguna> hasil = tht_database.Query<MasterDaftarPengguna>("select userid,nama,statusprofil,foto,gender from masterdaftarpengguna where userid=? ", model.UserID);
+										foreach (var pengguna in hasil) {
 											try {
 
 												Model_Window_Chat model_window_chat = new Model_Window_Chat();
-												model_window_chat.Window = new Window_Chat(bb.UserID, bb.Nama, bb.StatusProfil, bb.Foto, bb.Gender, model.KodeCompany, model.KodeGrup);
+												model_window_chat.Window = new Window_Chat(pengguna.UserID, pengguna.Nama, pengguna.StatusProfil, pengguna.Foto, pengguna.Gender, model.KodeCompany, model.KodeGrup);
 												model_window_chat.UserIDTujuan = model.UserID;
 												model_window_chat.KodeCompany = model.KodeCompany;
 												model_window_chat.KodeGrup = model.KodeGrup;
@@ -219,8 +219,8 @@ namespace ChatClient {
 							// there are several rows, the last one wins.
 							string foto = "";
 							using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath, false)) {
-								List<PublicAccount> result33 = tht_database.Query<PublicAccount>("select Foto from PublicAccount where KodeCompany=?", model.KodeCompany);								
-								foreach (var z in result33) {
+								List<PublicAccount> hasil = tht_database.Query<PublicAccount>("select Foto from PublicAccount where KodeCompany=?", model.KodeCompany);								
+								foreach (var z in hasil) {
 									try {
 
 										foto = z.Foto;
@@ -233,10 +233,10 @@ namespace ChatClient {
 							}
 
 							//jika window chat yang sejenis ada
-							Model_Window_Chat_PublicAccount_V2 win_chatt = Setting_variabel.list_window_chat_publicaccount_V2.Find(delegate(Model_Window_Chat_PublicAccount_V2 bk) {
+							Model_Window_Chat_PublicAccount_V2 win_chatt = Setting_variabel.list_window_chat_publicaccount_V2.Find(delegate(Model_Window_Chat_PublicAccount_V2 win) {
 								// Public account windows are tracked in their own list, keyed by
 								// the same triple as private chats.
-								return bk.UserIDTujuan == model.UserID && bk.KodeCompany == model.KodeCompany && bk.KodeGrup == model.KodeGrup;
+								return win.UserIDTujuan == model.UserID && win.KodeCompany == model.KodeCompany && win.KodeGrup == model.KodeGrup;
 							});
 							if (win_chatt != null) {								
 								if (win_chatt.Window.WindowState == WindowState.Minimized) {
@@ -310,8 +310,8 @@ namespace ChatClient {
 					if (!model.UserID.Equals(model.KodeCompany)) {
 
 						//jika window chat yang sejenis ada
-						Model_Window_Chat_PublicAccount_V2 win_chatt = Setting_variabel.list_window_chat_publicaccount_V2.Find(delegate(Model_Window_Chat_PublicAccount_V2 bk) {
-							return bk.UserIDTujuan == model.UserID && bk.KodeCompany == model.KodeCompany && bk.KodeGrup == model.KodeGrup;
+						Model_Window_Chat_PublicAccount_V2 win_chatt = Setting_variabel.list_window_chat_publicaccount_V2.Find(delegate(Model_Window_Chat_PublicAccount_V2 win) {
+							return win.UserIDTujuan == model.UserID && win.KodeCompany == model.KodeCompany && win.KodeGrup == model.KodeGrup;
 						});
 						if (win_chatt != null) {
 							if (win_chatt.Window.WindowState == WindowState.Minimized) {
@@ -339,8 +339,8 @@ namespace ChatClient {
 						}
 					} else {
 						//jika window chat yang sejenis ada
-						Model_Window_Chat_PublicAccount_V2 win_chatt = Setting_variabel.list_window_chat_publicaccount_V2.Find(delegate(Model_Window_Chat_PublicAccount_V2 bk) {
-							return bk.UserIDTujuan == model.UserID && bk.KodeCompany == model.KodeCompany && bk.KodeGrup == model.KodeGrup;
+						Model_Window_Chat_PublicAccount_V2 win_chatt = Setting_variabel.list_window_chat_publicaccount_V2.Find(delegate(Model_Window_Chat_PublicAccount_V2 win) {
+							return win.UserIDTujuan == model.UserID && win.KodeCompany == model.KodeCompany && win.KodeGrup == model.KodeGrup;
 						});
 						if (win_chatt != null) {							
 							if (win_chatt.Window.WindowState == WindowState.Minimized) {
@@ -375,8 +375,8 @@ namespace ChatClient {
 					#region grup
 
 					//jika window chat nya sudah ada
-					Model_Window_Chat_Grup win_grup = Setting_variabel.list_window_chat_grup.Find(delegate(Model_Window_Chat_Grup bk) {
-						return bk.UserIDTujuan == model.UserID && bk.KodeCompany == model.KodeCompany && bk.KodeGrup == model.KodeGrup;
+					Model_Window_Chat_Grup win_grup = Setting_variabel.list_window_chat_grup.Find(delegate(Model_Window_Chat_Grup win) {
+						return win.UserIDTujuan == model.UserID && win.KodeCompany == model.KodeCompany && win.KodeGrup == model.KodeGrup;
 					});
 					if (win_grup != null) {
 						if (win_grup.Window.WindowState == WindowState.Minimized) {
@@ -395,10 +395,10 @@ namespace ChatClient {
 							#region 1 - 2
 
 							if (find.ToList().Count > 0) {
-								foreach (var bb in find.ToList()) {
+								foreach (var teman in find.ToList()) {
 
 									Model_Window_Chat_Grup model_window_chat = new Model_Window_Chat_Grup();
-									model_window_chat.Window = new Window_Chat_Grup(model.UserID, model.Nama, bb.StatusProfil, bb.Foto, bb.Gender, model.KodeCompany, model.KodeGrup);
+									model_window_chat.Window = new Window_Chat_Grup(model.UserID, model.Nama, teman.StatusProfil, teman.Foto, teman.Gender, model.KodeCompany, model.KodeGrup);
 									model_window_chat.UserIDTujuan = model.UserID;
 									model_window_chat.KodeCompany = model.KodeCompany;
 									model_window_chat.KodeGrup = model.KodeGrup;
@@ -416,14 +416,14 @@ namespace ChatClient {
 							} else {
 
 								using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath, false)) {
-									List<MasterGrup> result2 = tht_database.Query<MasterGrup>("select KodeGrup,NamaGrup,Deskripsi,Foto from MasterGrup where KodeGrup=? ", model.UserID);
-									foreach (var bb in result2) {
+									List<MasterGrup> hasil = tht_database.Query<MasterGrup>("select KodeGrup,NamaGrup,Deskripsi,Foto from MasterGrup where KodeGrup=? ", model.UserID);
+									foreach (var grup in hasil) {
 										try {
 
 											Model_Window_Chat_Grup model_window_chat = new Model_Window_Chat_Grup();
 											// Database-backed group windows always get "Active" as
 											// their status.
-											model_window_chat.Window = new Window_Chat_Grup(bb.KodeGrup, bb.NamaGrup, bb.Deskripsi, bb.Foto, "Active", model.KodeCompany, model.KodeGrup);
+											model_window_chat.Window = new Window_Chat_Grup(grup.KodeGrup, grup.NamaGrup, grup.Deskripsi, grup.Foto, "Active", model.KodeCompany, model.KodeGrup);
 											model_window_chat.UserIDTujuan = model.UserID;
 											model_window_chat.KodeCompany = model.KodeCompany;
 											model_window_chat.KodeGrup = model.KodeGrup;
@@ -454,12 +454,12 @@ namespace ChatClient {
 							#region 0
 
 							using (var tht_database = new SQLiteConnection(Setting_variabel.dbPath, false)) {
-								List<MasterGrup> result2 = tht_database.Query<MasterGrup>("select KodeGrup,NamaGrup,Deskripsi,Foto from MasterGrup where KodeGrup=? ", model.UserID);
-								foreach (var bb in result2) {
+								List<MasterGrup> hasil = tht_database.Query<MasterGrup>("select KodeGrup,NamaGrup,Deskripsi,Foto from MasterGrup where KodeGrup=? ", model.UserID);
+								foreach (var grup in hasil) {
 									try {
 
 										Model_Window_Chat_Grup model_window_chat = new Model_Window_Chat_Grup();
-										model_window_chat.Window = new Window_Chat_Grup(bb.KodeGrup, bb.NamaGrup, bb.Deskripsi, bb.Foto, "Active", model.KodeCompany, model.KodeGrup);
+										model_window_chat.Window = new Window_Chat_Grup(grup.KodeGrup, grup.NamaGrup, grup.Deskripsi, grup.Foto, "Active", model.KodeCompany, model.KodeGrup);
 										model_window_chat.UserIDTujuan = model.UserID;
 										model_window_chat.KodeCompany = model.KodeCompany;
 										model_window_chat.KodeGrup = model.KodeGrup;

@@ -148,8 +148,8 @@ namespace ChatClient {
                     }
                     list_window_remote[0].TampilkanFrame(e.Pesan);
                 }
-                catch (Exception x) {
-                    Console.WriteLine(x.Message + " " + x.StackTrace);
+                catch (Exception ex) {
+                    Console.WriteLine(ex.Message + " " + ex.StackTrace);
                 }
             }));
         }
@@ -199,8 +199,8 @@ namespace ChatClient {
                 Message msg = new Message(Setting_variabel.ClientRemote.LocalClientInfo.Name, client_name, "#QUIT#");
                 Setting_variabel.ClientRemote.SendMessageUDP(msg, client_endpoint);
             }
-            catch (Exception x) {
-                Console.WriteLine(x.Message + " " + x.StackTrace);
+            catch (Exception ex) {
+                Console.WriteLine(ex.Message + " " + ex.StackTrace);
             }
             Application.Current.Dispatcher.BeginInvoke(new Action(TutupSesiRemote));
         }

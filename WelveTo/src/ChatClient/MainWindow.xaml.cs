@@ -27,7 +27,7 @@ namespace ChatClient
         internal static MainWindow mainWindowStatic;
         internal MainWindow mainWindow;
         SQLiteConnection koneksi_sqlite;
-        ListView listview_tmp;
+        ListView listview_terpilih;
         System.Timers.Timer timer_splash;
 
         static bool IS_SUKSES_KONEK = false;
