@@ -53,11 +53,11 @@ namespace ChatClient
 
                 if (!Setting_variabel.IsTestLokal)
                 {
-                    myRequest = (HttpWebRequest)WebRequest.CreateHttp("http://" + Setting_variabel.url_online);
+                    myRequest = WebRequest.CreateHttp("http://" + Setting_variabel.url_online);
                 }
                 else
                 {
-                    myRequest = (HttpWebRequest)WebRequest.CreateHttp("http://" + Setting_variabel.url_lokal);
+                    myRequest = WebRequest.CreateHttp("http://" + Setting_variabel.url_lokal);
                     Console.WriteLine("http://" + Setting_variabel.url_lokal);
                 }
 
@@ -75,10 +75,10 @@ namespace ChatClient
                 {
                     Stream dataStream = theResponse.GetResponseStream();
                     StreamReader reader = new StreamReader(dataStream);
-                    Object objResponse = reader.ReadToEnd();
-                    Console.WriteLine("Pesan:" + objResponse);
+                    String responseText = reader.ReadToEnd();
+                    Console.WriteLine("Pesan:" + responseText);
 
-                    List<WelveTo.Kolom.Kolom_Search_User> list_data = JsonConvert.DeserializeObject<List<WelveTo.Kolom.Kolom_Search_User>>(objResponse + "");
+                    List<WelveTo.Kolom.Kolom_Search_User> list_data = JsonConvert.DeserializeObject<List<WelveTo.Kolom.Kolom_Search_User>>(responseText);
                     foreach (WelveTo.Kolom.Kolom_Search_User datanya in list_data)
                     {
                         Model_Search_User item = new Model_Search_User();
@@ -133,11 +133,11 @@ namespace ChatClient
                 HttpWebRequest myRequest;
                 if (!Setting_variabel.IsTestLokal)
                 {
-                    myRequest = (HttpWebRequest)WebRequest.CreateHttp("http://" + Setting_variabel.url_online);
+                    myRequest = WebRequest.CreateHttp("http://" + Setting_variabel.url_online);
                 }
                 else
                 {
-                    myRequest = (HttpWebRequest)WebRequest.CreateHttp("http://" + Setting_variabel.url_lokal);
+                    myRequest = WebRequest.CreateHttp("http://" + Setting_variabel.url_lokal);
                     Console.WriteLine("http://" + Setting_variabel.url_lokal);
                 }
 
@@ -155,10 +155,10 @@ namespace ChatClient
                 {
                     Stream dataStream = theResponse.GetResponseStream();
                     StreamReader reader = new StreamReader(dataStream);
-                    Object objResponse = reader.ReadToEnd();
-                    Console.WriteLine("Pesan:" + objResponse);
+                    String responseText = reader.ReadToEnd();
+                    Console.WriteLine("Pesan:" + responseText);
 
-                    List<WelveTo.Kolom.Kolom_Search_User> list_data = JsonConvert.DeserializeObject<List<WelveTo.Kolom.Kolom_Search_User>>(objResponse + "");
+                    List<WelveTo.Kolom.Kolom_Search_User> list_data = JsonConvert.DeserializeObject<List<WelveTo.Kolom.Kolom_Search_User>>(responseText);
                     
                     foreach (WelveTo.Kolom.Kolom_Search_User datanya in list_data)
                     {
@@ -301,12 +301,12 @@ namespace ChatClient
 
         private void UpdateStatusKirim(String userid,String status)
         {
-            IEnumerable<Model_Search_User> query2 = list_daftar_user_search.Where(z => z.UserID == userid);
-            if (query2 != null)
+            IEnumerable<Model_Search_User> filteredList = list_daftar_user_search.Where(z => z.UserID == userid);
+            if (filteredList != null)
             {
-                if(query2.ToList().Count>0)
+                if(filteredList.ToList().Count>0)
                 {
-                    foreach (var q in query2.ToList())
+                    foreach (var q in filteredList.ToList())
                     {
                         q.StatusKirimRequest=status;
                         Console.WriteLine("update status kirim " + userid + " = " + status);
@@ -317,12 +317,12 @@ namespace ChatClient
 
         private void UpdateStatusTerima(String userid, String status)
         {
-            IEnumerable<Model_Search_User> query2 = list_daftar_user_search.Where(z => z.UserID == userid);
-            if (query2 != null)
+            IEnumerable<Model_Search_User> filteredList = list_daftar_user_search.Where(z => z.UserID == userid);
+            if (filteredList != null)
             {
-                if (query2.ToList().Count > 0)
+                if (filteredList.ToList().Count > 0)
                 {
-                    foreach (var q in query2.ToList())
+                    foreach (var q in filteredList.ToList())
                     {
                         q.StatusTerimaRequest = status;
                     }

@@ -215,11 +215,11 @@ namespace ChatClient
             {
                 List<MasterDaftarPengguna> nama = koneksi_sqlite.Query<MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=?", useridsource);
                 // The last matching row wins. With no rows the name stays "Someone".
-                foreach (var pp in nama)
+                foreach (var pengguna in nama)
                 {
                     try
                     {
-                        namarecv = pp.Nama;
+                        namarecv = pengguna.Nama;
                     }
                     catch (Exception ex)
                     {
@@ -234,11 +234,11 @@ namespace ChatClient
             {
                 List<PublicAccount> nama = koneksi_sqlite.Query<PublicAccount>("select NamaAccount,Foto from PublicAccount where KodeCompany=?", _KodeCompany ?? "");
                 // The last matching row wins. With no rows the name stays "Company".
-                foreach (var pp in nama)
+                foreach (var akun in nama)
                 {
                     try
                     {
-                        namacomp = pp.NamaAccount;
+                        namacomp = akun.NamaAccount;
                     }
                     catch (Exception ex)
                     {
@@ -541,11 +541,11 @@ namespace ChatClient
                                 using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false))
                                 {
                                     List<MasterDaftarPengguna> nama = koneksi_sqlite.Query<MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=?", idasal);
-                                    foreach (var pp in nama)
+                                    foreach (var pengguna in nama)
                                     {
                                         try
                                         {
-                                            namaacm = pp.Nama;
+                                            namaacm = pengguna.Nama;
                                             item.Nama = namaacm;
                                         }
                                         catch (Exception ex)
@@ -571,11 +571,11 @@ namespace ChatClient
                                     using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false))
                                     {
                                         List<MasterDaftarPengguna> nama = koneksi_sqlite.Query<MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=?", idasal);
-                                        foreach (var pp in nama)
+                                        foreach (var pengguna in nama)
                                         {
                                             try
                                             {
-                                                namaacm = pp.Nama;
+                                                namaacm = pengguna.Nama;
                                                 item.Nama = namaacm;
                                             }
                                             catch (Exception ex)
@@ -742,16 +742,16 @@ namespace ChatClient
             {
                 usertmp = idasal;
                 // If no user row matches, the name passed in by the caller is kept.
-                string namal = strnama;
+                string namapengirim = strnama;
 
                 using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false))
                 {
                     List<MasterDaftarPengguna> nama = koneksi_sqlite.Query<MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=? ", usertmp);
-                    foreach (var pp in nama)
+                    foreach (var pengguna in nama)
                     {
                         try
                         {
-                            namal = pp.Nama;
+                            namapengirim = pengguna.Nama;
                         }
                         catch (Exception ex)
                         {
@@ -764,7 +764,7 @@ namespace ChatClient
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     item.Foto = "http://profiles.example/images/profpic/" + idasal + ".jpg";
-                    item.Nama = namal;
+                    item.Nama = namapengirim;
                 });
 
 
@@ -776,8 +776,7 @@ namespace ChatClient
             if (!kodeimg.Trim().Equals(""))
             {
                 item.KodeFILE = kodeimg;
-                String strtmp = "http://" + Setting_variabel.SERVER_TT_IP + ":18083/" + kodeimg + ".jpg/800";
-                item.PathFinal = strtmp;
+                item.PathFinal = "http://" + Setting_variabel.SERVER_TT_IP + ":18083/" + kodeimg + ".jpg/800";
             }
 
             Application.Current.Dispatcher.Invoke(() =>
@@ -843,15 +842,15 @@ namespace ChatClient
             else
             {
                 usertmp = idasal;
-                string nama = "Someone";
+                string namapengirim = "Someone";
                 using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(Setting_variabel.dbPath, false))
                 {
-                    List<MasterDaftarPengguna> namal = koneksi_sqlite.Query<MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=? ", usertmp);
-                    foreach (var pp in namal)
+                    List<MasterDaftarPengguna> nama = koneksi_sqlite.Query<MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=? ", usertmp);
+                    foreach (var pengguna in nama)
                     {
                         try
                         {
-                            nama = pp.Nama;
+                            namapengirim = pengguna.Nama;
                         }
                         catch (Exception ex)
                         {
@@ -864,7 +863,7 @@ namespace ChatClient
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     item.Foto = "http://profiles.example/images/profpic/" + idasal + ".jpg";
-                    item.Nama = nama;
+                    item.Nama = namapengirim;
                 });
 
             }
@@ -1147,7 +1146,7 @@ namespace ChatClient
             // Shows at 0.7 for 4 s, then fades over 2 s. FillBehavior.Stop drops the animated
             // value at the end, which would bring back the base 0.7; Completed sets the base to 0
             // so the grid stays clear.
-            DoubleAnimation da_opacity_button_caption = new DoubleAnimation
+            DoubleAnimation da_opacity_grid_flip = new DoubleAnimation
             {
                 To = 0,
                 BeginTime = TimeSpan.FromSeconds(4),
@@ -1156,12 +1155,12 @@ namespace ChatClient
 
             };
 
-            da_opacity_button_caption.Completed += (s, a) =>
+            da_opacity_grid_flip.Completed += (s, a) =>
             {
                 grid_flip.Opacity = 0;
             };
 
-            grid_flip.BeginAnimation(OpacityProperty, da_opacity_button_caption);
+            grid_flip.BeginAnimation(OpacityProperty, da_opacity_grid_flip);
 
         }
 
@@ -1370,12 +1369,12 @@ namespace ChatClient
         {
             //description: klik button open
 
-            ChatClient.Model.Model_Chat button = ((Button)sender).DataContext as ChatClient.Model.Model_Chat;
+            ChatClient.Model.Model_Chat item = ((Button)sender).DataContext as ChatClient.Model.Model_Chat;
 
-            Console.WriteLine("KLIK OPEN: " + button.Pesan + " - " + button.KodeFILE);
-            if (File.Exists(button.PathFinal))
+            Console.WriteLine("KLIK OPEN: " + item.Pesan + " - " + item.KodeFILE);
+            if (File.Exists(item.PathFinal))
             {
-                Process.Start(button.PathFinal);
+                Process.Start(item.PathFinal);
             }
             else
             {
@@ -1625,8 +1624,7 @@ namespace ChatClient
             try
             {
                 Regex pattern = new Regex(@"([\w\W\s]*)800");
-                var strtampilkecil = pattern.Match(path).Groups[1].Value + "1500";
-                path = strtampilkecil;
+                path = pattern.Match(path).Groups[1].Value + "1500";
             }
             catch (ArgumentException)
             {

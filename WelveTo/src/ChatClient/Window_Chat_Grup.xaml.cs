@@ -194,23 +194,23 @@ namespace ChatClient
         /// </summary>
         public void UpdateProgresP2P(string kodefile, int progres)
         {
-            var x = list_chat.Where(z => z.KodeFILE == kodefile);
-            if (x != null)
+            var list_item = list_chat.Where(z => z.KodeFILE == kodefile);
+            if (list_item != null)
             {
-                foreach (var y in x.ToList())
+                foreach (var item in list_item.ToList())
                 {
-                    y.Progress = progres;
+                    item.Progress = progres;
                     Console.WriteLine(">>> update progres " + kodefile + " = " + progres);
 
                     if (progres < 100)
                     {
-                        y.IsVisibleProgres = Visibility.Visible;
-                        y.IsFinishedDownload = Visibility.Collapsed;
+                        item.IsVisibleProgres = Visibility.Visible;
+                        item.IsFinishedDownload = Visibility.Collapsed;
                     }
                     else
                     {
-                        y.IsVisibleProgres = Visibility.Collapsed;
-                        y.IsFinishedDownload = Visibility.Visible;
+                        item.IsVisibleProgres = Visibility.Collapsed;
+                        item.IsFinishedDownload = Visibility.Visible;
 
                        
 
@@ -229,12 +229,12 @@ namespace ChatClient
 
         public void UpdatePesanP2P(string kodefile, string pesan)
         {
-            var x = list_chat.Where(z => z.KodeFILE == kodefile);
-            if (x != null)
+            var list_item = list_chat.Where(z => z.KodeFILE == kodefile);
+            if (list_item != null)
             {
-                foreach (var y in x.ToList())
+                foreach (var item in list_item.ToList())
                 {
-                    y.Pesan = pesan ?? "";
+                    item.Pesan = pesan ?? "";
                     Console.WriteLine(">>> update pesan " + kodefile + " = " + pesan);
                 }
             }
@@ -245,12 +245,12 @@ namespace ChatClient
         /// </summary>
         public void UpdatePathFinalP2P(string kodefile, string pesan)
         {
-            var x = list_chat.Where(z => z.KodeFILE == kodefile);
-            if (x != null)
+            var list_item = list_chat.Where(z => z.KodeFILE == kodefile);
+            if (list_item != null)
             {
-                foreach (var y in x.ToList())
+                foreach (var item in list_item.ToList())
                 {
-                    y.PathFinal = pesan ?? "";
+                    item.PathFinal = pesan ?? "";
                     Console.WriteLine(">>> update pesan " + kodefile + " = " + pesan);
                 }
             }
@@ -258,12 +258,12 @@ namespace ChatClient
 
         public void UpdateStatusProgresP2P(string kodefile, string status)
         {
-            var x = list_chat.Where(z => z.KodeFILE == kodefile);
-            if (x != null)
+            var list_item = list_chat.Where(z => z.KodeFILE == kodefile);
+            if (list_item != null)
             {
-                foreach (var y in x.ToList())
+                foreach (var item in list_item.ToList())
                 {
-                    y.StatusProgres = status ?? "";
+                    item.StatusProgres = status ?? "";
                     Console.WriteLine(">>> update status " + kodefile + " = " + status);
                 }
             }
@@ -271,12 +271,12 @@ namespace ChatClient
 
         public void UpdateAksiP2P(string kodefile, string status)
         {
-            var x = list_chat.Where(z => z.KodeFILE == kodefile);
-            if (x != null)
+            var list_item = list_chat.Where(z => z.KodeFILE == kodefile);
+            if (list_item != null)
             {
-                foreach (var y in x.ToList())
+                foreach (var item in list_item.ToList())
                 {
-                    y.AksiP2P = status ?? "";
+                    item.AksiP2P = status ?? "";
                     Console.WriteLine(">>> update status " + kodefile + " = " + status);
                 }
             }
@@ -286,12 +286,12 @@ namespace ChatClient
         {
             // Read ("R") is final: a row already marked R is never moved back by a later status.
             // Every row's Status must be non-null, or Equals throws.
-            var x = list_chat.Where(z => z.Status.Equals("R") == false && z.KodeChat == kodepesan);
-            if (x != null)
+            var list_item = list_chat.Where(z => z.Status.Equals("R") == false && z.KodeChat == kodepesan);
+            if (list_item != null)
             {
-                foreach (var y in x.ToList())
+                foreach (var item in list_item.ToList())
                 {
-                    y.Status = status ?? "";
+                    item.Status = status ?? "";
                     Console.WriteLine(">>> update status " + kodepesan + " = " + status);
                 }
             }
@@ -302,15 +302,15 @@ namespace ChatClient
             // Each row from the other party that is not yet R is set to R locally before its
             // receipt goes out. A repeated call therefore sends no second receipt for the same
             // message.
-            var x = list_chat.Where(z => z.Status.Equals("R") == false && z.SourceID == _UserIDTujuan);
-            if (x != null)
+            var list_item = list_chat.Where(z => z.Status.Equals("R") == false && z.SourceID == _UserIDTujuan);
+            if (list_item != null)
             {
-                foreach (var y in x.ToList())
+                foreach (var item in list_item.ToList())
                 {
-                    y.Status = "R";
-                    Console.WriteLine(">>> kirim status R untuk " + y.KodeChat);
+                    item.Status = "R";
+                    Console.WriteLine(">>> kirim status R untuk " + item.KodeChat);
                     string tujuan = _UserIDTujuan ?? "";
-                    WelveTo.Setting_variabel.KoneksiUtama.KirimPaketPOST(tujuan, "R", y.KodeChat, _UserIDTujuan, WelveTo.Setting_variabel.UserID,_KodeCompany,_KodeGrup);
+                    WelveTo.Setting_variabel.KoneksiUtama.KirimPaketPOST(tujuan, "R", item.KodeChat, _UserIDTujuan, WelveTo.Setting_variabel.UserID,_KodeCompany,_KodeGrup);
                 }
             }
 
@@ -485,22 +485,22 @@ namespace ChatClient
             else
             {
                 usertmp = idasal;
-                string namax = strnama;
+                string namapengirim = strnama;
 
                 using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(WelveTo.Setting_variabel.dbPath, false))
                 {
-                    // Keeps the last Nama returned. With no match, namax stays strnama.
-                    var x = koneksi_sqlite.Query<Database_Total.MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=? ", usertmp ?? "");
+                    // Keeps the last Nama returned. With no match, namapengirim stays strnama.
+                    var nama = koneksi_sqlite.Query<Database_Total.MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=? ", usertmp ?? "");
 
-                    foreach (var wai in x)
+                    foreach (var pengguna in nama)
                     {
                         try
                         {
-                            namax = wai.Nama;
+                            namapengirim = pengguna.Nama;
                         }
-                        catch (Exception emso)
+                        catch (Exception ex)
                         {
-                            Console.WriteLine(emso.Message + " " + emso.StackTrace);
+                            Console.WriteLine(ex.Message + " " + ex.StackTrace);
                         }
                     }
                     koneksi_sqlite.Close();
@@ -509,7 +509,7 @@ namespace ChatClient
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     item.Foto = "http://chatprofile.example/images/profpic/" + usertmp + ".jpg";
-                    item.Nama = namax;
+                    item.Nama = namapengirim;
                 }));
 
             }
@@ -553,20 +553,20 @@ namespace ChatClient
             {
                 usertmp = idasal;
                 // Falls back to "Someone", the same default the history query uses.
-                string namax = "Someone";
+                string namapengirim = "Someone";
                 using (SQLiteConnection koneksi_sqlite = new SQLiteConnection(WelveTo.Setting_variabel.dbPath, false))
                 {
-                    var x = koneksi_sqlite.Query<Database_Total.MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=? ", usertmp ?? "");
+                    var nama = koneksi_sqlite.Query<Database_Total.MasterDaftarPengguna>("select Nama from MasterDaftarPengguna where UserID=? ", usertmp ?? "");
 
-                    foreach (var wai in x)
+                    foreach (var pengguna in nama)
                     {
                         try
                         {
-                            namax = wai.Nama;
+                            namapengirim = pengguna.Nama;
                         }
-                        catch (Exception emso)
+                        catch (Exception ex)
                         {
-                            Console.WriteLine(emso.Message + " " + emso.StackTrace);
+                            Console.WriteLine(ex.Message + " " + ex.StackTrace);
                         }
                     }
                     koneksi_sqlite.Close();
@@ -575,7 +575,7 @@ namespace ChatClient
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     item.Foto = "http://chatprofile.example/images/profpic/" + usertmp + ".jpg";
-                    item.Nama = namax;
+                    item.Nama = namapengirim;
                 }));
 
             }
@@ -703,18 +703,18 @@ namespace ChatClient
         /// </summary>
         private void KirimPesan()
         {
-            string pesanx = textbox_input.Text;
+            string pesan = textbox_input.Text;
             // Trailing whitespace is dropped but leading whitespace is kept. Text that is only
             // whitespace is not sent.
-            pesanx = pesanx.TrimEnd();
+            pesan = pesan.TrimEnd();
 
-            if (!pesanx.Trim().Equals(""))
+            if (!pesan.Trim().Equals(""))
             {
 
 
                 if (WelveTo.Setting_variabel.KoneksiUtama != null)
                 {
-                    string tujuanx = _UserIDTujuan ?? "";
+                    string tujuan = _UserIDTujuan ?? "";
 
                     string kodepesan = WelveTo.Setting_variabel.generate_kodepesan(WelveTo.Setting_variabel.UserID, _UserIDTujuan);
 
@@ -722,14 +722,14 @@ namespace ChatClient
 
                     // The packet goes out before the row is added locally. If KirimPaketSEND
                     // throws, the box keeps its text.
-                    WelveTo.Setting_variabel.KoneksiUtama.KirimPaketSEND(tujuanx,WelveTo.Setting_variabel.UserID, _UserIDTujuan, pesanx,kodepesan,kodeimg,_KodeCompany,_KodeGrup,WelveTo.Setting_variabel.NamaPengguna);
+                    WelveTo.Setting_variabel.KoneksiUtama.KirimPaketSEND(tujuan,WelveTo.Setting_variabel.UserID, _UserIDTujuan, pesan,kodepesan,kodeimg,_KodeCompany,_KodeGrup,WelveTo.Setting_variabel.NamaPengguna);
 
                     DateTime dt = DateTime.Now;
                     string format = "yyyy-MM-dd HH:mm:ss.fff";
                     string tanggalstring = dt.ToString(format);
 
 
-                    AddPaketCHAT(kodepesan, WelveTo.Setting_variabel.UserID, _UserIDTujuan, pesanx, dt, dt, dt,kodeimg,WelveTo.Setting_variabel.NamaPengguna);
+                    AddPaketCHAT(kodepesan, WelveTo.Setting_variabel.UserID, _UserIDTujuan, pesan, dt, dt, dt,kodeimg,WelveTo.Setting_variabel.NamaPengguna);
 
                     textbox_input.Text = "";
                 }
@@ -760,26 +760,26 @@ namespace ChatClient
                     // the row's KodeFILE, and carried back by Accept/Decline.
                     WelveTo.Setting_variabel.list_antrian_P2P.Add(antrian_data_p2p);
 
-                    string strsizefilebsnry = WelveTo.Setting_variabel.KoneksiUtama.SizeSuffix(SIZE_ATTACH_FILE);
+                    string strsize = WelveTo.Setting_variabel.KoneksiUtama.SizeSuffix(SIZE_ATTACH_FILE);
 
 
                     // ModeClickedBtn 0 is a file: indirect request, no KodeIMG. 1 (image) and 2
                     // (screenshot) use a direct request with KodeIMG set to kodep2p.
                     if (ModeClickedBtn == 0)
                     {
-                        AddPaketFILE(kodepesan, WelveTo.Setting_variabel.UserID, _UserIDTujuan, String.Format("{0}\r\n{1}", CAPTION_ATTACH_FILE, strsizefilebsnry), dt,dt,dt,kodep2p,CAPTION_ATTACH_FILE,EKSTENSI_ATTACH_FILE,PATH_ATTACH_FILE,"Waiting for response...",null);
+                        AddPaketFILE(kodepesan, WelveTo.Setting_variabel.UserID, _UserIDTujuan, String.Format("{0}\r\n{1}", CAPTION_ATTACH_FILE, strsize), dt,dt,dt,kodep2p,CAPTION_ATTACH_FILE,EKSTENSI_ATTACH_FILE,PATH_ATTACH_FILE,"Waiting for response...",null);
                         WelveTo.Setting_variabel.KoneksiUtama.KirimPaketREQP2P(_UserIDTujuan, WelveTo.Setting_variabel.UserID, _UserIDTujuan, kodep2p, WelveTo.Setting_variabel._INDIRECT,_KodeCompany,_KodeGrup);
                         // An own outgoing row is stored with Status 'P' and IsRead=1. "where not
                         // exists" makes the insert a no-op if this KodeChat is already stored. The
                         // three time columns use dt's culture-dependent ToString, while
                         // CreateDateText uses the fixed format the history query sorts on.
-                        WelveTo.Setting_variabel.KoneksiUtama.EksekusiCommandSQLite("insert into HistoryChat(KodeChat,SourceID,DestinationID,Pesan,Status,DeliveredTime,ReadTime,CreateDate,KodeIMG,CreateDateText,KodeFILE,Caption,Ekstensi,Path,KodeCompany,KodeGrup,IsRead,Nama) select * from (select '" + AmanSQL(kodepesan) + "','" + AmanSQL(WelveTo.Setting_variabel.UserID) + "','" + AmanSQL(_UserIDTujuan) + "','" + AmanSQL(String.Format("{0}\r\n{1}", CAPTION_ATTACH_FILE, strsizefilebsnry)) + "','P','" + dt + "','" + dt + "','" + dt + "',NULL,'" + tanggalstring + "','" + AmanSQL(kodep2p) + "','" + AmanSQL(CAPTION_ATTACH_FILE) + "','" + AmanSQL(EKSTENSI_ATTACH_FILE) + "','" + AmanSQL(PATH_ATTACH_FILE) + "','" + AmanSQL(_KodeCompany) + "','" + AmanSQL(_KodeGrup) + "',1,'" + AmanSQL(WelveTo.Setting_variabel.NamaPengguna) + "') as tmp  where not exists (select * from HistoryChat where KodeChat='" + AmanSQL(kodepesan) + "' )  ");
+                        WelveTo.Setting_variabel.KoneksiUtama.EksekusiCommandSQLite("insert into HistoryChat(KodeChat,SourceID,DestinationID,Pesan,Status,DeliveredTime,ReadTime,CreateDate,KodeIMG,CreateDateText,KodeFILE,Caption,Ekstensi,Path,KodeCompany,KodeGrup,IsRead,Nama) select * from (select '" + AmanSQL(kodepesan) + "','" + AmanSQL(WelveTo.Setting_variabel.UserID) + "','" + AmanSQL(_UserIDTujuan) + "','" + AmanSQL(String.Format("{0}\r\n{1}", CAPTION_ATTACH_FILE, strsize)) + "','P','" + dt + "','" + dt + "','" + dt + "',NULL,'" + tanggalstring + "','" + AmanSQL(kodep2p) + "','" + AmanSQL(CAPTION_ATTACH_FILE) + "','" + AmanSQL(EKSTENSI_ATTACH_FILE) + "','" + AmanSQL(PATH_ATTACH_FILE) + "','" + AmanSQL(_KodeCompany) + "','" + AmanSQL(_KodeGrup) + "',1,'" + AmanSQL(WelveTo.Setting_variabel.NamaPengguna) + "') as tmp  where not exists (select * from HistoryChat where KodeChat='" + AmanSQL(kodepesan) + "' )  ");
                     }
                     else if (ModeClickedBtn == 1)
                     {
-                        AddPaketFILE(kodepesan, WelveTo.Setting_variabel.UserID, _UserIDTujuan, String.Format("{0}\r\n{1}", CAPTION_ATTACH_FILE, strsizefilebsnry), dt, dt, dt, kodep2p, CAPTION_ATTACH_FILE, EKSTENSI_ATTACH_FILE, PATH_ATTACH_FILE, "Waiting for response...",kodep2p);
+                        AddPaketFILE(kodepesan, WelveTo.Setting_variabel.UserID, _UserIDTujuan, String.Format("{0}\r\n{1}", CAPTION_ATTACH_FILE, strsize), dt, dt, dt, kodep2p, CAPTION_ATTACH_FILE, EKSTENSI_ATTACH_FILE, PATH_ATTACH_FILE, "Waiting for response...",kodep2p);
                         WelveTo.Setting_variabel.KoneksiUtama.KirimPaketREQP2P(_UserIDTujuan, WelveTo.Setting_variabel.UserID, _UserIDTujuan, kodep2p, WelveTo.Setting_variabel._DIRECT,_KodeCompany,_KodeGrup);
-                        WelveTo.Setting_variabel.KoneksiUtama.EksekusiCommandSQLite("insert into HistoryChat(KodeChat,SourceID,DestinationID,Pesan,Status,DeliveredTime,ReadTime,CreateDate,KodeIMG,CreateDateText,KodeFILE,Caption,Ekstensi,Path,KodeCompany,KodeGrup,IsRead,Nama) select * from (select '" + AmanSQL(kodepesan) + "','" + AmanSQL(WelveTo.Setting_variabel.UserID) + "','" + AmanSQL(_UserIDTujuan) + "','" + AmanSQL(String.Format("{0}\r\n{1}", CAPTION_ATTACH_FILE, strsizefilebsnry)) + "','P','" + dt + "','" + dt + "','" + dt + "','" + AmanSQL(kodep2p) + "','" + tanggalstring + "','" + AmanSQL(kodep2p) + "','" + AmanSQL(CAPTION_ATTACH_FILE) + "','" + AmanSQL(EKSTENSI_ATTACH_FILE) + "','" + AmanSQL(PATH_ATTACH_FILE) + "','" + AmanSQL(_KodeCompany) + "','" + AmanSQL(_KodeGrup) + "',1,'" + AmanSQL(WelveTo.Setting_variabel.NamaPengguna) + "') as tmp  where not exists (select * from HistoryChat where KodeChat='" + AmanSQL(kodepesan) + "' )  ");
+                        WelveTo.Setting_variabel.KoneksiUtama.EksekusiCommandSQLite("insert into HistoryChat(KodeChat,SourceID,DestinationID,Pesan,Status,DeliveredTime,ReadTime,CreateDate,KodeIMG,CreateDateText,KodeFILE,Caption,Ekstensi,Path,KodeCompany,KodeGrup,IsRead,Nama) select * from (select '" + AmanSQL(kodepesan) + "','" + AmanSQL(WelveTo.Setting_variabel.UserID) + "','" + AmanSQL(_UserIDTujuan) + "','" + AmanSQL(String.Format("{0}\r\n{1}", CAPTION_ATTACH_FILE, strsize)) + "','P','" + dt + "','" + dt + "','" + dt + "','" + AmanSQL(kodep2p) + "','" + tanggalstring + "','" + AmanSQL(kodep2p) + "','" + AmanSQL(CAPTION_ATTACH_FILE) + "','" + AmanSQL(EKSTENSI_ATTACH_FILE) + "','" + AmanSQL(PATH_ATTACH_FILE) + "','" + AmanSQL(_KodeCompany) + "','" + AmanSQL(_KodeGrup) + "',1,'" + AmanSQL(WelveTo.Setting_variabel.NamaPengguna) + "') as tmp  where not exists (select * from HistoryChat where KodeChat='" + AmanSQL(kodepesan) + "' )  ");
                          
                     }
                     else if (ModeClickedBtn == 2)
@@ -789,15 +789,15 @@ namespace ChatClient
                         {
                             if (!model_window_chat_grup.PathScreenshot.Equals(""))
                             {
-                                string strekstensibfsnry = System.IO.Path.GetExtension(model_window_chat_grup.PathScreenshot).Replace(".", "").ToUpper();
-                                string strnamafilenybsfns = System.IO.Path.GetFileName(model_window_chat_grup.PathScreenshot);
+                                string strekstensi = System.IO.Path.GetExtension(model_window_chat_grup.PathScreenshot).Replace(".", "").ToUpper();
+                                string filename = System.IO.Path.GetFileName(model_window_chat_grup.PathScreenshot);
 
-                                // CAPTION_ATTACH_FILE equals strnamafilenybsfns here, because
+                                // CAPTION_ATTACH_FILE equals filename here, because
                                 // btn_screenshot_Click passed the file name as the caption and
                                 // also set EKSTENSI_ATTACH_FILE.
-                                AddPaketFILE(kodepesan, WelveTo.Setting_variabel.UserID, _UserIDTujuan, String.Format("{0}\r\n{1}", strnamafilenybsfns, strsizefilebsnry), dt, dt, dt, kodep2p, strnamafilenybsfns, EKSTENSI_ATTACH_FILE, model_window_chat_grup.PathScreenshot, "Waiting for response...",kodep2p);
+                                AddPaketFILE(kodepesan, WelveTo.Setting_variabel.UserID, _UserIDTujuan, String.Format("{0}\r\n{1}", filename, strsize), dt, dt, dt, kodep2p, filename, EKSTENSI_ATTACH_FILE, model_window_chat_grup.PathScreenshot, "Waiting for response...",kodep2p);
                                 WelveTo.Setting_variabel.KoneksiUtama.KirimPaketREQP2P(_UserIDTujuan, WelveTo.Setting_variabel.UserID, _UserIDTujuan, kodep2p, WelveTo.Setting_variabel._DIRECT,_KodeCompany,_KodeGrup);
-                                WelveTo.Setting_variabel.KoneksiUtama.EksekusiCommandSQLite("insert into HistoryChat(KodeChat,SourceID,DestinationID,Pesan,Status,DeliveredTime,ReadTime,CreateDate,KodeIMG,CreateDateText,KodeFILE,Caption,Ekstensi,Path,KodeCompany,KodeGrup,IsRead,Nama) select * from (select '" + AmanSQL(kodepesan) + "','" + AmanSQL(WelveTo.Setting_variabel.UserID) + "','" + AmanSQL(_UserIDTujuan) + "','" + AmanSQL(String.Format("{0}\r\n{1}", CAPTION_ATTACH_FILE, strsizefilebsnry)) + "','P','" + dt + "','" + dt + "','" + dt + "','" + AmanSQL(kodep2p) + "','" + tanggalstring + "','" + AmanSQL(kodep2p) + "','" + AmanSQL(strnamafilenybsfns) + "','" + AmanSQL(EKSTENSI_ATTACH_FILE) + "','" + AmanSQL(model_window_chat_grup.PathScreenshot) + "','" + AmanSQL(_KodeCompany) + "','" + AmanSQL(_KodeGrup) + "',1,'" + AmanSQL(WelveTo.Setting_variabel.NamaPengguna) + "') as tmp  where not exists (select * from HistoryChat where KodeChat='" + AmanSQL(kodepesan) + "' )  ");
+                                WelveTo.Setting_variabel.KoneksiUtama.EksekusiCommandSQLite("insert into HistoryChat(KodeChat,SourceID,DestinationID,Pesan,Status,DeliveredTime,ReadTime,CreateDate,KodeIMG,CreateDateText,KodeFILE,Caption,Ekstensi,Path,KodeCompany,KodeGrup,IsRead,Nama) select * from (select '" + AmanSQL(kodepesan) + "','" + AmanSQL(WelveTo.Setting_variabel.UserID) + "','" + AmanSQL(_UserIDTujuan) + "','" + AmanSQL(String.Format("{0}\r\n{1}", CAPTION_ATTACH_FILE, strsize)) + "','P','" + dt + "','" + dt + "','" + dt + "','" + AmanSQL(kodep2p) + "','" + tanggalstring + "','" + AmanSQL(kodep2p) + "','" + AmanSQL(filename) + "','" + AmanSQL(EKSTENSI_ATTACH_FILE) + "','" + AmanSQL(model_window_chat_grup.PathScreenshot) + "','" + AmanSQL(_KodeCompany) + "','" + AmanSQL(_KodeGrup) + "',1,'" + AmanSQL(WelveTo.Setting_variabel.NamaPengguna) + "') as tmp  where not exists (select * from HistoryChat where KodeChat='" + AmanSQL(kodepesan) + "' )  ");
                                 // Cleared after sending, so btn_cancel_Click or the next
                                 // screenshot does not delete the file now being offered.
                                 model_window_chat_grup.PathScreenshot = "";
@@ -849,15 +849,15 @@ namespace ChatClient
 
             grid_flip.Opacity = 0.7D;
 
-            DoubleAnimation animateX = new DoubleAnimation
+            DoubleAnimation da_opacity_grid_flip = new DoubleAnimation
             {
                 To = 0,
                 BeginTime = TimeSpan.FromSeconds(4.0),
                 Duration = TimeSpan.FromSeconds(2.0),
                 FillBehavior = FillBehavior.Stop
             };
-            animateX.Completed += (s, a) => grid_flip.Opacity = 0;
-            grid_flip.BeginAnimation(Border.OpacityProperty, animateX);
+            da_opacity_grid_flip.Completed += (s, a) => grid_flip.Opacity = 0;
+            grid_flip.BeginAnimation(Border.OpacityProperty, da_opacity_grid_flip);
 
         }
 
@@ -935,10 +935,10 @@ namespace ChatClient
             var r = new Random();
             for (var i = 0; n <= 80; ++n, i = i + 1)
             {
-                var dx = r.Next(left + delta, left + magnitude);
-                window.Left = dx;
-                dx = r.Next(top + delta, top + magnitude);
-                window.Top = dx;
+                var posisi = r.Next(left + delta, left + magnitude);
+                window.Left = posisi;
+                posisi = r.Next(top + delta, top + magnitude);
+                window.Top = posisi;
             }
             window.Left = left;
             window.Top = top;
@@ -1019,15 +1019,15 @@ namespace ChatClient
 
                         using ((myStream))
                         {
-                            string strekstensibfsnry = System.IO.Path.GetExtension(openFileDialog1.FileName).Replace(".", "").ToUpper();
-                            string strpatbsfnsn = openFileDialog1.FileName;
-                            string strnamafilenybsfns = System.IO.Path.GetFileName(openFileDialog1.FileName);
+                            string strekstensi = System.IO.Path.GetExtension(openFileDialog1.FileName).Replace(".", "").ToUpper();
+                            string filenamepath = openFileDialog1.FileName;
+                            string filename = System.IO.Path.GetFileName(openFileDialog1.FileName);
 
-                            Console.WriteLine(strpatbsfnsn + strekstensibfsnry);
+                            Console.WriteLine(filenamepath + strekstensi);
 
-                            label_ekstensi.Content = strekstensibfsnry ?? "";
-                            label_namafile.Content = strnamafilenybsfns ?? "";
-                            InsertorDeleteAttachFile(true, strpatbsfnsn, strnamafilenybsfns, strekstensibfsnry);
+                            label_ekstensi.Content = strekstensi ?? "";
+                            label_namafile.Content = filename ?? "";
+                            InsertorDeleteAttachFile(true, filenamepath, filename, strekstensi);
 
                         }
 
@@ -1143,15 +1143,15 @@ namespace ChatClient
 
                         using ((myStream))
                         {
-                            string strekstensibfsnry = System.IO.Path.GetExtension(openFileDialog1.FileName).Replace(".", "").ToUpper();
-                            string strpatbsfnsn = openFileDialog1.FileName;
-                            string strnamafilenybsfns = System.IO.Path.GetFileName(openFileDialog1.FileName);
+                            string strekstensi = System.IO.Path.GetExtension(openFileDialog1.FileName).Replace(".", "").ToUpper();
+                            string filenamepath = openFileDialog1.FileName;
+                            string filename = System.IO.Path.GetFileName(openFileDialog1.FileName);
 
-                            Console.WriteLine(strpatbsfnsn + strekstensibfsnry);
+                            Console.WriteLine(filenamepath + strekstensi);
 
-                            label_ekstensi.Content = strekstensibfsnry ?? "";
-                            label_namafile.Content = strnamafilenybsfns ?? "";
-                            InsertorDeleteAttachFile(true, strpatbsfnsn, strnamafilenybsfns, strekstensibfsnry);
+                            label_ekstensi.Content = strekstensi ?? "";
+                            label_namafile.Content = filename ?? "";
+                            InsertorDeleteAttachFile(true, filenamepath, filename, strekstensi);
 
                         }
 
@@ -1221,12 +1221,12 @@ namespace ChatClient
                 if (!model_window_chat_grup.PathScreenshot.Equals(""))
                 {
                     PATH_ATTACH_FILE = model_window_chat_grup.PathScreenshot;
-                    string strekstensibfsnry = System.IO.Path.GetExtension(model_window_chat_grup.PathScreenshot).Replace(".", "").ToUpper();
-                    string strnamafilenybsfns = System.IO.Path.GetFileName(model_window_chat_grup.PathScreenshot);
+                    string strekstensi = System.IO.Path.GetExtension(model_window_chat_grup.PathScreenshot).Replace(".", "").ToUpper();
+                    string filename = System.IO.Path.GetFileName(model_window_chat_grup.PathScreenshot);
 
-                    label_ekstensi.Content = strekstensibfsnry ?? "";
-                    label_namafile.Content = strnamafilenybsfns ?? "";
-                    InsertorDeleteAttachFile(true, PATH_ATTACH_FILE, strnamafilenybsfns, strekstensibfsnry);
+                    label_ekstensi.Content = strekstensi ?? "";
+                    label_namafile.Content = filename ?? "";
+                    InsertorDeleteAttachFile(true, PATH_ATTACH_FILE, filename, strekstensi);
                 }
             }
 

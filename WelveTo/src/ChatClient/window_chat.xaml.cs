@@ -300,11 +300,11 @@ namespace ChatClient
                 {
                     z.Status = "R";
                     Console.WriteLine(">>> kirim status R untuk " + z.KodeChat);
-                    string vi = _UserIDTujuan ?? "";
+                    string tujuan = _UserIDTujuan ?? "";
                     // Status is set to "R" before the packet is sent. A later call filters the row
                     // out, and UpdateStatusChat never touches "R" rows, so each message is
                     // reported read once per window.
-                    Setting_variabel.KoneksiUtama.KirimPaketPOST(vi, "R", z.KodeChat, _UserIDTujuan, Setting_variabel.UserID, _KodeCompany, _KodeGrup);
+                    Setting_variabel.KoneksiUtama.KirimPaketPOST(tujuan, "R", z.KodeChat, _UserIDTujuan, Setting_variabel.UserID, _KodeCompany, _KodeGrup);
                 }
             }
         }
@@ -329,11 +329,11 @@ namespace ChatClient
 
         public async void PanggilAmbilDaftarChat()
         {
-            List<IsiDaftarChat> tmp2 = await Ambil_Daftar_Chat();
+            List<IsiDaftarChat> daftar_chat = await Ambil_Daftar_Chat();
             await Task.Factory.StartNew(
                 () =>
                 {
-                    foreach (IsiDaftarChat s in tmp2)
+                    foreach (IsiDaftarChat s in daftar_chat)
                     {
                         // Each row is queued at Background priority so the window stays responsive
                         // while history loads. Rows queued at the same priority run in order,
@@ -410,8 +410,8 @@ namespace ChatClient
             // The task finishes once all rows are queued, not once they are added. Clearing the
             // lists is harmless because each queued callback holds its own row object.
             list_tmp.Clear();
-            tmp2.Clear();
-            tmp2 = null;
+            daftar_chat.Clear();
+            daftar_chat = null;
             list_tmp = null;
         }
 
@@ -606,8 +606,8 @@ namespace ChatClient
 
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(d); i++)
             {
-                var obj = VisualTreeHelper.GetChild(d, i);
-                ScrollViewer sw = FindScrollViewer(obj);
+                var child = VisualTreeHelper.GetChild(d, i);
+                ScrollViewer sw = FindScrollViewer(child);
                 if (sw != null) return sw;
             }
 
@@ -756,10 +756,10 @@ namespace ChatClient
                     // KIRIMKAN KOPIAN GAMBAR KE SERVER
                     // Only images (modes 1 and 2) are read; a plain file goes to the peer from disk.
                     byte[] buffer = ModeClickedBtn != 0 ? File.ReadAllBytes(PATH_ATTACH_FILE) : null;
-                    var qsoSerializedFolder = buffer != null ? Convert.ToBase64String(buffer, 0, buffer.Length) : null;
+                    var bufferBase64 = buffer != null ? Convert.ToBase64String(buffer, 0, buffer.Length) : null;
 
                     Model_Antrian_Gambar itemFinal = new Model_Antrian_Gambar();
-                    itemFinal.BufferAsli = qsoSerializedFolder;
+                    itemFinal.BufferAsli = bufferBase64;
                     itemFinal.BufferByte = buffer;
                     itemFinal.SourceID = Setting_variabel.UserID;
                     itemFinal.TujuanID = _UserIDTujuan;
@@ -1071,16 +1071,16 @@ namespace ChatClient
             InsertorDeleteAttachFile(false, "", "", "");
 
             //hapus cadangan
-            var tmp = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
-            if (tmp != null)
+            var wc = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
+            if (wc != null)
             {
-                if (!tmp.PathScreenshot.Equals(""))
+                if (!wc.PathScreenshot.Equals(""))
                 {
-                    if (File.Exists(tmp.PathScreenshot))
+                    if (File.Exists(wc.PathScreenshot))
                     {
-                        File.Delete(tmp.PathScreenshot);
+                        File.Delete(wc.PathScreenshot);
                     }
-                    tmp.PathScreenshot = "";
+                    wc.PathScreenshot = "";
                 }
             }
         }
@@ -1200,18 +1200,18 @@ namespace ChatClient
             // picture.
             MinimizeSemuaWindow();
 
-            var tmp = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
-            if (tmp != null)
+            var wc = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
+            if (wc != null)
             {
                 // Any earlier unsent screenshot file is deleted from disk before a new one is
                 // taken.
-                if (!tmp.PathScreenshot.Equals(""))
+                if (!wc.PathScreenshot.Equals(""))
                 {
-                    if (File.Exists(tmp.PathScreenshot))
+                    if (File.Exists(wc.PathScreenshot))
                     {
-                        File.Delete(tmp.PathScreenshot);
+                        File.Delete(wc.PathScreenshot);
                     }
-                    tmp.PathScreenshot = "";
+                    wc.PathScreenshot = "";
                 }
             }
 
@@ -1223,15 +1223,15 @@ namespace ChatClient
             win.ShowDialog();
             
 
-            tmp= Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
-            if (tmp != null)
+            wc= Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
+            if (wc != null)
             {
-                if (!tmp.PathScreenshot.Equals(""))
+                if (!wc.PathScreenshot.Equals(""))
                 {
-                    PATH_ATTACH_FILE = tmp.PathScreenshot;
+                    PATH_ATTACH_FILE = wc.PathScreenshot;
 
-                    string ekstensi = System.IO.Path.GetExtension(tmp.PathScreenshot).Replace(".", "").ToUpper();
-                    string caption = System.IO.Path.GetFileName(tmp.PathScreenshot);
+                    string ekstensi = System.IO.Path.GetExtension(wc.PathScreenshot).Replace(".", "").ToUpper();
+                    string caption = System.IO.Path.GetFileName(wc.PathScreenshot);
 
                     label_ekstensi.Content = ekstensi ?? "";
                     label_namafile.Content = caption ?? "";
@@ -1246,16 +1246,16 @@ namespace ChatClient
             ModeClickedBtn = 2;
             MinimizeSemuaWindow();
 
-            var tmp = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
-            if (tmp != null)
+            var wc = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
+            if (wc != null)
             {
-                if (!tmp.PathScreenshot.Equals(""))
+                if (!wc.PathScreenshot.Equals(""))
                 {
-                    if (File.Exists(tmp.PathScreenshot))
+                    if (File.Exists(wc.PathScreenshot))
                     {
-                        File.Delete(tmp.PathScreenshot);
+                        File.Delete(wc.PathScreenshot);
                     }
-                    tmp.PathScreenshot = "";
+                    wc.PathScreenshot = "";
                 }
             }
 
@@ -1265,15 +1265,15 @@ namespace ChatClient
             Thread.Sleep(2000);
             CaptureFullScreen(0, 0, SystemParameters.PrimaryScreenWidth, SystemParameters.PrimaryScreenHeight);
 
-            tmp = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
-            if (tmp != null)
+            wc = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
+            if (wc != null)
             {
-                if (!tmp.PathScreenshot.Equals(""))
+                if (!wc.PathScreenshot.Equals(""))
                 {
-                    PATH_ATTACH_FILE = tmp.PathScreenshot;
+                    PATH_ATTACH_FILE = wc.PathScreenshot;
 
-                    string ekstensi = System.IO.Path.GetExtension(tmp.PathScreenshot).Replace(".", "").ToUpper();
-                    string caption = System.IO.Path.GetFileName(tmp.PathScreenshot);
+                    string ekstensi = System.IO.Path.GetExtension(wc.PathScreenshot).Replace(".", "").ToUpper();
+                    string caption = System.IO.Path.GetFileName(wc.PathScreenshot);
 
                     label_ekstensi.Content = ekstensi ?? "";
                     label_namafile.Content = caption ?? "";
@@ -1284,16 +1284,16 @@ namespace ChatClient
 
             // The chat window is brought back afterwards: restored if still minimised, otherwise
             // just activated.
-            var tmp2 = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
-            if (tmp2 != null)
+            var wc_dipulihkan = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
+            if (wc_dipulihkan != null)
             {
-                if (tmp2.Window.WindowState == WindowState.Minimized)
+                if (wc_dipulihkan.Window.WindowState == WindowState.Minimized)
                 {
-                    Win32.UnminimizeMetro(tmp2.Window);
+                    Win32.UnminimizeMetro(wc_dipulihkan.Window);
                 }
                 else
                 {
-                    tmp2.Window.Activate();
+                    wc_dipulihkan.Window.Activate();
                 }
             }
         }
@@ -1485,18 +1485,18 @@ namespace ChatClient
 
         public void CaptureFullScreen(double x, double y, double width, double height)
         {
-            int xx = System.Convert.ToInt32(x);
-            int yy = System.Convert.ToInt32(y);
+            int xPixel = System.Convert.ToInt32(x);
+            int yPixel = System.Convert.ToInt32(y);
             int w = System.Convert.ToInt32(width);
             int h = System.Convert.ToInt32(height);
             System.Drawing.Bitmap b = new Bitmap(
                 w, h,
             System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            System.Drawing.Graphics g = Graphics.FromImage((System.Drawing.Image)b);
+            System.Drawing.Graphics g = Graphics.FromImage(b);
             // The source origin is shifted 7 pixels up and left of the given point, while the
             // destination starts at 0,0. Width and height come from WPF units rounded to whole
             // pixels.
-            g.CopyFromScreen(xx-7, yy-7, 0, 0, new System.Drawing.Size(w, h), CopyPixelOperation.SourceCopy);
+            g.CopyFromScreen(xPixel-7, yPixel-7, 0, 0, new System.Drawing.Size(w, h), CopyPixelOperation.SourceCopy);
             g.Dispose();
 
             string folderpath = @"C:\tmp\screenshot";
@@ -1513,12 +1513,12 @@ namespace ChatClient
             b.Save(filepath);
             b.Dispose();
 
-            var tmp = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
-            if (tmp != null)
+            var wc = Setting_variabel.list_window_chat.Find(bk => bk.UserIDTujuan == _UserIDTujuan);
+            if (wc != null)
             {
                 // The file path is published through the shared window registry. The screenshot
                 // callers read it back from there, not from a return value.
-                tmp.PathScreenshot = filepath;
+                wc.PathScreenshot = filepath;
             }
 
         }

@@ -420,9 +420,9 @@ namespace ChatClient
 
             for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(d); i++)
             {
-                var obj = FindScrollViewer(System.Windows.Media.VisualTreeHelper.GetChild(d, i));
-                if (obj != null)
-                    return obj;
+                var sv = FindScrollViewer(System.Windows.Media.VisualTreeHelper.GetChild(d, i));
+                if (sv != null)
+                    return sv;
             }
 
             return null;
