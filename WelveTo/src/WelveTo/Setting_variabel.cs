@@ -454,28 +454,28 @@ namespace WelveTo
 
         public static string bacaDATAkodeunik()
         {
-            string baed = "xxx";
+            string kode = "xxx";
             string docPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
             string baca = Path.Combine(docPath, "xcod.txt");
             if (System.IO.File.Exists(baca))
             {
                 string readText = File.ReadAllText(baca);
-                baed = readText;
+                kode = readText;
             }
             else
             {
                 Console.WriteLine("file tidak ada");
-                baed = GetKodeUnik(15);
-                simpanDATAkodeunik(baed);
+                kode = GetKodeUnik(15);
+                simpanDATAkodeunik(kode);
             }
-            return baed;
+            return kode;
         }
 
         public static String GetKodeUnik(int size)
         {
             String chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
-            string mylin = "";
+            string hasil = "";
             char[] stringChars = new char[size];
             byte[] randomBytes = new byte[size];
             using (RNGCryptoServiceProvider random = new RNGCryptoServiceProvider())
@@ -487,8 +487,8 @@ namespace WelveTo
             {
                 stringChars[i] = chars[randomBytes[i] % chars.Length];
             }
-            mylin = new String(stringChars);
-            return mylin;
+            hasil = new String(stringChars);
+            return hasil;
         }
 
         public static string generate_kodepesan(string idasal, string idtujuan)
@@ -496,9 +496,9 @@ namespace WelveTo
             string datet = DateTime.Now.ToString("yyyyMMddHHmmssffff");
             string datem = DateTime.Now.ToString("yyMM");
             string dated = DateTime.Now.ToString("dd");
-            string datem2 = GetKodeUnik(15);
+            string kodeacak = GetKodeUnik(15);
 
-            string isi = "S" + idasal + "/D" + idtujuan + "/" + datet + "/" + datem2;
+            string isi = "S" + idasal + "/D" + idtujuan + "/" + datet + "/" + kodeacak;
             return isi;
         }
 
@@ -507,9 +507,9 @@ namespace WelveTo
             string datet = DateTime.Now.ToString("yyyyMMddHHmmssffff");
             string datem = DateTime.Now.ToString("yyMM");
             string dated = DateTime.Now.ToString("dd");
-            string datem2 = GetKodeUnik(15);
+            string kodeacak = GetKodeUnik(15);
 
-            string isi = "P2P_S" + idasal + "/D" + idtujuan + "/" + datet + "/" + datem2;
+            string isi = "P2P_S" + idasal + "/D" + idtujuan + "/" + datet + "/" + kodeacak;
             return isi;
         }
 
@@ -518,9 +518,9 @@ namespace WelveTo
             string datet = DateTime.Now.ToString("yyyyMMddHHmmssffff");
             string datem = DateTime.Now.ToString("yyMM");
             string dated = DateTime.Now.ToString("dd");
-            string datem2 = GetKodeUnik(15);
+            string kodeacak = GetKodeUnik(15);
 
-            string isi = idasal+"-" + datet + "-" + datem2;
+            string isi = idasal+"-" + datet + "-" + kodeacak;
             return isi;
         }
 
@@ -529,7 +529,7 @@ namespace WelveTo
             string datet = DateTime.Now.ToString("yyyy-MM-dd HHmmss");
             string datem = DateTime.Now.ToString("yyMM");
             string dated = DateTime.Now.ToString("dd");
-            string datem2 = GetKodeUnik(15);
+            string kodeacak = GetKodeUnik(15);
 
             string isi = "Screenshot " + datet + " "+ NamaPengguna;
             return isi;
@@ -538,9 +538,9 @@ namespace WelveTo
         public static string generate_kodeACP(string nouser)
         {
             string datet = DateTime.Now.ToString("yyyyMMddHHmmssffff");
-            string datem2 = GetKodeUnik(15);
+            string kodeacak = GetKodeUnik(15);
 
-            string isi = "R" + nouser + "/" + datet + "/" + datem2;
+            string isi = "R" + nouser + "/" + datet + "/" + kodeacak;
             return isi;
         }
     }

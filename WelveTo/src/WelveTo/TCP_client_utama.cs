@@ -176,8 +176,8 @@ namespace WelveTo
         public void kirimPost(String status, String kodepesan, String idasal, String idtujuan)
         {
             DateTime waktu = DateTime.Now;
-            String text = "yyyy-MM-dd HH:mm:ss.fff";
-            String date = waktu.ToString(text);
+            String formatWaktu = "yyyy-MM-dd HH:mm:ss.fff";
+            String date = waktu.ToString(formatWaktu);
             if (streamWriter != null)
             {
                 try
@@ -373,13 +373,13 @@ namespace WelveTo
         }
         private void ListenerUtama()
         {
-            Boolean tst = false;
+            Boolean berhasilKonek = false;
             do
             {
                 try
                 {
                     this.socketForServer = new TcpClient(this.SERVERIP, this.SERVERPORT);
-                    tst = true;
+                    berhasilKonek = true;
                     Console.WriteLine(">>> " + this.SERVERPORT);
                     if (this.SERVERPORT != 30000)
                     {
@@ -390,9 +390,9 @@ namespace WelveTo
                 catch
                 {
                     Console.WriteLine("Gagal konek");
-                    tst = false;
+                    berhasilKonek = false;
                 }
-                if (tst)
+                if (berhasilKonek)
                 {
                     this.networkStream = socketForServer.GetStream();
                     streamReader = new System.IO.StreamReader(this.networkStream);
@@ -452,12 +452,12 @@ namespace WelveTo
                             Setting_variabel.dapatKodeUnik = true;
                             OnAdaDataMasuk(new MyEventArgs(strTerimaData));
 
-                            Boolean a = false, b = false;
+                            Boolean adaPengalihan = false, adaAckLogin = false;
                             //cek pengalihan server
                             try
                             {
-                                a = System.Text.RegularExpressions.Regex.IsMatch(strTerimaData, "[\\w\\W\\s]*OPEN[\\*]#P=([0-9]*)[\\w\\W\\s]*?");
-                                if (a)
+                                adaPengalihan = System.Text.RegularExpressions.Regex.IsMatch(strTerimaData, "[\\w\\W\\s]*OPEN[\\*]#P=([0-9]*)[\\w\\W\\s]*?");
+                                if (adaPengalihan)
                                 {
                                     if (streamWriter != null)
                                     {
@@ -483,20 +483,20 @@ namespace WelveTo
                             //mendapatkan kode uniq
                             try
                             {
-                                b = System.Text.RegularExpressions.Regex.IsMatch(strTerimaData, "[\\w\\W\\s]*<ACKLOGIN>([\\w\\W\\s]*)</ACKLOGIN>[\\w\\W\\s]*?");
-                                if (b)
+                                adaAckLogin = System.Text.RegularExpressions.Regex.IsMatch(strTerimaData, "[\\w\\W\\s]*<ACKLOGIN>([\\w\\W\\s]*)</ACKLOGIN>[\\w\\W\\s]*?");
+                                if (adaAckLogin)
                                 {
-                                    string temp = "";
+                                    string isiAckLogin = "";
                                     try
                                     {
                                         System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("[\\w\\W\\s]*<ACKLOGIN>([\\w\\W\\s]*)</ACKLOGIN>[\\w\\W\\s]*?");
-                                        temp = reg.Match(strTerimaData).Groups[1].Value;
+                                        isiAckLogin = reg.Match(strTerimaData).Groups[1].Value;
                                         if (streamWriter != null)
                                         {
-                                            streamWriter.WriteLine("<ACKILL>" + temp + "</ACKILL>");
+                                            streamWriter.WriteLine("<ACKILL>" + isiAckLogin + "</ACKILL>");
                                             streamWriter.Flush();
                                         }
-                                        temp = null;
+                                        isiAckLogin = null;
                                         Console.WriteLine("CONNECTED");
                                     }
                                     catch (ArgumentException)
@@ -509,14 +509,14 @@ namespace WelveTo
                             }
                         }
                     }
-                    catch (Exception exke)
+                    catch (Exception ex)
                     {
-                        Console.WriteLine("Exception: " + exke.StackTrace);
+                        Console.WriteLine("Exception: " + ex.StackTrace);
                     }
                     this.StopKoneksi();
                 }
             }
-            while (tst);
+            while (berhasilKonek);
         }
         public void StartKoneksi()
         {

@@ -27,8 +27,8 @@ namespace WelveTo
         {
             InitializeComponent();
 
-            ItemProvider ip = new ItemProvider();
-            List<Item> items = ip.GetItems(@"C:\tmp");
+            ItemProvider provider = new ItemProvider();
+            List<Item> items = provider.GetItems(@"C:\tmp");
             foldersItem.ItemsSource = items;
 
             client = _client;

@@ -40,12 +40,12 @@ namespace WelveTo
                 this.tambahLog("> File transfer \"" +  namafile + "\" [done]");
                 
                 //do the check first
-                String tes = list_namafile.Find(delegate(string bk)
+                String terdaftar = list_namafile.Find(delegate(string nama)
                 {
-                    return bk.ToString().Equals(namafile);
+                    return nama.Equals(namafile);
                 }
                 );
-                if (tes == null)
+                if (terdaftar == null)
                 {
                     list_namafile.Add(namafile);
                 }
@@ -84,18 +84,18 @@ namespace WelveTo
 
                 // Every name is tried again on each save, but only names that moved leave the
                 // list, so a failed or locked file can be saved in a later attempt.
-                foreach (String bk in list_namafile)
+                foreach (String nama in list_namafile)
                 {
-                    string from = sourcepath + "\\" + bk.ToString();
-                    string to = destinationpath + "\\" + bk.ToString();
+                    string from = sourcepath + "\\" + nama;
+                    string to = destinationpath + "\\" + nama;
                     // A name holding ".." or a rooted path can resolve outside either folder; such
                     // names are skipped and stay in the list.
                     if (!IsInsideFolder(sourcepath, from) || !IsInsideFolder(destinationpath, to))
                     {
-                        Console.WriteLine("nama file tidak valid: " + bk);
+                        Console.WriteLine("nama file tidak valid: " + nama);
                         continue;
                     }
-                    MoveFile(from, to, bk.ToString());
+                    MoveFile(from, to, nama);
                 }
 
                 //clear the list_namafile
@@ -182,12 +182,12 @@ namespace WelveTo
 
 
                         //do the check first
-                        String tes = list_sukses.Find(delegate(string bk)
+                        String terdaftar = list_sukses.Find(delegate(string nama)
                         {
-                            return bk.ToString().Equals(filename);
+                            return nama.Equals(filename);
                         }
                         );
-                        if (tes == null)
+                        if (terdaftar == null)
                         {
                             list_sukses.Add(filename);
                         }

@@ -407,16 +407,16 @@ namespace ChatClient.Model
             }
         }
 
-        private int _progress;
+        private int _progressX;
         public int ProgressX
         {
-            get { return _progress; }
+            get { return _progressX; }
             set
             {
-                if (_progress == value)
+                if (_progressX == value)
                     return;
 
-                _progress = value;
+                _progressX = value;
                 OnPropertyChanged("ProgressX");
             }
         }

@@ -82,8 +82,8 @@ namespace ChatClient.Tampilan
         {
             // The cast assumes the balloon is hosted directly in a Popup; any other parent throws
             // here.
-            Popup pp = (Popup)this.Parent;
-            pp.IsOpen = false;
+            Popup popup = (Popup)this.Parent;
+            popup.IsOpen = false;
         }
     }
 }
