@@ -13,7 +13,7 @@ namespace TTUpdate
     public partial class MainWindow : Window
     {
         private const string NamaApp = "TTUpdate";
-        private const string KeepAliveClient = "WelveTo";
+        private const string NamaWelveTo = "WelveTo";
         private string url_file = "https://updates.example/download/welveto.rar";
         private string path_file = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "welveto.rar");
         private string path_exe = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "");
@@ -62,9 +62,9 @@ namespace TTUpdate
              * mereplace semua file dalam folder update denga folder WelveTo
              * update/start.exe -> /start.exe
              */
-            string pathlog = path_exe;
+            string path_tujuan = path_exe;
 
-            string path = pathlog;
+            string path = path_tujuan;
             if (!System.IO.Directory.Exists(path))
             {
                 System.IO.Directory.CreateDirectory(path);
@@ -72,20 +72,20 @@ namespace TTUpdate
 
             foreach (string f in System.IO.Directory.GetFiles(folder))
             {
-                bool exists = false;
+                bool cocok = false;
                 try
                 {
-                    string material = "";
-                    exists = Regex.IsMatch(f, @"[\w\W\s]*update[\\]([\w\W\s]*)");
-                    if (exists)
+                    string nama_file = "";
+                    cocok = Regex.IsMatch(f, @"[\w\W\s]*update[\\]([\w\W\s]*)");
+                    if (cocok)
                     {
                         try
                         {
                             Regex rx = new Regex(@"[\w\W\s]*update[\\]([\w\W\s]*)");
-                            material = rx.Match(f).Groups[1].Value;
+                            nama_file = rx.Match(f).Groups[1].Value;
 
-                            Console.WriteLine(material);
-                            MoveFile(folder + @"\" + material, pathlog + @"\" + material);
+                            Console.WriteLine(nama_file);
+                            MoveFile(folder + @"\" + nama_file, path_tujuan + @"\" + nama_file);
                         }
                         catch (ArgumentException)
                         {
@@ -127,16 +127,16 @@ namespace TTUpdate
         {
             try
             {
-                FileInfo fi1 = new FileInfo(from);
-                FileInfo fi2 = new FileInfo(to);
+                FileInfo fromFile = new FileInfo(from);
+                FileInfo toFile = new FileInfo(to);
 
-                if (fi1.Exists)
+                if (fromFile.Exists)
                 {
                     if (!IsFileLocked(from))
                     {
-                        if (fi2.Exists)
+                        if (toFile.Exists)
                         {
-                            fi2.Delete();
+                            toFile.Delete();
                         }
 
                         File.Move(from, to);
@@ -248,7 +248,7 @@ namespace TTUpdate
         private void KillWelveTo()
         {
             List<Process> processes = new List<Process>();
-            processes.AddRange(Process.GetProcessesByName(KeepAliveClient));
+            processes.AddRange(Process.GetProcessesByName(NamaWelveTo));
             foreach (Process process in processes)
             {
                 process.Kill();
@@ -323,7 +323,7 @@ namespace TTUpdate
                 extractHasildownload();
             }
 
-            catch (Exception exe) { Console.WriteLine(exe.Message); }
+            catch (Exception ex) { Console.WriteLine(ex.Message); }
 
         }
 
