@@ -357,7 +357,7 @@ namespace ChatClient
                                 {
                                     mRun = false;
 
-                                    AdaPaketSIGNOOUTArgs e1 = new AdaPaketSIGNOOUTArgs();
+                                    AdaPaketSIGNOUTArgs e1 = new AdaPaketSIGNOUTArgs();
                                     e1.IsSignout = true;
                                     OnAdaPaketSIGNOUT(e1);
                                 }
@@ -747,7 +747,7 @@ namespace ChatClient
 
 
         public event AdaPaketSIGNOUTEventHandler AdaPaketSIGNOUT;
-        protected virtual void OnAdaPaketSIGNOUT(AdaPaketSIGNOOUTArgs e)
+        protected virtual void OnAdaPaketSIGNOUT(AdaPaketSIGNOUTArgs e)
         {
             if (AdaPaketSIGNOUT != null)
                 AdaPaketSIGNOUT(this, e);

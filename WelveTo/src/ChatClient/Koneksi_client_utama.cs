@@ -71,7 +71,7 @@ namespace ChatClient
                 else
                 {
                     //LANGSUNG KLUAR
-                    AdaPaketSIGNOOUTArgs i = new AdaPaketSIGNOOUTArgs();
+                    AdaPaketSIGNOUTArgs i = new AdaPaketSIGNOUTArgs();
                     i.IsSignout = true;
                     OnAdaPaketSIGNOUT(i);
                 }
@@ -304,8 +304,8 @@ namespace ChatClient
         {
             using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
-                List<IsiChatBerlumTerkirim> list = l_dbConnect.Query<IsiChatBerlumTerkirim>("select KodeChat,SourceID,DestinationID,Pesan,CreateDateText,KodeCompany,KodeGrup,Nama from HistoryChat where (Status='P' or Status='' or Status is null)");
-                foreach (IsiChatBerlumTerkirim item in list)
+                List<IsiChatBelumTerkirim> list = l_dbConnect.Query<IsiChatBelumTerkirim>("select KodeChat,SourceID,DestinationID,Pesan,CreateDateText,KodeCompany,KodeGrup,Nama from HistoryChat where (Status='P' or Status='' or Status is null)");
+                foreach (IsiChatBelumTerkirim item in list)
                 {
                     try
                     {
@@ -355,8 +355,8 @@ namespace ChatClient
         {
             using (var l_dbConnect = new SQLiteConnection(Setting_variabel.dbPath, false))
             {
-                List<IsiChatBerlumTerkirim> list = l_dbConnect.Query<IsiChatBerlumTerkirim>("select KodeChat,SourceID,DestinationID,Pesan,CreateDateText,KodeCompany,KodeGrup,Nama from HistoryChat where KodeIMG=?", kodeimg);
-                foreach (IsiChatBerlumTerkirim item in list)
+                List<IsiChatBelumTerkirim> list = l_dbConnect.Query<IsiChatBelumTerkirim>("select KodeChat,SourceID,DestinationID,Pesan,CreateDateText,KodeCompany,KodeGrup,Nama from HistoryChat where KodeIMG=?", kodeimg);
+                foreach (IsiChatBelumTerkirim item in list)
                 {
                     try
                     {
@@ -2238,7 +2238,7 @@ namespace ChatClient
                                     isi.Email = emailapprove;
                                     isi.Nama = namaapprove;
                                     
-                                    OnAdaPaketpproval(isi);
+                                    OnAdaPaketApproval(isi);
 
                                 }
                                 catch (ArgumentException)
@@ -2362,7 +2362,7 @@ namespace ChatClient
                         bool ada_signout = Regex.IsMatch(pesan, @"[\w\W\s]*#SIGNOUT#[\w\W\s]*?");
                         if (ada_signout)
                         {
-                            AdaPaketSIGNOOUTArgs i = new AdaPaketSIGNOOUTArgs();
+                            AdaPaketSIGNOUTArgs i = new AdaPaketSIGNOUTArgs();
                             i.IsSignout = true;
                             OnAdaPaketSIGNOUT(i);
                         }
@@ -2412,7 +2412,7 @@ namespace ChatClient
                 AdaKoneksiGagalKonek(this, e);
         }
         public event AdaPaketSIGNOUTEventHandler AdaPaketSIGNOUT;
-        protected virtual void OnAdaPaketSIGNOUT(AdaPaketSIGNOOUTArgs e)
+        protected virtual void OnAdaPaketSIGNOUT(AdaPaketSIGNOUTArgs e)
         {
             if (AdaPaketSIGNOUT != null)
                 AdaPaketSIGNOUT(this, e);
@@ -2425,7 +2425,7 @@ namespace ChatClient
                 AdaPaketACP(this, e);
         }
         public event AdaPaketApproval_UtamaEventHandler AdaPaketApproval;
-        protected virtual void OnAdaPaketpproval(AdaPaketApproval_Utama_Args e)
+        protected virtual void OnAdaPaketApproval(AdaPaketApproval_Utama_Args e)
         {
             if (AdaPaketApproval != null)
                 AdaPaketApproval(this, e);
@@ -2445,7 +2445,7 @@ namespace ChatClient
 
 
         #region publik class
-        public class IsiChatBerlumTerkirim
+        public class IsiChatBelumTerkirim
         {
             public string KodeChat { set; get; }
             public string SourceID { set; get; }
@@ -2455,7 +2455,7 @@ namespace ChatClient
             public string KodeCompany { set; get; }
             public string KodeGrup { set; get; }
             public String Nama { set; get; }
-            public IsiChatBerlumTerkirim()
+            public IsiChatBelumTerkirim()
             {
             }
 

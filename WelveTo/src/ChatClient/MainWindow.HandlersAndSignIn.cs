@@ -87,7 +87,7 @@ namespace ChatClient
         /// Handles a sign-out pushed by the server. It signs out locally, then tells the user on
         /// the UI thread, since this event may arrive on a network thread.
         /// </summary>
-        public void AdaHandler_PaketSignOut(object sender, AdaPaketSIGNOOUTArgs e)
+        public void AdaHandler_PaketSignOut(object sender, AdaPaketSIGNOUTArgs e)
         {
             if (e.IsSignout)
             {
@@ -108,7 +108,7 @@ namespace ChatClient
         /// Same local sign-out as above, but with no message, for a sign-out started on this
         /// machine.
         /// </summary>
-        public void AdaHandler_PaketSignOutLokal(object sender, AdaPaketSIGNOOUTArgs e)
+        public void AdaHandler_PaketSignOutLokal(object sender, AdaPaketSIGNOUTArgs e)
         {
             if (e.IsSignout)
             {

@@ -10,5 +10,5 @@ namespace ChatClient
 
     public delegate void AdaPaketApproval_UtamaEventHandler(object sender, AdaPaketApproval_Utama_Args e);
 
-    public delegate void AdaPaketSIGNOUTEventHandler(object sender, AdaPaketSIGNOOUTArgs e);
+    public delegate void AdaPaketSIGNOUTEventHandler(object sender, AdaPaketSIGNOUTArgs e);
 }

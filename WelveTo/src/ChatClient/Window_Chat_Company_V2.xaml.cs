@@ -1254,15 +1254,15 @@ namespace ChatClient
             }
         }
 
-        public async Task showMessaggeAsyncFromMainWindow()
+        public async Task showMessageAsyncFromMainWindow()
         {
             dialog = await this.ShowProgressAsync("Su", "Cak", false);
         }
         /// <summary>
-        /// dialog is only set by showMessaggeAsyncFromMainWindow, so that must have completed
+        /// dialog is only set by showMessageAsyncFromMainWindow, so that must have completed
         /// first.
         /// </summary>
-        public async Task closeMessaggeAsyncFromMainWindow()
+        public async Task closeMessageAsyncFromMainWindow()
         {
             await dialog.CloseAsync();
         }

@@ -955,14 +955,14 @@ namespace ChatClient
             }
         }
 
-        public async Task showMessaggeAsyncFromMainWindow()
+        public async Task showMessageAsyncFromMainWindow()
         {
-            // This must set dialog before closeMessaggeAsyncFromMainWindow runs, or CloseAsync is
+            // This must set dialog before closeMessageAsyncFromMainWindow runs, or CloseAsync is
             // called on null.
             dialog = await this.ShowProgressAsync("Su", "Cak", false);
         }
 
-        public async Task closeMessaggeAsyncFromMainWindow()
+        public async Task closeMessageAsyncFromMainWindow()
         {
 
             await dialog.CloseAsync();

@@ -987,14 +987,14 @@ namespace ChatClient
             }
         }
 
-        public async Task showMessaggeAsyncFromMainWindow()
+        public async Task showMessageAsyncFromMainWindow()
         {
             this.dialog = await DialogManager.ShowProgressAsync(this, "Su", "Cak");
         }
 
-        public async Task closeMessaggeAsyncFromMainWindow()
+        public async Task closeMessageAsyncFromMainWindow()
         {
-            // This requires showMessaggeAsyncFromMainWindow to have run first, or dialog is null.
+            // This requires showMessageAsyncFromMainWindow to have run first, or dialog is null.
             await dialog.CloseAsync();
         }
         public MahApps.Metro.Controls.Dialogs.ProgressDialogController dialog;

@@ -691,16 +691,16 @@ namespace ChatClient
         }
 
         public MahApps.Metro.Controls.Dialogs.ProgressDialogController dialog;
-        public async Task showMessaggeAsyncFromMainWindow()
+        public async Task showMessageAsyncFromMainWindow()
         {
             dialog = await this.ShowProgressAsync("Su", "Cak", false, null);
         }
 
         /// <summary>
-        /// Call only after showMessaggeAsyncFromMainWindow has completed, otherwise dialog is still
+        /// Call only after showMessageAsyncFromMainWindow has completed, otherwise dialog is still
         /// null.
         /// </summary>
-        public async Task closeMessaggeAsyncFromMainWindow()
+        public async Task closeMessageAsyncFromMainWindow()
         {
             await dialog.CloseAsync();
         }

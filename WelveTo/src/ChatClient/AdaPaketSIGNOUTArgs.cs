@@ -5,7 +5,7 @@ namespace ChatClient
     /// <summary>
     /// IsSignout defaults to false if the raiser leaves it unset.
     /// </summary>
-    public class AdaPaketSIGNOOUTArgs : EventArgs
+    public class AdaPaketSIGNOUTArgs : EventArgs
     {
         public bool IsSignout { get; set; }
     }
