@@ -542,7 +542,7 @@ namespace ChatClient
         int height = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
         bool isModeWide = false;
         bool IsCapture = false;
-        bool toogleawal = false;
+        bool toggleawal = false;
 
         #endregion 
 

@@ -66,20 +66,20 @@ namespace ChatClient {
 
 						if (!cek) {
 							//jika window chat nya sudah ada
-							Model_Window_Chat win_chatt = Setting_variabel.list_window_chat.Find(delegate(Model_Window_Chat win) {
+							Model_Window_Chat win_chat = Setting_variabel.list_window_chat.Find(delegate(Model_Window_Chat win) {
 								// An open window is identified by the triple of target UserID,
 								// KodeCompany and KodeGrup. A window is reused only when all three
 								// are equal.
 								return win.UserIDTujuan == model.UserID && win.KodeCompany == model.KodeCompany && win.KodeGrup == model.KodeGrup;
 							});
-							if (win_chatt != null) {
+							if (win_chat != null) {
 								// A minimized window is restored first, because activating it
 								// alone would leave it minimized. Otherwise it is just brought to
 								// the front.
-								if (win_chatt.Window.WindowState == WindowState.Minimized) {                                    
-                                    Win32.UnminimizeMetro(win_chatt.Window);                                    
+								if (win_chat.Window.WindowState == WindowState.Minimized) {                                    
+                                    Win32.UnminimizeMetro(win_chat.Window);                                    
 								} else {
-									win_chatt.Window.Activate();
+									win_chat.Window.Activate();
 								}
 							} else {
 
@@ -233,16 +233,16 @@ namespace ChatClient {
 							}
 
 							//jika window chat yang sejenis ada
-							Model_Window_Chat_PublicAccount_V2 win_chatt = Setting_variabel.list_window_chat_publicaccount_V2.Find(delegate(Model_Window_Chat_PublicAccount_V2 win) {
+							Model_Window_Chat_PublicAccount_V2 win_chat = Setting_variabel.list_window_chat_publicaccount_V2.Find(delegate(Model_Window_Chat_PublicAccount_V2 win) {
 								// Public account windows are tracked in their own list, keyed by
 								// the same triple as private chats.
 								return win.UserIDTujuan == model.UserID && win.KodeCompany == model.KodeCompany && win.KodeGrup == model.KodeGrup;
 							});
-							if (win_chatt != null) {								
-								if (win_chatt.Window.WindowState == WindowState.Minimized) {
-                                    Win32.UnminimizeMetro(win_chatt.Window);
+							if (win_chat != null) {								
+								if (win_chat.Window.WindowState == WindowState.Minimized) {
+                                    Win32.UnminimizeMetro(win_chat.Window);
 								} else {
-									win_chatt.Window.Activate();                                    
+									win_chat.Window.Activate();                                    
 								}                                
 							} else {
 
@@ -310,14 +310,14 @@ namespace ChatClient {
 					if (!model.UserID.Equals(model.KodeCompany)) {
 
 						//jika window chat yang sejenis ada
-						Model_Window_Chat_PublicAccount_V2 win_chatt = Setting_variabel.list_window_chat_publicaccount_V2.Find(delegate(Model_Window_Chat_PublicAccount_V2 win) {
+						Model_Window_Chat_PublicAccount_V2 win_chat = Setting_variabel.list_window_chat_publicaccount_V2.Find(delegate(Model_Window_Chat_PublicAccount_V2 win) {
 							return win.UserIDTujuan == model.UserID && win.KodeCompany == model.KodeCompany && win.KodeGrup == model.KodeGrup;
 						});
-						if (win_chatt != null) {
-							if (win_chatt.Window.WindowState == WindowState.Minimized) {
-								Win32.UnminimizeMetro(win_chatt.Window);
+						if (win_chat != null) {
+							if (win_chat.Window.WindowState == WindowState.Minimized) {
+								Win32.UnminimizeMetro(win_chat.Window);
 							} else {
-								win_chatt.Window.Activate();
+								win_chat.Window.Activate();
 							}
 						} else {
 
@@ -339,14 +339,14 @@ namespace ChatClient {
 						}
 					} else {
 						//jika window chat yang sejenis ada
-						Model_Window_Chat_PublicAccount_V2 win_chatt = Setting_variabel.list_window_chat_publicaccount_V2.Find(delegate(Model_Window_Chat_PublicAccount_V2 win) {
+						Model_Window_Chat_PublicAccount_V2 win_chat = Setting_variabel.list_window_chat_publicaccount_V2.Find(delegate(Model_Window_Chat_PublicAccount_V2 win) {
 							return win.UserIDTujuan == model.UserID && win.KodeCompany == model.KodeCompany && win.KodeGrup == model.KodeGrup;
 						});
-						if (win_chatt != null) {							
-							if (win_chatt.Window.WindowState == WindowState.Minimized) {
-                                Win32.UnminimizeMetro(win_chatt.Window);
+						if (win_chat != null) {							
+							if (win_chat.Window.WindowState == WindowState.Minimized) {
+                                Win32.UnminimizeMetro(win_chat.Window);
 							} else {
-								win_chatt.Window.Activate();								
+								win_chat.Window.Activate();								
 							}
 						} else {
 
