@@ -29,7 +29,7 @@ namespace ChatClient {
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : MetroWindow, IComponentConnector {
+    public partial class MainWindow : MetroWindow {
 
         public async void CekUserBRLOGIN(String usr, String pass, StreamWriter stream) {
             String hasil = await CekUser(usr, pass);

@@ -24,7 +24,7 @@ namespace ChatClient {
 	/// <summary>
 	/// Interaction logic for MainWindow.xaml
 	/// </summary>
-	public partial class MainWindow : MetroWindow, IComponentConnector {
+	public partial class MainWindow : MetroWindow {
 		
 		private void list_daftar_chat_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
 			BukaChat((Model_Chat_Home)list_daftar_chat.SelectedItem);
